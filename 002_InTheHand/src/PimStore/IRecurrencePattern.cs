@@ -1,0 +1,251 @@
+using System;
+
+using InTheHand.Runtime.InteropServices;
+using InTheHand.WindowsMobile.PocketOutlook;
+
+namespace InTheHand.PimStore
+{
+	enum IRecurrencePatternIndex
+	{
+		get_RecurrenceType = 28,
+		get_PatternStartDateTime = 32,
+		get_StartTime = 36,
+		get_EndTime = 40,
+		get_PatternEndDateTime = 44,
+		get_NoEndDateTime = 48,
+		get_Occurrences = 52,
+		get_Interval = 56,
+		get_DayOfWeekMask = 60,
+		get_DayOfMonth = 64,
+		get_Instance = 68,
+		get_Duration = 72,
+		get_MonthOfYear = 76,
+		put_RecurrenceType = 80,
+		put_PatternStartDateTime = 84,
+		put_StartTime = 88,
+		put_EndTime = 92,
+		put_PatternEndDateTime = 96,
+		put_NoEndDateTime = 100,
+		put_Occurrences = 104,
+		put_Interval = 108,
+		put_DayOfWeekMask = 112,
+		put_DayOfMonth = 116,
+		put_Instance = 120,
+		put_Duration = 124,
+		put_MonthOfYear = 128,
+		get_Exceptions = 132,
+		GetOccurrence = 140,
+	}
+
+	class IRecurrencePattern : ComObject
+	{
+		public void get_RecurrenceType(out RecurrenceType plRecType)
+		{
+			plRecType = (RecurrenceType)PropertyGet(
+				(int)IRecurrencePatternIndex.get_RecurrenceType, VarEnum.VT_I4);
+		}
+
+		public void get_PatternStartDateTime(out DateTime pst)
+		{
+			pst = (DateTime)PropertyGet(
+				(int)IRecurrencePatternIndex.get_PatternStartDateTime,
+				VarEnum.VT_DATE);
+		}
+
+		public void get_StartTime(out DateTime pst)
+		{
+			pst = (DateTime)PropertyGet(
+				(int)IRecurrencePatternIndex.get_StartTime,
+				VarEnum.VT_DATE);
+		}
+
+		public void get_EndTime(out DateTime pst)
+		{
+			pst = (DateTime)PropertyGet(
+				(int)IRecurrencePatternIndex.get_EndTime,
+				VarEnum.VT_DATE);
+		}
+
+		public void get_PatternEndDateTime(out DateTime pst)
+		{
+			pst = (DateTime)PropertyGet(
+				(int)IRecurrencePatternIndex.get_PatternEndDateTime,
+				VarEnum.VT_DATE);
+		}
+
+		public void get_NoEndDateTime(out bool pfNoEndDateTime)
+		{
+			pfNoEndDateTime = (bool)PropertyGet(
+				(int)IRecurrencePatternIndex.get_NoEndDateTime,
+				VarEnum.VT_BOOL);
+		}
+
+		public void get_Occurrences(out int plOccurrences)
+		{
+			plOccurrences = (int)PropertyGet(
+				(int)IRecurrencePatternIndex.get_Occurrences,
+				VarEnum.VT_I4);
+		}
+
+		public void get_Interval(out int plInterval)
+		{
+			plInterval = (int)PropertyGet(
+				(int)IRecurrencePatternIndex.get_Interval,
+				VarEnum.VT_I4);
+		}
+
+		public void get_DayOfWeekMask(out DaysOfWeek plMask)
+		{
+			plMask = (DaysOfWeek)PropertyGet(
+				(int)IRecurrencePatternIndex.get_DayOfWeekMask,
+				VarEnum.VT_I4);
+		}
+
+		public void get_DayOfMonth(out int plDay)
+		{
+			plDay = (int)PropertyGet(
+				(int)IRecurrencePatternIndex.get_DayOfMonth,
+				VarEnum.VT_I4);
+		}
+
+		public void get_Instance(out WeekOfMonth plInstance)
+		{
+			plInstance = (WeekOfMonth)PropertyGet(
+				(int)IRecurrencePatternIndex.get_Instance,
+				VarEnum.VT_I4);
+		}
+
+		public void get_Duration(out int plDuration)
+		{
+			plDuration = (int)PropertyGet(
+				(int)IRecurrencePatternIndex.get_Duration,
+				VarEnum.VT_I4);
+		}
+
+		public void get_MonthOfYear(out Month plMask)
+		{
+			plMask = (Month)PropertyGet(
+				(int)IRecurrencePatternIndex.get_MonthOfYear,
+				VarEnum.VT_I4);
+		}
+
+		public void put_RecurrenceType(RecurrenceType lRecType)
+		{
+			int tmp = (int)IRecurrencePatternIndex.put_RecurrenceType;
+			object[] parameters = new object[] { (int)lRecType };
+			Invoke(tmp, parameters);
+		}
+
+		public void put_PatternStartDateTime(DateTime st)
+		{
+			int tmp = (int)IRecurrencePatternIndex.put_PatternStartDateTime;
+			object[] parameters = new object[] { st };
+			Invoke(tmp, parameters);
+		}
+
+		public void put_StartTime(DateTime st)
+		{
+			int tmp = (int)IRecurrencePatternIndex.put_StartTime;
+			object[] parameters = new object[] { st };
+			Invoke(tmp, parameters);
+		}
+
+		public void put_EndTime(DateTime st)
+		{
+			int tmp = (int)IRecurrencePatternIndex.put_EndTime;
+			object[] parameters = new object[] { st };
+			Invoke(tmp, parameters);
+		}
+
+		public void put_PatternEndDateTime(DateTime st)
+		{
+			int tmp = (int)IRecurrencePatternIndex.put_PatternEndDateTime;
+			object[] parameters = new object[] { st };
+			Invoke(tmp, parameters);
+		}
+
+		public void put_NoEndDateTime(bool fNoEndDateTime)
+		{
+			int tmp = (int)IRecurrencePatternIndex.put_NoEndDateTime;
+			object[] parameters = new object[] { fNoEndDateTime };
+			Invoke(tmp, parameters);
+		}
+
+		public void put_Occurrences(int lOccurrences)
+		{
+			int tmp = (int)IRecurrencePatternIndex.put_Occurrences;
+			object[] parameters = new object[] { lOccurrences };
+			Invoke(tmp, parameters);
+		}
+
+		public void put_Interval(int lInterval)
+		{
+			int tmp = (int)IRecurrencePatternIndex.put_Interval;
+			object[] parameters = new object[] { lInterval };
+			Invoke(tmp, parameters);
+		}
+
+		public void put_DayOfWeekMask (DaysOfWeek lMask)
+		{
+			int tmp = (int)IRecurrencePatternIndex.put_DayOfWeekMask;
+			object[] parameters = new object[] { (int)lMask };
+			Invoke(tmp, parameters);
+		}
+
+		public void put_DayOfMonth(int lDay)
+		{
+			int tmp = (int)IRecurrencePatternIndex.put_DayOfMonth;
+			object[] parameters = new object[] { lDay };
+			Invoke(tmp, parameters);
+		}
+
+		public void put_Instance(WeekOfMonth lInstance)
+		{
+			int tmp = (int)IRecurrencePatternIndex.put_Instance;
+			object[] parameters = new object[] { (int)lInstance };
+			Invoke(tmp, parameters);
+		}
+
+		public void put_Duration(int lDuration)
+		{
+			int tmp = (int)IRecurrencePatternIndex.put_Duration;
+			object[] parameters = new object[] { lDuration };
+			Invoke(tmp, parameters);
+		}
+
+		public void put_MonthOfYear(Month lMask)
+		{
+			int tmp = (int)IRecurrencePatternIndex.put_MonthOfYear;
+			object[] parameters = new object[] { (int)lMask };
+			Invoke(tmp, parameters);
+		}
+
+		public void get_Exceptions(out IExceptions ppExceptions)
+		{
+			int tmp = (int)IRecurrencePatternIndex.get_Exceptions;
+
+			nint result = (nint)PropertyGet(tmp, VarEnum.VT_UNKNOWN);
+
+			ppExceptions = (IExceptions)Marshal2.GetTypedObjectForIUnknown(
+				result, typeof(InTheHand.PimStore.IExceptions));
+		}
+
+		public void GetOccurrence(DateTime DateTime, out IAppointment ppAppt)
+		{
+			int tmp = (int)IRecurrencePatternIndex.GetOccurrence;
+			System.Runtime.InteropServices.GCHandle pe = GCHandleHelper.Alloc(IntPtr.Zero);
+			try
+			{
+				object[] parameters = new object[] { DateTime, pe };
+				Invoke(tmp, parameters);
+				IntPtr result = (IntPtr)pe.Target;
+				ppAppt = (IAppointment)Marshal2.GetTypedObjectForIUnknown(
+					result, typeof(InTheHand.PimStore.IAppointment));
+			}
+			finally
+			{
+				pe.Free();
+			}
+		}
+	}
+}

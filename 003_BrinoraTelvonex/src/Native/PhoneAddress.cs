@@ -1,0 +1,11 @@
+/*
+ * A phone number paired with its address type.
+ */
+namespace Brinora.Telvonex.Native
+{
+	public struct PhoneAddress
+	{
+		public AddressType AddressType;
+		public string  Address;
+	}
+}

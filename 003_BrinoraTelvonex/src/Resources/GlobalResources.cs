@@ -1,0 +1,9 @@
+using System.Resources;
+
+namespace Brinora.Telvonex.Resources {
+    public class GlobalResources {
+
+        public GlobalResources() {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Brinora.Telvonex.Smartui
+{
+	/// <summary>
+	/// the event handler delegate of the SmartProgressProvider object
+	/// </summary>
+	public delegate void SmartProgressEventHandler(ISmartProgressProvider provider, SmartEventArgs args);	
+}
