@@ -13,7 +13,6 @@ namespace Brinora.Telvonex.Core
     using Brinora.Telvonex.Core.UI;
     using Brinora.Telvonex.Data;
     using Brinora.Telvonex.Logging;
-    using Brinora.Telvonex.misc;
     using Brinora.Telvonex.Native;
     using Brinora.Telvonex.Net;
     using Brinora.Telvonex.ScreenPlugin;

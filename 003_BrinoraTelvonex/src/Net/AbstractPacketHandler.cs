@@ -4,7 +4,6 @@ using System.Collections;
 using Brinora.Telvonex.Core;
 using Brinora.Telvonex.Logging;
 using Brinora.Telvonex.Util;
-using Brinora.Telvonex.Util.Security;
 using Brinora.Telvonex.Resources;
 using Brinora.Telvonex.Smartui;
 

@@ -1,5 +1,4 @@
 using Brinora.Telvonex.Net.MoNet;
-using Brinora.Telvonex.Net.NoFlood;
 
 
 namespace Brinora.Telvonex.Net {

@@ -3,7 +3,6 @@
  * Initialize overrides load nothing.
  */
 using Brinora.Telvonex.Resources;
-using Brinora.Telvonex.Smartui.Extra;
 using Brinora.Telvonex.Smartui.CustContrl;
 
 namespace Brinora.Telvonex.Smartui 

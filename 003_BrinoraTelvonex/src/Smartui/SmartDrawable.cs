@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using Brinora.Telvonex.Newsafe;
 using Brinora.Telvonex.Smartui;
 using System.Windows.Forms;
 

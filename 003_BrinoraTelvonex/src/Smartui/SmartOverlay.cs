@@ -1,6 +1,5 @@
 using System.Drawing;
 using Brinora.Telvonex.Resources;
-using Brinora.Telvonex.Common;
 
 namespace Brinora.Telvonex.Smartui
 {

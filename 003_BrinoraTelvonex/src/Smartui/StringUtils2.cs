@@ -6,7 +6,6 @@
  * has been seen. The shorter overload passes -1, so the line count is not limited.
  */
 using System.Collections;
-using Brinora.Telvonex.Service;
 using Brinora.Telvonex.Util;
 
 namespace Brinora.Telvonex.Smartui {

@@ -6,11 +6,9 @@ using System.Runtime.InteropServices;
 
 using Microsoft.WindowsCE.Forms;
 
-using Brinora.Telvonex.Login.View;
 using Brinora.Telvonex.Smartui;
 using Brinora.Telvonex.Resources;
 using Brinora.Telvonex.Component.Chat;
-using Brinora.Telvonex.Model;
 using Brinora.Telvonex.Util;
 
 

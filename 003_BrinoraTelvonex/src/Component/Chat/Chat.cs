@@ -11,7 +11,6 @@ namespace Brinora.Telvonex.Component.Chat
   using Brinora.Telvonex.Native;
   using Brinora.Telvonex.Logging;
   using Brinora.Telvonex.Core;
-  using Brinora.Telvonex.Util.Collections;
   using Brinora.Telvonex.Smartui;
   using Brinora.Telvonex.Component.Files;
   using Brinora.Telvonex.Component._Interfaces;

@@ -1,23 +1,14 @@
 using System;
 
 using Brinora.Telvonex.Net;
-using Brinora.Telvonex.Net.MoChatNet;
 using Brinora.Telvonex.Util;
 
 namespace Brinora.Telvonex.Component.Chat
 {
-    public sealed class Constants
+    public sealed partial class Constants
     {
         public const int DEFAULT_SESSION_TIMEOUT =  20;
 
-        #region Route info definitions
-        private const MessageType MSGTYPE = MessageType.MOCHAT;
-        private const string SERVICE_ID = "CHAT_SERVICE";
-        private const string DATA_ID = "";
-        public static readonly RouteInfo[] PACKETS_ROUTE_INFO = {
-			new MoChatRouteInfo(MSGTYPE)
-		};
-        #endregion
     }
 
     public enum Action : byte {

@@ -5,7 +5,6 @@ using System.Drawing;
 using Brinora.Telvonex.Data;
 using Brinora.Telvonex.Smartui;
 using Brinora.Telvonex.Resources;
-using Brinora.Telvonex.Component.Io;
 
 namespace Brinora.Telvonex.Component.Chat
 {

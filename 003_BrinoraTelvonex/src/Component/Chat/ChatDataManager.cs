@@ -3,7 +3,6 @@ namespace Brinora.Telvonex.Component.Chat
     using Brinora.Telvonex.Core;
     using Brinora.Telvonex.Data;
     using Brinora.Telvonex.Logging;
-    using Brinora.Telvonex.Model;
     using System;
     using System.Collections;
     

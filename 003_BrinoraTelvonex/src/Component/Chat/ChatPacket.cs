@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Drawing;
-using Brinora.Telvonex.Externals;
 using Brinora.Telvonex.Net;
 using Brinora.Telvonex.Util;
 

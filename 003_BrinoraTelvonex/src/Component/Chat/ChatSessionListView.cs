@@ -3,7 +3,6 @@ using System.Security.Cryptography;
 using Brinora.Telvonex.Resources;
 using Brinora.Telvonex.Net;
 using Brinora.Telvonex.Smartui;
-using Brinora.Telvonex.Smartui.Widget;
 using Brinora.Telvonex.Util;
 using Brinora.Telvonex.IO;
 

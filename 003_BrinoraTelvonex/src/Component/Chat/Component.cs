@@ -4,7 +4,6 @@ using System.Reflection;
 
 using Brinora.Telvonex.Component._Interfaces;
 using Brinora.Telvonex.Component.MoChat;
-using Brinora.Telvonex.Compression;
 using Brinora.Telvonex.Core;
 using Brinora.Telvonex.Logging;
 using Brinora.Telvonex.Native;

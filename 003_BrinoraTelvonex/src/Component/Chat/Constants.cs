@@ -4,15 +4,14 @@ using System.Security.Cryptography;
 using Brinora.Telvonex.Resources;
 using Brinora.Telvonex.Net;
 using Brinora.Telvonex.Smartui;
-using Brinora.Telvonex.Smartui.Widget;
 using Brinora.Telvonex.Util;
 using Brinora.Telvonex.IO;
 
 namespace Brinora.Telvonex.Component.Chat
 {
-  public sealed class Constants
+  public sealed partial class Constants
   {
-    private const MoNet.MessageType MSG_TYPE = MoNet.MessageType.CHAT;
+    private const Net.MoNet.MessageType MSG_TYPE = Net.MoNet.MessageType.CHAT;
     private const string SERVICE_ID = "IM_SERVICE";
     private const string DATA_ID = ".chat";
 
@@ -41,7 +40,7 @@ namespace Brinora.Telvonex.Component.Chat
     };
 
     public static readonly RouteInfo[] PACKETS_ROUTE_INFO = new RouteInfo[] { 
-			new MoNet.MoRouteInfo(MSG_TYPE) };
+			new Net.MoNet.MoRouteInfo(MSG_TYPE) };
 
     private Constants() { }
   }

@@ -16,12 +16,9 @@ using Brinora.Telvonex.Smartui;
 using Brinora.Telvonex.Component._Interfaces;
 using Brinora.Telvonex.Component.Chat;
 using Brinora.Telvonex.Component.MoChat;
-using Brinora.Telvonex.UI;
 using Brinora.Telvonex.Util;
 using Brinora.Telvonex.Logging;
 using Brinora.Telvonex.Net;
-using MakeMax;
-using Brinora.Telvonex.PIM;
 
 
 namespace Brinora.Telvonex.Component.Contact

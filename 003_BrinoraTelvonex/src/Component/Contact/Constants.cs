@@ -9,7 +9,6 @@ using Brinora.Telvonex.Logging;
 using Brinora.Telvonex.Resources;
 using Brinora.Telvonex.Core;
 using Brinora.Telvonex.Core.Config;
-using Brinora.Telvonex.Core.Network;
 using Brinora.Telvonex.Smartui;
 using Brinora.Telvonex.Component;
 

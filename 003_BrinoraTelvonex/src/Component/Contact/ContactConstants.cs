@@ -1,10 +1,5 @@
 namespace Brinora.Telvonex.Component.Contact
 {
-	public sealed class Constants
-	{
-
-	}
-
     public enum ContactCategoryType : byte {
         LOCAL = 0,
         MOCONTACT = 1,

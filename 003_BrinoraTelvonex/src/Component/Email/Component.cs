@@ -8,12 +8,10 @@ using System.Text;
 
 using Brinora.Telvonex.Native;
 using Brinora.Telvonex.Net;
-using Brinora.Telvonex.Morui;
 using Brinora.Telvonex.Component._Interfaces;
 using Brinora.Telvonex.Smartui;
 using Brinora.Telvonex.Core;
 using Brinora.Telvonex.Resources;
-using Brinora.Telvonex.Events;
 using Brinora.Telvonex.ScreenPlugin;
 
 namespace Brinora.Telvonex.Component.Email

@@ -2,24 +2,10 @@ using System;
 
 using Brinora.Telvonex.Net;
 using Brinora.Telvonex.Net.MoNet;
-using Brinora.Telvonex.Shell;
 using Brinora.Telvonex.Component;
 
 namespace Brinora.Telvonex.Component.Email
 {
-    public sealed class Constants
-    {
-        #region Route info definitions
-        private const MessageType MSG_TYPE = MessageType.EMAIL;
-        private const string SERVICE_ID = "MOMAIL_SERVICE";
-        private const string DATA_ID = "";
-
-        public static readonly RouteInfo[] PACKETS_ROUTE_INFO = {
-			new MoRouteInfo(MessageType.EMAIL)
-		};
-        #endregion
-    }
-
     public enum Action : byte {
         SEND_EMAIL = 1,
         SEND_WITH_ORIGINAL = 2,

@@ -11,11 +11,11 @@ namespace Brinora.Telvonex.Component.Email
 	{
 		#region Protocol Constants
 		// Protocol Constants
-		private const MoNet.MessageType MSG_TYPE = MoNet.MessageType.EMAIL;	// used for packet version table in moprotocol-ver.sis
+		private const Net.MoNet.MessageType MSG_TYPE = Net.MoNet.MessageType.EMAIL;	// used for packet version table in moprotocol-ver.sis
 		private const string SERVICE_ID = "EMAIL_SERVICE";	// must be the same as UrlID field in moprotocol-ver.sis
 
 		public static readonly RouteInfo[] PACKETS_ROUTE_INFO = 
-		{	new MoNet.MoRouteInfo(MoNet.MessageType.EMAIL)
+		{	new Net.MoNet.MoRouteInfo(Net.MoNet.MessageType.EMAIL)
 		};
 
 		// These strings data filename extensions 

@@ -3,8 +3,6 @@ using Brinora.Telvonex.Core;
 using Brinora.Telvonex.Native;
 using Brinora.Telvonex.Resources;
 using Brinora.Telvonex.Smartui;
-using Brinora.Telvonex.Sys;
-using Brinora.Telvonex.Smartui.Defaults;
 using Brinora.Telvonex.Logging;
 using System.Collections;
 

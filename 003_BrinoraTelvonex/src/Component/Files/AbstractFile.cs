@@ -3,7 +3,6 @@ using System.Drawing;
 using System.IO;
 using System.Text;
 
-using Brinora.Telvonex.Msg;
 using Brinora.Telvonex.Resources;
 using Brinora.Telvonex.Smartui;
 using Brinora.Telvonex.Util;

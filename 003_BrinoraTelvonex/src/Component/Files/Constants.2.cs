@@ -6,7 +6,7 @@ using Brinora.Telvonex.Resources;
 
 namespace Brinora.Telvonex.Component.Files
 {
-    public sealed class Constants
+    public sealed partial class Constants
     {
         #region Route info definitions
         public const string FIELD_FILE_LIST_NAME = StringResources.FIELD_FILE_LIST_NAME;

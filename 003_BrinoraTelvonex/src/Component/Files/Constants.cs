@@ -3,7 +3,7 @@ using Brinora.Telvonex.Net.MoNet;
 
 namespace Brinora.Telvonex.Component.Files
 {
-	public sealed class Constants
+	public sealed partial class Constants
 	{
 		// stuff for file service
 		private const string SERVICE_ID = "FILE_SERVICE";

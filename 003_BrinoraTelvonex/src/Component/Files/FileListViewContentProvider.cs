@@ -1,8 +1,6 @@
 using System;
 using System.Windows.Forms;
 using Brinora.Telvonex.Smartui;
-using Brinora.Telvonex.Core.HomeScreen;
-using Brinora.Telvonex.Core.Asset;
 using System.IO;
 
 namespace Brinora.Telvonex.Component.Files

@@ -3,12 +3,9 @@ using System.IO;
 using System.Windows.Forms;
 
 using Brinora.Telvonex.Component;
-using Brinora.Telvonex.Component.Browser;
 using Brinora.Telvonex.Component.Files;
 using Brinora.Telvonex.Logging;
-using Brinora.Telvonex.Protocal;
 using Brinora.Telvonex.Util;
-using Brinora.Telvonex.Paint;
 using Brinora.Telvonex.Data;
 using Brinora.Telvonex.Core;
 

@@ -1,6 +1,5 @@
 using System.IO;
 
-using Brinora.Telvonex.Msg;
 using Brinora.Telvonex.Resources;
 using Brinora.Telvonex.Util;
 

@@ -1,7 +1,6 @@
 using Brinora.Telvonex;
 using Brinora.Telvonex.Resources;
 using Brinora.Telvonex.Smartui;
-using Brinora.Telvonex.Smartui.Widget;
 using Brinora.Telvonex.Util;
 using Brinora.Telvonex.Net;
 

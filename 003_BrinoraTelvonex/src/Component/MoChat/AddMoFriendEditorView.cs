@@ -4,7 +4,6 @@ using System.Drawing;
 
 using Brinora.Telvonex.Core;
 using Brinora.Telvonex.Smartui;
-using Brinora.Telvonex.Smartui.Widget;
 using Brinora.Telvonex.Resources;
 using Brinora.Telvonex.Util;
 using Brinora.Telvonex.Net;

@@ -1,6 +1,7 @@
 using System;
 
 using Brinora.Telvonex.Net;
+using Brinora.Telvonex.Net.MoNet;
 using Brinora.Telvonex.Component;
 using Brinora.Telvonex.Component.Contact;
 
@@ -9,6 +10,12 @@ namespace Brinora.Telvonex.Component.MoChat
     public sealed class Constants
     {
         #region Route info definitions
+        private const MessageType MSGTYPE = MessageType.MOCHAT;
+        private const string SERVICE_ID = "CHAT_SERVICE";
+        private const string DATA_ID = "";
+        public static readonly RouteInfo[] PACKETS_ROUTE_INFO = {
+			new MoRouteInfo(MSGTYPE)
+		};
         #endregion
     }
     public enum ChatMsgType : byte {

@@ -7,12 +7,9 @@ using Brinora.Telvonex.Component.Contact;
 using Brinora.Telvonex.Component.MoChat;
 using Brinora.Telvonex.IO;
 using Brinora.Telvonex.Net;
-using Brinora.Telvonex.Servicelet;
 using Brinora.Telvonex.Util;
 using Brinora.Telvonex.Resources;
 using Brinora.Telvonex.Smartui;
-using Brinora.Telvonex.MoRMS.Daemon;
-using Brinora.Telvonex.Client;
 
 
 namespace Brinora.Telvonex.Component.MoChat

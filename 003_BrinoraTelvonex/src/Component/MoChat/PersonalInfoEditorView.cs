@@ -8,7 +8,6 @@ using Microsoft.WindowsMobile.Forms;
 using Brinora.Telvonex;
 using Brinora.Telvonex.Util;
 using Brinora.Telvonex.Smartui;
-using Brinora.Telvonex.Smartui.Widget;
 using Brinora.Telvonex.Resources;
 using Brinora.Telvonex.Net;
 using Brinora.Telvonex.Native;

@@ -1,7 +1,6 @@
 using System;
 using Brinora.Telvonex.Resources;
 using Brinora.Telvonex.Smartui;
-using Brinora.Telvonex.MoRMS.Daemon;
 
 namespace  Brinora.Telvonex.Component.MoChat
 {

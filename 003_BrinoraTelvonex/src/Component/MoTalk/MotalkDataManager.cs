@@ -13,7 +13,6 @@ using Brinora.Telvonex.Core;
 using Brinora.Telvonex.Component;
 using Brinora.Telvonex.Data;
 using Brinora.Telvonex.Logging;
-using Brinora.Telvonex.Media;
 using Brinora.Telvonex.Native;
 using Brinora.Telvonex.Resources;
 using Brinora.Telvonex.Util;

@@ -12,7 +12,6 @@ using System.Collections;
 using Brinora.Telvonex;
 using Brinora.Telvonex.Net;
 using Brinora.Telvonex.Util;
-using Brinora.Telvonex.Host;
 
 using System.IO;
 

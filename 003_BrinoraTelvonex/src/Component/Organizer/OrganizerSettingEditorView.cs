@@ -2,11 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 using Brinora.Telvonex.Smartui;
-using Brinora.Telvonex.Core.Asset;
-using Brinora.Telvonex.Smartui.Lcd;
-using Brinora.Telvonex.Core.HomeScreen;
 using Brinora.Telvonex.Core;
-using Brinora.Telvonex.Core.Asset.Config;
 using Brinora.Telvonex.Native;
 
 namespace Brinora.Telvonex.Component.Organizer

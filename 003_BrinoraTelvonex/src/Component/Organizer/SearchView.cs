@@ -3,7 +3,6 @@ using System.Drawing;
 using Brinora.Telvonex.Core;
 using Brinora.Telvonex.Resources;
 using Brinora.Telvonex.Smartui;
-using Brinora.Telvonex.Smartui.Widget;
 using Brinora.Telvonex.Util;
 
 namespace Brinora.Telvonex.Component.Organizer

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Text;
 using System.Runtime.CompilerServices;
 
-using Brinora.Telvonex.Component.Rss.DMX;
 
 using Brinora.Telvonex.Net;
 using Brinora.Telvonex.Smartui;

@@ -4,7 +4,6 @@
  * icons under fixed keys, and a StringResources singleton that registers no strings of its own.
  */
 using System;
-using Brinora.Telvonex.Bitmap;
 using Brinora.Telvonex.Resources;
 
 namespace Brinora.Telvonex.Component.Rss2

@@ -2,8 +2,6 @@ using Brinora.Telvonex.Smartui;
 using Brinora.Telvonex.Net.MoNet;
 
 
-using Brinora.Telvonex.Model;
-using Brinora.Telvonex.Client;
 using Brinora.Telvonex.Util;
 using Brinora.Telvonex.Resources;
 

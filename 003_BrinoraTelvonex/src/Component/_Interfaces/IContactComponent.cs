@@ -6,7 +6,6 @@
 using System.Windows.Forms;
 
 using Microsoft.WindowsCE.Forms;
-using Microsoft.WindowsMobile.PocketOutlook;
 
 using Brinora.Telvonex.Smartui;
 using Brinora.Telvonex.Component.MoChat;

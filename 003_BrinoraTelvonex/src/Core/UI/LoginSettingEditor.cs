@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
-using Brinora.Telvonex.Common;
 using Brinora.Telvonex.Logging;
 using Brinora.Telvonex.Native;
 using Brinora.Telvonex.Net;

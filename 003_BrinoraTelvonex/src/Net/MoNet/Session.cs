@@ -6,7 +6,6 @@
 using System;
 using System.Security.Cryptography;
 using System.Net.Sockets;
-using Brinora.Telvonex.Util.Encryption;
 using Brinora.Telvonex.Net;
 using Brinora.Telvonex.Net.MoNet;
 using Brinora.Telvonex.Util;
