@@ -18,6 +18,7 @@ namespace Brinora.Telvonex.Core
     using Brinora.Telvonex.ScreenPlugin;
     using Brinora.Telvonex.Smartui;
     using Brinora.Telvonex.Util;
+    using Billing = Brinora.Telvonex.Component.Billing;
 
     public class MoApp : ICommunicatorStatusListener
     {
@@ -183,6 +184,7 @@ namespace Brinora.Telvonex.Core
         {
             if(fInitialized)
                 return;
+            fInitialized = true;
 
             Renderer.SystemMenuProvider = fSysMenuCmdHandler;
 

@@ -4,6 +4,7 @@ using System.Text;
 using Brinora.Telvonex.Logging;
 using Brinora.Telvonex.Resources;
 using Brinora.Telvonex.Smartui;
+using Brinora.Telvonex.Util;
 
 namespace Brinora.Telvonex.Core
 {

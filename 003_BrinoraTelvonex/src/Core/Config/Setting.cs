@@ -264,7 +264,7 @@ namespace Brinora.Telvonex.Core.Config
             fPostfix = "";
             fIsHashedPwd = true;
             fIsShowPartner = true;
-            fLang = "en";
+            fLang = "EN";
 
             // The built-in server is set before loading, so registry values, when present, take
             // its place.

@@ -1,0 +1,41 @@
+using System;
+using System.ComponentModel;
+using System.Windows.Forms;
+
+using Brinora.Telvonex.Component;
+using Brinora.Telvonex.Core;
+using Brinora.Telvonex.Core.Config;
+using Brinora.Telvonex.Resources;
+using Brinora.Telvonex.Smartui;
+
+namespace Brinora.Telvonex.Main {
+    public class Program {
+        [STAThread]
+        public static void Main(string[] args) {
+            // before any StringResources exists: each copies the table of the language set now
+            AbstractStringResources.Language = Setting.INST.Language;
+
+            Form form = new Form();
+            form.Text = "Telvonex";
+            SmartRenderer.InitSingleton();
+            SmartRenderer.INST.AppendToForm(form);
+            form.ClientSize = SmartRenderer.INST.Size;
+
+            MoApp.InitSingleton();
+            // components are created after MoApp: their constructors use MoApp.INST
+            ComponentMainView home = new ComponentMainView();
+            SmartRenderer.INST.ShowCanvas(home);
+
+            MoApp.INST.Initialize(Array.IndexOf(args, "-b") >= 0);
+            form.Closing += new CancelEventHandler(OnFormClosing);
+            Application.Run(form);
+        }
+
+        private static void OnFormClosing(object sender, CancelEventArgs e) {
+            if (!MoApp.INST.Exited) {
+                e.Cancel = true;
+                MoApp.INST.Exit();
+            }
+        }
+    }
+}
