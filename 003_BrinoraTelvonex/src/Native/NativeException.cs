@@ -5,7 +5,6 @@
 using System;
 using System.Windows.Forms;
 
-using Microsoft.WindowsMobile.PocketOutlook;
 
 namespace Brinora.Telvonex.Native
 {

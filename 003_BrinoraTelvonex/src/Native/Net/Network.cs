@@ -3,7 +3,6 @@ using System.Text;
 using System.Runtime.InteropServices;
 using System.Collections;
 using System.ComponentModel;
-using Microsoft.WindowsCE.Forms;
 
 namespace Brinora.Telvonex.Native.Net
 {

@@ -6,7 +6,6 @@
 using System;
 
 using System.Runtime.InteropServices;
-using Microsoft.WindowsCE.Forms;
 
 namespace Brinora.Telvonex.Native.Net {
 	public class Ras {
