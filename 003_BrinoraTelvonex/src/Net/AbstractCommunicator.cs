@@ -287,7 +287,7 @@ namespace Brinora.Telvonex.Net
 			bool res = false;
 			try
 			{
-				res = !Dns.GetHostByName(Dns.GetHostName()).AddressList[0].ToString().Equals(IPAddress.Parse("127.0.0.1").ToString());
+				res = System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable();
 			}
 			catch(Exception )
 			{
@@ -374,7 +374,8 @@ namespace Brinora.Telvonex.Net
 		/// </summary>
 		private void DisconnectGPRSProc()
 		{
-			RasConnection[]	connections = Ras.RasEnumConnections();
+			RasConnection[]	connections;
+			try { connections = Ras.RasEnumConnections(); } catch(Exception) { return; }
 			for(int i = 0; i < connections.Length; i++)
 			{
 				try

@@ -47,7 +47,7 @@ namespace Brinora.Telvonex.Net
         public void Remove (IPacket packet)
         {
             fBuffer.Remove(packet);
-            MoApp.INST.DataStore.Delete(packet);
+            MoApp.INST.DataStore.Delete((IStorable)packet);
         }
 
         public void Clear()

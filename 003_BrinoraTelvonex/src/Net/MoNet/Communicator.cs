@@ -6,6 +6,7 @@ using Brinora.Telvonex.IO;
 using Brinora.Telvonex.Util;
 using System.Net;
 using System.IO;
+using System.Security.Cryptography;
 
 namespace Brinora.Telvonex.Net.MoNet
 {
