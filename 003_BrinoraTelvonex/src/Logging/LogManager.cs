@@ -7,7 +7,7 @@ namespace Brinora.Telvonex.Logging
 		}
 	
 		public static ILog GetLogger( System.Type classType ) {			
-			FileLogger.File = new System.IO.FileInfo( @"\telvonex.log" );
+			FileLogger.File = new System.IO.FileInfo( System.IO.Path.Combine( System.IO.Path.GetTempPath(), "telvonex.log" ) );
 			ILog logger = new FileLogger( classType );
 			return logger;
 		}

@@ -12,7 +12,7 @@ namespace Brinora.Telvonex.Smartui
 		/// </summary>
 		int StartIdx { get; }
 		/// <summary>
-		/// the ending index of the tag, exclusively
+		/// the ending index of the tag, inclusively
 		/// </summary>
 		int EndIdx { get; }
 		/// <summary>

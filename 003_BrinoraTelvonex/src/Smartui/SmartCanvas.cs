@@ -9,9 +9,9 @@ namespace Brinora.Telvonex.Smartui
 {
 	public abstract class SmartCanvas : SmartDrawable, ISmartMenuCommandProvider, ISmartCommandListener
 	{
-		protected internal static readonly Font Font = Resources.AbstractImageResources.DEFAULT_CANVAS_FONT;
-		protected internal static readonly Font BoldFont = Resources.AbstractImageResources.DEFAULT_CANVAS_FONT_BOLD;
-		protected internal static readonly int FontHeight = Resources.AbstractImageResources.DEFAULT_CANVAS_FONT_HEIGHT;
+		protected internal static readonly Font Font = Brinora.Telvonex.Resources.AbstractImageResources.DEFAULT_CANVAS_FONT;
+		protected internal static readonly Font BoldFont = Brinora.Telvonex.Resources.AbstractImageResources.DEFAULT_CANVAS_FONT_BOLD;
+		protected internal static readonly int FontHeight = Brinora.Telvonex.Resources.AbstractImageResources.DEFAULT_CANVAS_FONT_HEIGHT;
 
 		private bool fHasOutstandingUpdate;	
 		

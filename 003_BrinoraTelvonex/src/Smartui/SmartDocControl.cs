@@ -47,7 +47,7 @@ namespace Brinora.Telvonex.Smartui {
                 fStopped = false;
                 fEvent = new AutoResetEvent(false);
                 SyncRoot = new Object();
-                new Thread(new ThreadStart(ThreadProc)).Start();
+                new Thread(new ThreadStart(ThreadProc)) { IsBackground = true }.Start();
             }
 
             public void AssignTask(ProcessTask task) {
@@ -926,8 +926,8 @@ namespace Brinora.Telvonex.Smartui {
 						else offset = LineAt(idx).Height;
 					} else
 						offset = -y;
-					for (int i = 1; i < cUnit; i++) {
-						offset += LineAt(i + idx).Height;
+					for (int i = 1; i < cUnit && idx - i >= 0; i++) {
+						offset += LineAt(idx - i).Height;
 					}
 					fViewPort.Y -= offset;
 					

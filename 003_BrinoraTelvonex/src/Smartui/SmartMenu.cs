@@ -713,6 +713,7 @@ using Brinora.Telvonex.Util;
           SmartCommand[] cmds = provider.MenuCmds;
           foreach(SmartCommand cmd in cmds) {
             if (cmd == SEPERATOR) {
+              fSeperators.Add(fMenuCmds.Count);
               continue;
             }
             int cmdWidth = StringUtils.MeasureString(cmd.Text, BoldFont).Width;

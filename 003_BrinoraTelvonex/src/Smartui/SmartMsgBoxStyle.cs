@@ -33,5 +33,13 @@ namespace Brinora.Telvonex.Smartui
 		/// NOTOALL button
 		/// </summary>
 		NOTOALL = 64,
+		/// <summary>
+		/// OPEN button (its box installs its own commands)
+		/// </summary>
+		OPEN = 2,
+		YES_NO = YES | NO,
+		OPEN_CANCEL = OPEN | CANCEL,
+		BUTTON_CANCEL = CANCEL,
+		BUTTON_NONE = NONE,
 	}
 }

@@ -641,15 +641,7 @@ namespace Brinora.Telvonex.Smartui
 				if (this.Height > fRenderer.BackBufferSize.Height)
 				{
 					System.Drawing.Graphics g = pe.Graphics;
-					try
-					{
-                        g.Clear(System.Drawing.Color.White);
-					}
-					finally
-					{
-						if (g != null)
-							g.Dispose();
-					}
+                    g.Clear(System.Drawing.Color.White);
 					OnPaint(pe);
 				}
 			}

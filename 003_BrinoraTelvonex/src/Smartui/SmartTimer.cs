@@ -19,7 +19,6 @@ namespace Brinora.Telvonex.Smartui
         #region Data Members
         // Data members
         private const int TIMER_PERIOD = 100;
-        public delegate void SmartTimerCallBack(SmartTimer timer);
 
         private SmartTimerCallBack fTimerEvent;
 
