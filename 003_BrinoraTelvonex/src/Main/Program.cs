@@ -20,6 +20,7 @@ namespace Brinora.Telvonex.Main {
             SmartRenderer.InitSingleton();
             SmartRenderer.INST.AppendToForm(form);
             form.ClientSize = SmartRenderer.INST.Size;
+            SmartRenderer.INST.Start();
 
             MoApp.InitSingleton();
             // components are created after MoApp: their constructors use MoApp.INST
@@ -27,6 +28,7 @@ namespace Brinora.Telvonex.Main {
             SmartRenderer.INST.ShowCanvas(home);
 
             MoApp.INST.Initialize(Array.IndexOf(args, "-b") >= 0);
+            SmartRenderer.INST.StartIdlePoller();
             form.Closing += new CancelEventHandler(OnFormClosing);
             Application.Run(form);
         }
