@@ -177,7 +177,7 @@ namespace Brinora.Telvonex.Component {
     public override void CommandFired(SmartCommand command, SmartCommandEventArgs e) {
       if (e.Handled) return;
 
-      if (command == fOpenCmd) {
+      if (command == fOpenCmd && CurComponent != null) {
         CurComponent.OpenMainView();
         e.Handled = true;
         return;
@@ -568,7 +568,7 @@ namespace Brinora.Telvonex.Component {
 
     protected internal override void OnMouseDown(object sender, MouseEventArgs e) {
       base.OnMouseDown(sender, e);
-      if (fSliding) return;
+      if (fSliding || CurComponent == null) return;
 
       if (Y + ICON_TEXT_MARGIN * 4 <= e.Y && e.Y <= Height / 2) {
         int midPoint = (X + Width - CurComponent.Icon.Width) / 2;
@@ -614,6 +614,7 @@ namespace Brinora.Telvonex.Component {
     }
 
     private bool SelectPreviewAt(int x, int y) {
+      if (CurComponent == null) return false;
       int realH = Height - SCREEN_Y_MARGIN * 2;
       int realW = Width - SCREEN_X_MARGIN * 2;
       int titleX = (X + realW - CurComponent.Icon.Width) / 2;
