@@ -78,8 +78,8 @@ namespace Brinora.Telvonex.Core
 					hwResp.Close();
 					return repBytes;
 				}
-				else
-					return new byte[0];
+				hwResp.Close();
+				return new byte[0];
 			}
 			catch(System.Net.ProtocolViolationException e)
 			{

@@ -27,6 +27,8 @@ namespace Brinora.Telvonex.Main {
             ComponentMainView home = new ComponentMainView();
             SmartRenderer.INST.ShowCanvas(home);
 
+            // the login threads show their boxes through the form's window: it must exist first
+            form.Show();
             MoApp.INST.Initialize(Array.IndexOf(args, "-b") >= 0);
             SmartRenderer.INST.StartIdlePoller();
             form.Closing += new CancelEventHandler(OnFormClosing);
