@@ -8,7 +8,6 @@ using Microsoft.WindowsCE.Forms;
 
 using Brinora.Telvonex.Smartui;
 using Brinora.Telvonex.Resources;
-using Brinora.Telvonex.Component.Chat;
 using Brinora.Telvonex.Util;
 
 
