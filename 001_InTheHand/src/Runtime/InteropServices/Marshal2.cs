@@ -28,7 +28,7 @@ namespace InTheHand.Runtime.InteropServices
         [DllImport("oleaut32.dll", EntryPoint = "SysStringLen", SetLastError = true)]
         private static extern int SysStringLen(IntPtr bstr);
 
-        [DllImport("oleaut32.dll", EntryPoint = "CoTaskMemRealloc", SetLastError = true)]
+        [DllImport("ole32.dll", EntryPoint = "CoTaskMemRealloc", SetLastError = true)]
         private static extern IntPtr CoTaskMemRealloc(IntPtr pv, int cb);
 
         [DllImport("coredll.dll", EntryPoint = "LocalReAlloc", SetLastError = true)]
@@ -170,7 +170,7 @@ namespace InTheHand.Runtime.InteropServices
 
                 case TypeCode.Boolean:
                     Marshal.WriteInt16(pDstNativeVariant, 0, (short)VarEnum.VT_BOOL);
-                    Marshal.WriteInt32(pDstNativeVariant, 8, (bool)obj ? 1 : 0);
+                    Marshal.WriteInt32(pDstNativeVariant, 8, (bool)obj ? -1 : 0);
                     return;
 
                 case TypeCode.SByte:
