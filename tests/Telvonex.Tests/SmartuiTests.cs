@@ -70,22 +70,27 @@ namespace Brinora.Telvonex.Tests
 			for (int i = 0; i < 200 && !Run(condition); i++) Thread.Sleep(10);
 		}
 
+		/// <summary>
+		/// Strikes a key on the renderer the way the message loop delivers it: the key-down
+		/// message is offered for dialog-key processing first and reaches the control only if not
+		/// taken there.
+		/// </summary>
 		public void Press(Keys key)
 		{
 			Run(() =>
 			{
-				Raise("OnKeyDown", new KeyEventArgs(key));
-				Raise("OnKeyUp", new KeyEventArgs(key));
+				Control renderer = SmartRenderer.INST;
+				Message down = Message.Create(renderer.Handle, 0x0100, (IntPtr)(int)key, IntPtr.Zero);
+				if (renderer.PreProcessControlMessage(ref down) != PreProcessControlState.MessageProcessed)
+					Deliver(renderer, down);
+				Deliver(renderer, Message.Create(renderer.Handle, 0x0101, (IntPtr)(int)key, IntPtr.Zero));
 			});
 		}
 
-		/// <summary>
-		/// Raises the key event of the renderer control as WinForms does on a key stroke.
-		/// </summary>
-		private static void Raise(string method, KeyEventArgs e)
+		private static void Deliver(Control control, Message m)
 		{
-			typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance)
-				.Invoke(SmartRenderer.INST, new object[] { e });
+			typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke(control, new object[] { m });
 		}
 
 		/// <summary>
@@ -95,9 +100,8 @@ namespace Brinora.Telvonex.Tests
 		{
 			Run(() =>
 			{
-				MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance);
 				foreach (char c in text)
-					wndProc.Invoke(control, new object[] { Message.Create(control.Handle, 0x0102, (IntPtr)c, IntPtr.Zero) });
+					Deliver(control, Message.Create(control.Handle, 0x0102, (IntPtr)c, IntPtr.Zero));
 			});
 		}
 

@@ -32,11 +32,6 @@ namespace Brinora.Telvonex.Smartui
 			return new SmartGraphics(Graphics.FromImage(image));
 		}
 
-		internal Graphics NativeGraphics
-		{
-			get { return fGraphics; }
-		}
-
 		/// <summary>
 		/// The graphics keeps its own copy, so the region given is disposed here.
 		/// </summary>

@@ -559,6 +559,8 @@ public class SmartListView : SmartView, ISmartListControlEmptyPromptProvider
 	{
 		if (fPostMenuHiddenHandler == null) fPostMenuHiddenHandler = new SmartEventHandler(PostMenuHidden);
 		Renderer.Menu.PostMenuHidden += fPostMenuHiddenHandler;
+		Renderer.Menu.IndicatorShown += fMenuIndShown;
+		Renderer.Menu.IndicatorHidden += fMenuIndHidden;
 
 		if (fPostOverlayHiddenHandler == null) fPostOverlayHiddenHandler = new SmartEventHandler(PostOverlayHidden);
 		Renderer.PostOverlayHidden += fPostOverlayHiddenHandler;
@@ -602,6 +604,8 @@ public class SmartListView : SmartView, ISmartListControlEmptyPromptProvider
 		if (fSearchBox != null && fSearchBox.Visible)
 		{
 			if (fPostMenuHiddenHandler != null) Renderer.Menu.PostMenuHidden -= fPostMenuHiddenHandler;
+			Renderer.Menu.IndicatorShown -= fMenuIndShown;
+			Renderer.Menu.IndicatorHidden -= fMenuIndHidden;
 			if (fPostOverlayHiddenHandler != null) Renderer.PostOverlayHidden -= fPostOverlayHiddenHandler;
 			
 			fSearchBox.Visible = false;

@@ -2516,6 +2516,12 @@ namespace Brinora.Telvonex.Smartui
 		#endregion
 
 		#region Focusable Smart Control support
+		// Every key is the renderer's own input (arrows and Enter included), as on the device.
+		protected override bool IsInputKey(Keys keyData)
+		{
+			return true;
+		}
+
 		/// <summary>
 		/// This method overrids the standard focus on control logic; we
 		/// would set the focus only when visible;

@@ -29,7 +29,8 @@ namespace Brinora.Telvonex.Util
 				for (int i = 0; i < fAsciiWidths.Length; i++) fAsciiWidths[i] = -1;
 				lock (GraphicsUtils.GRAPHICS)
 				{
-					Height = (int)System.Math.Ceiling(font.GetHeight(GraphicsUtils.GRAPHICS.NativeGraphics));
+					// The line as drawn, plus a row for the antialiased edge of the descenders.
+					Height = (int)System.Math.Ceiling(GraphicsUtils.GRAPHICS.MeasureString("Ag", font).Height) + 1;
 				}
 			}
 
