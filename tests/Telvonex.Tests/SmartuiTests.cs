@@ -24,13 +24,13 @@ namespace Brinora.Telvonex.Tests
 			{
 				try
 				{
-				fForm = new Form();
-				fForm.ClientSize = new Size(240, 320);
-				SmartRenderer.InitSingleton();
-				SmartRenderer.INST.AppendToForm(fForm);
-				SmartRenderer.INST.Start();
-				fForm.Shown += delegate { ready.Set(); };
-				Application.Run(fForm);
+					fForm = new Form();
+					fForm.ClientSize = new Size(240, 320);
+					SmartRenderer.InitSingleton();
+					SmartRenderer.INST.AppendToForm(fForm);
+					SmartRenderer.INST.Start();
+					fForm.Shown += delegate { ready.Set(); };
+					Application.Run(fForm);
 				}
 				catch (Exception e)
 				{
