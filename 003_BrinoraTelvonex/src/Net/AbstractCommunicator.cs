@@ -133,7 +133,7 @@ namespace Brinora.Telvonex.Net
 			fDisposed = false;
 			fPackets = new Queue();
 			fPendingPacketSignal = new AutoResetEvent(false);
-			fRS232ConnectedEvent = new NamedEvent(false, EventResetMode.AutoReset, "telvonex_rs232Conn");
+			fRS232ConnectedEvent = new NamedEvent(false, Native.EventResetMode.AutoReset, "telvonex_rs232Conn");
 			Notify.SetEventAtEvent(fRS232ConnectedEvent, NotificationEvent.RS232Detected);
 			new Thread(new ThreadStart(OnRS232Connected)).Start();
             fWAPDataManager = new WAPDataManager();
