@@ -523,7 +523,9 @@ namespace Brinora.Telvonex.Net
 		/// </summary>
 		public void Disconnect()
 		{
-			new Thread(new ThreadStart(SendLogoutPacketThread)).Start();
+			Thread logout = new Thread(new ThreadStart(SendLogoutPacketThread));
+			logout.Start();
+			logout.Join(3000); // let the notice go out before OFFLINE closes the stream
 			ChangeStatus(CommunicatorStatus.OFFLINE);
 		}
 		/// <summary>
@@ -635,7 +637,7 @@ namespace Brinora.Telvonex.Net
 			byte[] data = new byte[0];
 
             while (((int)fStatus == (int)CommunicatorStatus.ONLINE || fStatus == CommunicatorStatus.TO_AUTHENTICATE) 
-                && fStream != null && !bStopReadThread)
+                && fStream != null && !bStopReadThread && fReadThread == Thread.CurrentThread)
 			{
 				try
 				{
@@ -1152,7 +1154,7 @@ namespace Brinora.Telvonex.Net
 				{
 					if(fPackets.Count == 0 || ! IsOnline)
 						fPendingPacketSignal.WaitOne();
-					if(bStopWriteThread) return;
+					if(bStopWriteThread || fWriteThread != Thread.CurrentThread) return;
 					if(fDisposed)return;
 					if(fPackets.Count == 0 || ! IsOnline)
 					{
@@ -1187,7 +1189,7 @@ namespace Brinora.Telvonex.Net
 				{
 					if(fPackets.Count == 0 || ! IsOnline)
 						fPendingPacketSignal.WaitOne();
-					if(bStopWriteThread) return;
+					if(bStopWriteThread || fWriteThread != Thread.CurrentThread) return;
 					if(fDisposed)return;
 					MemoryStream requestInBytes = new MemoryStream(4);
 					BinaryWriter dataInBytes = new BinaryWriter(requestInBytes);
