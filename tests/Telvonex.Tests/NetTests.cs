@@ -16,7 +16,6 @@ using Xunit;
 
 namespace Brinora.Telvonex.Tests
 {
-    [Collection("MoApp")]
     public class NetTests
     {
         private static readonly byte[] ID12 = Encoding.UTF8.GetBytes("12");
@@ -54,10 +53,60 @@ namespace Brinora.Telvonex.Tests
             Assert.Equal(DeviceType.DESKTOP, back.DeviceType);
             Assert.Equal("12", back.MessageID);
             Assert.Equal(new byte[] { 1 }, back.Payload);
+
+            // ONDELIVERYFAILURE: a 16-byte header, then the failed packet as it was sent
+            MemoryStream failure = new MemoryStream();
+            failure.Write(new byte[] { 0, 0, 0, 0, 0, 0, 0, 5, 0, 0, 0, 0, 0, 0, 0, 0 }, 0, 16);
+            failure.Write(chat.ToByte(), 0, chat.ToByte().Length);
+            back = MoPacket.Create(failure.ToArray(), (int)failure.Length);
+            Assert.True(back.IsSysMsgType(SysMsgType.ONDELIVERYFAILURE));
+            Assert.Equal(chat.ToByte(), back.Payload);
+        }
+
+        // The app singleton (and its renderer) is built by whichever thread touches it first, so the tests
+        // that need it run in an application domain of their own.
+        private static AppDomain gDomain;
+
+        private static void Isolated(string scenario)
+        {
+            lock (typeof(NetTests))
+            {
+                if (gDomain == null) gDomain = AppDomain.CreateDomain("NetTests", null, AppDomain.CurrentDomain.SetupInformation);
+            }
+            Runner runner = (Runner)gDomain.CreateInstanceAndUnwrap(typeof(Runner).Assembly.FullName, typeof(Runner).FullName);
+            string failure = runner.Run(scenario);
+            Assert.True(failure == null, failure);
+        }
+
+        public class Runner : MarshalByRefObject
+        {
+            public string Run(string scenario)
+            {
+                try
+                {
+                    typeof(NetTests).GetMethod(scenario, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null);
+                    return null;
+                }
+                catch (System.Reflection.TargetInvocationException e)
+                {
+                    return e.InnerException.ToString();
+                }
+            }
         }
 
         [Fact]
         public void PasskeyHoldsPasswordMd5VersionAndUserName()
+        {
+            Isolated(nameof(Passkey));
+        }
+
+        [Fact]
+        public void LoginResultsMapAndOnlineTrafficReachesTheHandlers()
+        {
+            Isolated(nameof(LoginAndTraffic));
+        }
+
+        private static void Passkey()
         {
             byte[] key = MoApp.INST.Communicator.GenPasskey("alice@users.example", "secret");
             Assert.Equal(128, key.Length);
@@ -67,8 +116,7 @@ namespace Brinora.Telvonex.Tests
             Assert.Equal(0, key[24 + "alice@users.example".Length]);
         }
 
-        [Fact]
-        public void LoginResultsMapAndOnlineTrafficReachesTheHandlers()
+        private static void LoginAndTraffic()
         {
             ICommunicator comm = MoApp.INST.Communicator;
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
@@ -103,9 +151,7 @@ namespace Brinora.Telvonex.Tests
         private static void OnlineTraffic(ICommunicator comm, NetworkStream server)
         {
             ReplyHandler handler = new ReplyHandler();
-            Recorder failures = new Recorder();
             comm.RegisterProcessor(handler);
-            comm.RegisterProcessor(failures);
 
             // a request carries a fresh ID; a "-ID." reply finds its param, an unknown "-ID" is dropped
             handler.Request(new byte[] { 1, 2 }, "param");
@@ -120,15 +166,14 @@ namespace Brinora.Telvonex.Tests
             // a delivery failure wraps the failed packet after a 16-byte header and is routed by its own type
             MemoryStream failure = new MemoryStream();
             failure.Write(new byte[] { 0, 0, 0, 0, 0, 0, 0, 5, 0, 0, 0, 0, 0, 0, 0, 0 }, 0, 16);
-            byte[] inner = new MoPacket(MessageType.CHAT, 0u, "55", new byte[] { 7 }, DeviceType.MOBILE).ToByte();
+            byte[] inner = new MoPacket(MessageType.MOCALLBACK, 0u, "55", new byte[] { 7 }, DeviceType.MOBILE).ToByte();
             failure.Write(inner, 0, inner.Length);
             Write(server, failure.ToArray());
 
-            Assert.True(failures.Got.Wait(5000));
+            Assert.True(handler.Failed.Wait(5000));
             Assert.Equal(new[] { request.MessageID + "=param:3", "42=:5" }, handler.Seen.ToArray());
-            Assert.True(failures.Packet.IsFailedPacket);
-            Assert.Equal("55", failures.Packet.MessageID);
-            Assert.Equal(new byte[] { 7 }, failures.Packet.Payload);
+            Assert.Equal("55", handler.FailedPacket.MessageID);
+            Assert.Equal(new byte[] { 7 }, handler.FailedPacket.Payload);
 
             // the offline buffer keeps packets in the user store until they are sent and cleared
             string user = "nettest" + Guid.NewGuid().ToString("N");
@@ -221,9 +266,16 @@ namespace Brinora.Telvonex.Tests
             public byte[] ToByte() { return fData; }
         }
 
-        private class ReplyHandler : AbstractMoPacketHandler
+        private class ReplyHandler : AbstractMoPacketHandler, IPacketProcessor
         {
             public readonly ArrayList Seen = ArrayList.Synchronized(new ArrayList());
+            public readonly ManualResetEventSlim Failed = new ManualResetEventSlim();
+            public IPacket FailedPacket;
+            void IPacketProcessor.Process(IPacket packet)
+            {
+                Process(packet);
+                if (packet.IsFailedPacket) { FailedPacket = packet; Failed.Set(); }
+            }
             protected override ILog ChildLogger { get { return LogManager.GetLogger(typeof(ReplyHandler)); } }
             public override RouteInfo[] GetPacketsRouteInfo() { return new RouteInfo[] { new MoRouteInfo(MessageType.MOCALLBACK) }; }
             public void Request(byte[] payload, object param) { SendRequest(new RawPacket(payload), null, param); }
@@ -232,15 +284,6 @@ namespace Brinora.Telvonex.Tests
             {
                 Seen.Add(messageID + "=" + GetReplyParam(messageID) + ":" + packet.Payload[0]);
             }
-        }
-
-        private class Recorder : IPacketProcessor
-        {
-            public readonly ManualResetEventSlim Got = new ManualResetEventSlim();
-            public IPacket Packet;
-            public Protocal Protocal { get { return Protocal.MoNet; } }
-            public RouteInfo[] GetPacketsRouteInfo() { return new RouteInfo[] { new MoRouteInfo(MessageType.CHAT) }; }
-            public void Process(IPacket packet) { Packet = packet; Got.Set(); }
         }
     }
 }
