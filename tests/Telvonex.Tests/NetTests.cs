@@ -8,7 +8,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Brinora.Telvonex.Core;
-using Brinora.Telvonex.IO;
 using Brinora.Telvonex.Logging;
 using Brinora.Telvonex.Net;
 using Brinora.Telvonex.Net.MoNet;
