@@ -133,7 +133,7 @@ namespace Brinora.Telvonex.Net
 			fDisposed = false;
 			fPackets = new Queue();
 			fPendingPacketSignal = new AutoResetEvent(false);
-			fRS232ConnectedEvent = new NamedEvent(false, EventResetMode.AutoReset, "telvonex_rs232Conn");
+			fRS232ConnectedEvent = new NamedEvent(false, Native.EventResetMode.AutoReset, "telvonex_rs232Conn");
 			Notify.SetEventAtEvent(fRS232ConnectedEvent, NotificationEvent.RS232Detected);
 			new Thread(new ThreadStart(OnRS232Connected)).Start();
             fWAPDataManager = new WAPDataManager();
@@ -287,7 +287,7 @@ namespace Brinora.Telvonex.Net
 			bool res = false;
 			try
 			{
-				res = !Dns.GetHostByName(Dns.GetHostName()).AddressList[0].ToString().Equals(IPAddress.Parse("127.0.0.1").ToString());
+				res = System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable();
 			}
 			catch(Exception )
 			{
@@ -374,7 +374,8 @@ namespace Brinora.Telvonex.Net
 		/// </summary>
 		private void DisconnectGPRSProc()
 		{
-			RasConnection[]	connections = Ras.RasEnumConnections();
+			RasConnection[]	connections;
+			try { connections = Ras.RasEnumConnections(); } catch(Exception) { return; }
 			for(int i = 0; i < connections.Length; i++)
 			{
 				try
@@ -522,7 +523,9 @@ namespace Brinora.Telvonex.Net
 		/// </summary>
 		public void Disconnect()
 		{
-			new Thread(new ThreadStart(SendLogoutPacketThread)).Start();
+			Thread logout = new Thread(new ThreadStart(SendLogoutPacketThread));
+			logout.Start();
+			logout.Join(3000); // let the notice go out before OFFLINE closes the stream
 			ChangeStatus(CommunicatorStatus.OFFLINE);
 		}
 		/// <summary>
@@ -634,7 +637,7 @@ namespace Brinora.Telvonex.Net
 			byte[] data = new byte[0];
 
             while (((int)fStatus == (int)CommunicatorStatus.ONLINE || fStatus == CommunicatorStatus.TO_AUTHENTICATE) 
-                && fStream != null && !bStopReadThread)
+                && fStream != null && !bStopReadThread && fReadThread == Thread.CurrentThread)
 			{
 				try
 				{
@@ -1151,7 +1154,7 @@ namespace Brinora.Telvonex.Net
 				{
 					if(fPackets.Count == 0 || ! IsOnline)
 						fPendingPacketSignal.WaitOne();
-					if(bStopWriteThread) return;
+					if(bStopWriteThread || fWriteThread != Thread.CurrentThread) return;
 					if(fDisposed)return;
 					if(fPackets.Count == 0 || ! IsOnline)
 					{
@@ -1186,7 +1189,7 @@ namespace Brinora.Telvonex.Net
 				{
 					if(fPackets.Count == 0 || ! IsOnline)
 						fPendingPacketSignal.WaitOne();
-					if(bStopWriteThread) return;
+					if(bStopWriteThread || fWriteThread != Thread.CurrentThread) return;
 					if(fDisposed)return;
 					MemoryStream requestInBytes = new MemoryStream(4);
 					BinaryWriter dataInBytes = new BinaryWriter(requestInBytes);
