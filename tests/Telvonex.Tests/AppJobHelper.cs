@@ -1,4 +1,4 @@
-// Support for AppJobTests: the app started by its own Program.Main on a UI thread of the test process, the
+// Support for AppJobTests: the app started by its own Program.Main on a UI thread (in the jobs' domain), the
 // stand-in server in-process, and a runner for the jobs that end the process (a child Telvonex.exe).
 using System;
 using System.Collections;
@@ -18,17 +18,21 @@ using Xunit;
 
 namespace Brinora.Telvonex.Tests
 {
-	[CollectionDefinition("App")]
-	public class AppCollection : ICollectionFixture<AppFixture> { }
-
-	public class AppFixture : IDisposable
+	public class AppFixture
 	{
+		private static AppFixture gInstance;
+		public static AppFixture Instance
+		{
+			get { lock (typeof(AppFixture)) return gInstance ?? (gInstance = new AppFixture()); }
+		}
+
+
 		public const string Postfix = "@users.example";
 		public readonly TelvonexServer Server;
 		public readonly object StartOverlay;
 		public readonly string Dir = Path.Combine(Path.GetTempPath(), "telvonex-app-" + Guid.NewGuid().ToString("N"));
 
-		public AppFixture()
+		private AppFixture()
 		{
 			// the side services use port 8080 fixed, so the server's HTTP part listens there
 			Server = new TelvonexServer(0, 8080, Path.Combine(Dir, "server"));
@@ -48,12 +52,6 @@ namespace Brinora.Telvonex.Tests
 			Assert.True(Wait(() => Application.OpenForms.Count > 0 && Application.OpenForms[0].Visible, 30000));
 			Assert.True(Wait(() => Ui(() => Overlay) != null));
 			StartOverlay = Ui(() => Overlay);
-		}
-
-		public void Dispose()
-		{
-			Ui(() => { MoApp.INST.Logout(); MoApp.INST.Communicator.Dispose(); return 0; });
-			Server.Stop();
 		}
 
 		// The settings values Setting reads as a set, and the per-user server.

@@ -21,13 +21,66 @@ using static Brinora.Telvonex.Tests.AppFixture;
 
 namespace Brinora.Telvonex.Tests
 {
-	[Collection("App")]
+	// Each job runs in an application domain of its own, shared by the jobs: the app's singletons (MoApp, the
+	// renderer) belong to the first thread that touches them, and other tests build theirs in the default domain.
 	public class AppJobTests
+	{
+		private static AppDomain gDomain;
+
+		private static void Job(string name)
+		{
+			lock (typeof(AppJobTests))
+				if (gDomain == null) gDomain = AppDomain.CreateDomain("AppJobTests", null, AppDomain.CurrentDomain.SetupInformation);
+			Runner runner = (Runner)gDomain.CreateInstanceAndUnwrap(typeof(Runner).Assembly.FullName, typeof(Runner).FullName);
+			string failure = runner.Run(name);
+			Assert.True(failure == null, failure);
+		}
+
+		public class Runner : MarshalByRefObject
+		{
+			public string Run(string name)
+			{
+				try
+				{
+					typeof(AppJobScenarios).GetMethod(name).Invoke(new AppJobScenarios(AppFixture.Instance), null);
+					return null;
+				}
+				catch (Exception e)
+				{
+					return (e is TargetInvocationException ? e.InnerException : e).ToString();
+				}
+			}
+		}
+
+		[Fact] public void WelcomeDialogOnFirstStart() { Job(nameof(AppJobScenarios.WelcomeDialogOnFirstStart)); }
+		[Fact] public void RegisterNewAccountThenLogIn() { Job(nameof(AppJobScenarios.RegisterNewAccountThenLogIn)); }
+		[Fact] public void RegisterNameTaken() { Job(nameof(AppJobScenarios.RegisterNameTaken)); }
+		[Fact] public void RegisterNameWithBadCharacter() { Job(nameof(AppJobScenarios.RegisterNameWithBadCharacter)); }
+		[Fact] public void LogInWithSavedAccount() { Job(nameof(AppJobScenarios.LogInWithSavedAccount)); }
+		[Fact] public void LogInWithWrongPassword() { Job(nameof(AppJobScenarios.LogInWithWrongPassword)); }
+		[Fact] public void BackgroundLoginWithDashB() { Job(nameof(AppJobScenarios.BackgroundLoginWithDashB)); }
+		[Fact] public void GoOfflineStaysOffline() { Job(nameof(AppJobScenarios.GoOfflineStaysOffline)); }
+		[Fact] public void StayOfflineCancelsLogin() { Job(nameof(AppJobScenarios.StayOfflineCancelsLogin)); }
+		[Fact] public void OfflineModeWhenServerUnreachable() { Job(nameof(AppJobScenarios.OfflineModeWhenServerUnreachable)); }
+		[Fact] public void SilentReconnectWhenServerDrops() { Job(nameof(AppJobScenarios.SilentReconnectWhenServerDrops)); }
+		[Fact] public void KickedWhenLoggedInElsewhere() { Job(nameof(AppJobScenarios.KickedWhenLoggedInElsewhere)); }
+		[Fact] public void GeneralSettingsSavedAndReadBack() { Job(nameof(AppJobScenarios.GeneralSettingsSavedAndReadBack)); }
+		[Fact] public void LoginSettingsSavedAndReadBack() { Job(nameof(AppJobScenarios.LoginSettingsSavedAndReadBack)); }
+		[Fact] public void ChangeLanguage() { Job(nameof(AppJobScenarios.ChangeLanguage)); }
+		[Fact] public void Help() { Job(nameof(AppJobScenarios.Help)); }
+		[Fact] public void TopupRefused() { Job(nameof(AppJobScenarios.TopupRefused)); }
+		[Fact] public void UpgradeAccountRefusedAsUnpaid() { Job(nameof(AppJobScenarios.UpgradeAccountRefusedAsUnpaid)); }
+		[Fact] public void ReturnToDesktop() { Job(nameof(AppJobScenarios.ReturnToDesktop)); }
+		[Fact] public void ExitEndsProcessAndRemovesTemp() { Job(nameof(AppJobScenarios.ExitEndsProcessAndRemovesTemp)); }
+		[Fact] public void TestFormConnectAndDisconnect() { Job(nameof(AppJobScenarios.TestFormConnectAndDisconnect)); }
+	}
+
+	public class AppJobScenarios
 	{
 		private readonly AppFixture fApp;
 		private static MoApp App { get { return MoApp.INST; } }
 
-		public AppJobTests(AppFixture app)
+		public AppJobScenarios(AppFixture app)
 		{
 			fApp = app;
 			CloseOverlays();
@@ -88,13 +141,11 @@ namespace Brinora.Telvonex.Tests
 			return editor;
 		}
 
-		[Fact]
 		public void WelcomeDialogOnFirstStart()
 		{
 			Assert.IsType<RegLoginDialog>(fApp.StartOverlay);
 		}
 
-		[Fact]
 		public void RegisterNewAccountThenLogIn()
 		{
 			Logout();
@@ -105,14 +156,12 @@ namespace Brinora.Telvonex.Tests
 			Assert.True(App.Setting.AutoLogin && App.Setting.UserVerified);
 		}
 
-		[Fact]
 		public void RegisterNameTaken()
 		{
 			Register("bob");
 			Box("USERNAME_EXISTS");
 		}
 
-		[Fact]
 		public void RegisterNameWithBadCharacter()
 		{
 			Register("e#ve");
@@ -120,7 +169,6 @@ namespace Brinora.Telvonex.Tests
 			Assert.Null(fApp.Server.Accounts.Find("e#ve" + Postfix));
 		}
 
-		[Fact]
 		public void LogInWithSavedAccount()
 		{
 			Online("bob");
@@ -129,7 +177,6 @@ namespace Brinora.Telvonex.Tests
 			Sure(() => App.Communicator.IsOnline && fApp.IsOnlineAtServer("bob"), "3");
 		}
 
-		[Fact]
 		public void LogInWithWrongPassword()
 		{
 			Logout();
@@ -139,7 +186,6 @@ namespace Brinora.Telvonex.Tests
 			Assert.True(App.Communicator.IsOffline);
 		}
 
-		[Fact]
 		public void BackgroundLoginWithDashB()
 		{
 			Process child = fApp.StartChild("dave", "secret", "-b");
@@ -154,7 +200,6 @@ namespace Brinora.Telvonex.Tests
 			}
 		}
 
-		[Fact]
 		public void GoOfflineStaysOffline()
 		{
 			Online("bob");
@@ -164,7 +209,6 @@ namespace Brinora.Telvonex.Tests
 			Assert.True(App.Communicator.IsOffline);
 		}
 
-		[Fact]
 		public void StayOfflineCancelsLogin()
 		{
 			Online("bob");
@@ -188,7 +232,6 @@ namespace Brinora.Telvonex.Tests
 			}
 		}
 
-		[Fact]
 		public void OfflineModeWhenServerUnreachable()
 		{
 			Online("bob");
@@ -206,7 +249,6 @@ namespace Brinora.Telvonex.Tests
 			}
 		}
 
-		[Fact]
 		public void SilentReconnectWhenServerDrops()
 		{
 			Online("bob");
@@ -218,7 +260,6 @@ namespace Brinora.Telvonex.Tests
 			Assert.Null(Ui(() => Overlay));
 		}
 
-		[Fact]
 		public void KickedWhenLoggedInElsewhere()
 		{
 			Online("bob");
@@ -239,7 +280,6 @@ namespace Brinora.Telvonex.Tests
 			}
 		}
 
-		[Fact]
 		public void GeneralSettingsSavedAndReadBack()
 		{
 			Online("bob");
@@ -253,7 +293,6 @@ namespace Brinora.Telvonex.Tests
 			Assert.Equal(3, App.Setting.IdleInterval);
 		}
 
-		[Fact]
 		public void LoginSettingsSavedAndReadBack()
 		{
 			Logout();
@@ -267,7 +306,6 @@ namespace Brinora.Telvonex.Tests
 			Assert.Equal("Internet", App.Setting.GetConnectionTypeFromReg());
 		}
 
-		[Fact]
 		public void ChangeLanguage()
 		{
 			LangSettingEditorView editor = Ui(() => new LangSettingEditorView(App));
@@ -282,7 +320,6 @@ namespace Brinora.Telvonex.Tests
 			Ui(() => App.Setting.SaveToRegistry());
 		}
 
-		[Fact]
 		public void Help()
 		{
 			Fire("fCmdHelp");
@@ -290,7 +327,6 @@ namespace Brinora.Telvonex.Tests
 			Assert.False(string.IsNullOrEmpty(S("HELP_CONTENT")));
 		}
 
-		[Fact]
 		public void TopupRefused()
 		{
 			Online("bob");
@@ -303,7 +339,6 @@ namespace Brinora.Telvonex.Tests
 			Assert.Equal(0, fApp.Server.Accounts.Find("bob" + Postfix).Balance);
 		}
 
-		[Fact]
 		public void UpgradeAccountRefusedAsUnpaid()
 		{
 			Online("bob");
@@ -320,7 +355,6 @@ namespace Brinora.Telvonex.Tests
 			Assert.Equal(0, fApp.Server.Accounts.Find("bob" + Postfix).Level);
 		}
 
-		[Fact]
 		public void ReturnToDesktop()
 		{
 			Form form = Ui(() => (Form)App.Renderer.TopLevelControl);
@@ -329,7 +363,6 @@ namespace Brinora.Telvonex.Tests
 			Ui(() => form.Show());
 		}
 
-		[Fact]
 		public void ExitEndsProcessAndRemovesTemp()
 		{
 			Process child = fApp.StartChild("erin", "secret");
@@ -348,7 +381,6 @@ namespace Brinora.Telvonex.Tests
 			}
 		}
 
-		[Fact]
 		public void TestFormConnectAndDisconnect()
 		{
 			Online("bob");
