@@ -252,11 +252,12 @@ namespace Brinora.Telvonex.Tests
 		public void SilentReconnectWhenServerDrops()
 		{
 			Online("bob");
-			object session = null;
-			Wait(() => (session = ((System.Collections.IDictionary)Get(fApp.Server, "fOnline"))["bob" + Postfix]) != null);
+			System.Collections.IDictionary online = (System.Collections.IDictionary)Get(fApp.Server, "fOnline");
+			object session = online["bob" + Postfix];
 			((Session)session).Close();
-			Assert.True(Wait(() => App.Communicator.IsOnline && fApp.IsOnlineAtServer("bob")
-				&& ((System.Collections.IDictionary)Get(fApp.Server, "fOnline"))["bob" + Postfix] != session, 30000));
+			// the client finds the connection gone when it next writes (a request, or the ping every 15 min)
+			Sure(() => { App.BillingComponent.RequestGetMoDollars(); return App.Communicator.IsOnline && fApp.IsOnlineAtServer("bob")
+				&& online["bob" + Postfix] != session; }, "reconnected", 30000);
 			Assert.Null(Ui(() => Overlay));
 		}
 
