@@ -15,7 +15,6 @@ using Brinora.Telvonex.Core.UI;
 using Brinora.Telvonex.Net;
 using Brinora.Telvonex.Stubs.Server;
 using Brinora.Telvonex.Test;
-using Microsoft.Win32;
 using Xunit;
 using static Brinora.Telvonex.Tests.AppFixture;
 
