@@ -254,9 +254,7 @@ namespace Brinora.Telvonex.Tests
 			System.Collections.IDictionary online = (System.Collections.IDictionary)Get(fApp.Server, "fOnline");
 			object session = online["bob" + Postfix];
 			((Session)session).Close();
-			// the client finds the connection gone when it next writes (a request, or the ping every 15 min)
-			Sure(() => { App.BillingComponent.RequestGetMoDollars(); return App.Communicator.IsOnline && fApp.IsOnlineAtServer("bob")
-				&& online["bob" + Postfix] != session; }, "reconnected", 30000);
+			Sure(() => App.Communicator.IsOnline && fApp.IsOnlineAtServer("bob") && online["bob" + Postfix] != session, "reconnected", 30000);
 			Assert.Null(Ui(() => Overlay));
 		}
 

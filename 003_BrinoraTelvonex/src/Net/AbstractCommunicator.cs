@@ -703,6 +703,9 @@ namespace Brinora.Telvonex.Net
 						return;
 					if(!fStream.DataAvailable)
 					{
+						// readable with nothing to read: the server closed the connection
+						if(fTCPClient != null && fTCPClient.Client.Poll(0, SelectMode.SelectRead) && fTCPClient.Available == 0)
+							throw new IOException("Connection closed by the server");
 						Thread.Sleep(100);
 					}
 
