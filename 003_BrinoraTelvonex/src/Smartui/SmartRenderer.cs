@@ -1704,6 +1704,7 @@ namespace Brinora.Telvonex.Smartui
 		{
 			fScrnOrientation = ScreenOrientation.LANDSCAPE;
 			fCreatorThread = System.Threading.Thread.CurrentThread;
+			IntPtr handle = this.Handle; // the window exists from construction on, as on the device, so Invoke works before a form holds it
 			if (EnvironmentEx.IsPPC)
 			{
 				fInputPanel = new InputPanelEx(this); // need Int SIP enable prop
