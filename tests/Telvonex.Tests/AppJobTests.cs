@@ -330,7 +330,7 @@ namespace Brinora.Telvonex.Tests
 			Online("bob");
 			Ui(() => App.ShowTopupSettingEditor());
 			TopupSettingEditor editor = Top<TopupSettingEditor>();
-			SetText(editor, "fTextBoxUserName", "bob" + Postfix);
+			Assert.Equal("bob", Ui(() => (string)Get(Get(editor, "fTextBoxUserName"), "Text")));
 			SetText(editor, "fTextBoxPin", "12345678");
 			Call(editor, "OnConfirmed");
 			Box("ERR_PIN");

@@ -73,7 +73,10 @@ namespace Brinora.Telvonex.Core.UI
                 IsDirty = false;
                 CanCloseEditor = true;
                 SwitchBack();
-                fMoApp.Topup(fTextBoxUserName.Text.Trim(), fTextBoxPin.Text.Trim());
+                string user = fTextBoxUserName.Text.Trim();
+                if (user.IndexOf('@') < 0)
+                    user += fMoApp.Setting.UserNamePosfix; // the account's full ID, as Setting.UserID builds it
+                fMoApp.Topup(user, fTextBoxPin.Text.Trim());
             }
         }
 
