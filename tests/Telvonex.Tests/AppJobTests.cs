@@ -328,7 +328,9 @@ namespace Brinora.Telvonex.Tests
 		public void TopupRefused()
 		{
 			Online("bob");
-			Ui(() => App.ShowTopupSettingEditor());
+			object menu = Get(App, "fSysMenuCmdHandler");
+			Assert.Contains(Get(menu, "fCmdTopup"), Ui(() => ((Smartui.ISmartMenuCommandProvider)menu).MenuCmds));
+			Fire("fCmdTopup");
 			TopupSettingEditor editor = Top<TopupSettingEditor>();
 			Assert.Equal("bob", Ui(() => (string)Get(Get(editor, "fTextBoxUserName"), "Text")));
 			SetText(editor, "fTextBoxPin", "12345678");

@@ -15,6 +15,7 @@ namespace Brinora.Telvonex.Core {
         private SmartCommand fCmdRtnToDesktop;
         private SmartCommand fCmdUpgradeAccount;
         private SmartCommand fCmdHelp;
+        private SmartCommand fCmdTopup;
         
         public SystemMenuCmdHandler(MoApp app) {
             fMoApp = app;
@@ -41,6 +42,9 @@ namespace Brinora.Telvonex.Core {
 
             fCmdHelp = new SmartCommand(StringResources.INST.Get("HELP_MENU"));
             fCmdHelp.Listener = this;
+
+            fCmdTopup = new SmartCommand(StringResources.INST.Get("TOPUP"));
+            fCmdTopup.Listener = this;
         }
 
 
@@ -68,6 +72,8 @@ namespace Brinora.Telvonex.Core {
 
              } else if (command == fCmdUpgradeAccount) {
                  fMoApp.ShowUpgradeAccountPriceView();
+             } else if (command == fCmdTopup) {
+                 fMoApp.ShowTopupSettingEditor();
              } else if (command == fCmdHelp) {
                  fMoApp.ShowHelpWindow();
 
@@ -99,6 +105,7 @@ namespace Brinora.Telvonex.Core {
                         }
                     }
                     al.Add(fCmdSetting);
+                    if (fMoApp.Setting.UserVerified) al.Add(fCmdTopup); // nothing else opens the top-up editor
 
                     try {
                         MoNet.UserStatus status = ((MoNet.Communicator)MoApp.INST.Communicator).UserStatus;
