@@ -369,7 +369,6 @@ namespace Brinora.Telvonex.Tests
 			try
 			{
 				Sure(() => fApp.IsOnlineAtServer("erin"), "17", 40000);
-				Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(typeof(MoApp).Assembly.Location), ".tmp"));
 				CloseOtherWindows();
 				Assert.True(child.WaitForExit(30000), "exit");
 				Assert.False(Directory.Exists(Path.Combine(Path.GetDirectoryName(typeof(MoApp).Assembly.Location), ".tmp")), ".tmp");

@@ -1013,7 +1013,10 @@ namespace Brinora.Telvonex.Core
             {
                 DirectoryInfo tempDir = new DirectoryInfo(Path.Combine(EnvironmentEx.ExecutingDir, TEMP_DIR));
                 if(!tempDir.Exists)
+                {
                     tempDir.Create();
+                    tempDir.Refresh(); // desktop .NET caches Exists
+                }
                 return tempDir;
             }
         }
