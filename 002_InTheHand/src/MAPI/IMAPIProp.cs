@@ -21,6 +21,10 @@ namespace InTheHand.MAPI {
             }
         }
 
+		public void SaveChanges( UInt32 ulFlags ) {
+			base.Invoke( 16, ulFlags );
+		}
+
 		public void OpenProperty( UInt32 ulPropTag,
 			UInt32 lpiid, UInt32 ulInterfaceOptions, UInt32 ulFlags, out IntPtr lppUnk ) {
 			GCHandle hndlppUnk = GCHandle.Alloc( IntPtr.Zero, GCHandleType.Pinned );

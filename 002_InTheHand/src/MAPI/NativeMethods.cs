@@ -5,6 +5,7 @@ namespace InTheHand.MAPI {
 	internal static class NativeMethods {
 
 		public const uint MAPI_UNICODE = 0x80000000;
+		public const uint MODRECIP_ADD = 0x00000002;
 
 		[System.Diagnostics.CodeAnalysis.SuppressMessage( "Microsoft.Interoperability", "CA1414:MarkBooleanPInvokeArgumentsWithMarshalAs" )]
 		[DllImport( "cemapi.dll", SetLastError = true )]

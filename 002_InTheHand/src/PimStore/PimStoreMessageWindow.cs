@@ -174,7 +174,7 @@ namespace InTheHand.PimStore
 		}
 		
 		
-		protected void Dispose()
+		public new void Dispose()
 		{
 			Dispose(true);
 			GC.SuppressFinalize(this);

@@ -1,10 +1,12 @@
 using System;
+using System.Runtime.InteropServices;
 
 namespace InTheHand.WindowsCE
 {
     /// <summary>
     /// Defines the platform-independent format of a GUID for DCOM interfaces.
     /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
     internal sealed class CEGuid
     {
         private uint Data1;

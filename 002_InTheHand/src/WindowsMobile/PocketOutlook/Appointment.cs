@@ -2,7 +2,6 @@ using System;
 using InTheHand.WindowsCE;
 using InTheHand.PimStore;
 using InTheHand.Runtime.InteropServices;
-using InTheHand.WindowsMobile.Forms;
 
 namespace InTheHand.WindowsMobile.PocketOutlook
 {

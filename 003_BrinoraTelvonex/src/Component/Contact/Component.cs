@@ -7,7 +7,7 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 
-using Microsoft.WindowsMobile.PocketOutlook;
+using InTheHand.WindowsMobile.PocketOutlook;
 
 using Brinora.Telvonex.Core;
 using Brinora.Telvonex.Native;

@@ -1,12 +1,12 @@
 using System;
 using System.IO;
-using Microsoft.WindowsMobile.PocketOutlook;
+using InTheHand.WindowsMobile.PocketOutlook;
 using Brinora.Telvonex.Logging;
 using Brinora.Telvonex.Util;
 using Brinora.Telvonex.Data;
 namespace Brinora.Telvonex.Component.Contact
 {
-    using Contact = Microsoft.WindowsMobile.PocketOutlook.Contact;
+    using Contact = InTheHand.WindowsMobile.PocketOutlook.Contact;
 
     public class LocalContact : ContactItem,IStorable
     {

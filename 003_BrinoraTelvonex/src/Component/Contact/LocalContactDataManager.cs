@@ -1,6 +1,6 @@
 using System;
 using System.Collections;
-using Microsoft.WindowsMobile.PocketOutlook;
+using InTheHand.WindowsMobile.PocketOutlook;
 using Brinora.Telvonex.Data;
 using Brinora.Telvonex.Resources;
 using Brinora.Telvonex.Smartui;
@@ -162,7 +162,7 @@ namespace Brinora.Telvonex.Component.Contact
 		{
 			try 
             {				
-                Microsoft.WindowsMobile.PocketOutlook.Contact myContact = fComponent.OlContacts.AddNew();
+                InTheHand.WindowsMobile.PocketOutlook.Contact myContact = fComponent.OlContacts.AddNew();
                 contact.ToOutlookContact(myContact);
                 myContact.Update();
 			    contact.ItemID = myContact.ItemId;				
@@ -182,7 +182,7 @@ namespace Brinora.Telvonex.Component.Contact
 			{
 				if(contact.ItemID != null)
 				{
-			        Microsoft.WindowsMobile.PocketOutlook.Contact myContact= new Microsoft.WindowsMobile.PocketOutlook.Contact(contact.ItemID);
+			        InTheHand.WindowsMobile.PocketOutlook.Contact myContact= new InTheHand.WindowsMobile.PocketOutlook.Contact(contact.ItemID);
                     contact.ToOutlookContact(myContact);
                     myContact.Update();
 			        
@@ -205,7 +205,7 @@ namespace Brinora.Telvonex.Component.Contact
 			{
 				if(contact.ItemID != null)
 				{
-                    fComponent.OlContacts.Remove(new Microsoft.WindowsMobile.PocketOutlook.Contact(contact.ItemID));
+                    fComponent.OlContacts.Remove(new InTheHand.WindowsMobile.PocketOutlook.Contact(contact.ItemID));
                 }
 				fContacts.Remove(contact);
 				fNumOfContact = fContacts.Count;
