@@ -285,7 +285,7 @@ namespace InTheHand.WindowsMobile.PocketOutlook
                 }
 
                 
-                return new DaylightTime(start, end, new TimeSpan(0,0, this.DaylightBias, 0,0));
+                return new DaylightTime(start, end, new TimeSpan(0,0, -this.DaylightBias, 0,0));
             }
             else
             {
@@ -300,16 +300,16 @@ namespace InTheHand.WindowsMobile.PocketOutlook
                 DaylightTime daylightTime = GetDaylightChanges(time.Year);
                 if (time >= daylightTime.Start && time < daylightTime.End)
                 {
-                    return TimeSpan.FromMinutes(this.Bias + this.DaylightBias);
+                    return TimeSpan.FromMinutes(-(this.Bias + this.DaylightBias));
                 }
                 else
                 {
-                    return TimeSpan.FromMinutes(this.Bias + this.StandardBias);
+                    return TimeSpan.FromMinutes(-(this.Bias + this.StandardBias));
                 }
             }
             else
             {
-                return TimeSpan.FromMinutes(this.Bias);
+                return TimeSpan.FromMinutes(-this.Bias);
             }
         }
 

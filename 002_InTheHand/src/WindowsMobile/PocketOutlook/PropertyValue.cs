@@ -1,6 +1,6 @@
 /*
  * Converts one PIM property between a managed id and value and its native record. The record holds
- * the id at offset 0 and, for blobs, a byte count at offset 8 and a data pointer at offset 12.
+ * the id at offset 0 and, for blobs and MAPI binary values, a byte count at offset 8 and a data pointer at offset 12.
  * Other values pass through native variant conversion.
  */
 using System;
@@ -13,6 +13,9 @@ namespace InTheHand.WindowsMobile.PocketOutlook
 	[CLSCompliant(false)]
 	internal class PropertyValue
 	{
+		// a MAPI binary property, laid out as a blob
+		const InTheHand.Runtime.InteropServices.VarEnum PT_BINARY = (InTheHand.Runtime.InteropServices.VarEnum)0x0102;
+
 		uint id;
 		object value;
 
@@ -33,6 +36,7 @@ namespace InTheHand.WindowsMobile.PocketOutlook
 			switch (type)
 			{
 				case InTheHand.Runtime.InteropServices.VarEnum.VT_BLOB:
+				case PT_BINARY:
 					// Blob bytes are copied into a managed array, so the value no longer refers to
 					// the native buffer.
 					int count = Marshal.ReadInt32(ptr, 8);

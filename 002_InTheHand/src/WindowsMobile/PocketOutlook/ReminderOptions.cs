@@ -7,10 +7,10 @@ namespace InTheHand.WindowsMobile.PocketOutlook
     enum ReminderOptions
     {
         None = 0,
-        Dialog = 1,
-        Sound = 2,
-        Vibrate = 4,
-        Led = 8,
+        Led = 1,
+        Vibrate = 2,
+        Dialog = 4,
+        Sound = 8,
         Repeat = 16
     }
 }

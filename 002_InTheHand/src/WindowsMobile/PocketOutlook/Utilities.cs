@@ -81,6 +81,7 @@ namespace InTheHand.WindowsMobile.PocketOutlook
 				if (referenceCount == 0 && poomStore != null)
 				{
 					poomStore.Dispose();
+					poomStore = null;
 				}
 			}
 		}
