@@ -58,7 +58,7 @@ namespace InTheHand
 		internal static extern bool TerminateProcess(IntPtr hProcess, int uExitCode);
 
 		[DllImport("coredll.dll", SetLastError = true)]
-		internal static extern bool ShellExecuteEx(InTheHand.Diagnostics.Process.ShellExecuteInfo ex);
+		internal static extern bool ShellExecuteEx([In, Out] InTheHand.Diagnostics.Process.ShellExecuteInfo ex);
 
 		/// <summary>
 		/// Returns IntPtr.Zero on failure; a non-zero handle is meant to be passed to CloseHandle

@@ -1,7 +1,8 @@
 /*
  * Starts a program or opens a document through the shell's ShellExecuteEx, passing the file name,
  * the argument string and the verb of a ProcessStartInfo. A failed start throws Win32Exception
- * with the system's error code.
+ * with the system's error code. The process handle the shell returns (or OpenProcess gives for a
+ * process id) lets Kill end the process; Close releases the handle.
  */
 using System;
 using System.ComponentModel;
@@ -15,20 +16,30 @@ namespace InTheHand.Diagnostics
 	/// <exclude />
 	public sealed class Process
 	{
-		private Process() { }
+		// OpenProcess access: the handle may end the process
+		private const uint PROCESS_TERMINATE = 0x0001;
+		// ShellExecuteEx fMask: the started process's handle is returned in hProcess
+		private const int SEE_MASK_NOCLOSEPROCESS = 0x00000040;
+
+		private IntPtr handle;
+
+		private Process(IntPtr handle)
+		{
+			this.handle = handle;
+		}
 
 		/// <summary>
 		/// Starts the application or document fileName with the given command-line arguments.
 		/// </summary>
-		public static void Start(string fileName, string arguments)
+		public static Process Start(string fileName, string arguments)
 		{
-			Start(new ProcessStartInfo(fileName, arguments));
+			return Start(new ProcessStartInfo(fileName, arguments));
 		}
 
 		/// <summary>
 		/// Starts the application or document described by startInfo.
 		/// </summary>
-		public static void Start(ProcessStartInfo startInfo)
+		public static Process Start(ProcessStartInfo startInfo)
 		{
 			ShellExecuteInfo sei = new ShellExecuteInfo();
 			sei.cbSize = Marshal.SizeOf(sei);
@@ -36,9 +47,48 @@ namespace InTheHand.Diagnostics
 			sei.lpFile = startInfo.fileName;
 			sei.lpParameters = startInfo.arguments;
 			sei.nShow = 1; // SW_SHOWNORMAL
+			sei.fMask = SEE_MASK_NOCLOSEPROCESS;
 			if (!NativeMethods.ShellExecuteEx(sei))
 			{
 				throw new Win32Exception(Marshal.GetLastWin32Error());
+			}
+			// A document opened in a running program gives no process handle.
+			return sei.hProcess == IntPtr.Zero ? null : new Process(sei.hProcess);
+		}
+
+		/// <summary>
+		/// Gets the running process with the id processId.
+		/// </summary>
+		public static Process GetProcessById(int processId)
+		{
+			IntPtr h = NativeMethods.OpenProcess(PROCESS_TERMINATE, false, processId);
+			if (h == IntPtr.Zero)
+			{
+				throw new ArgumentException("No process is running with the id " + processId, "processId");
+			}
+			return new Process(h);
+		}
+
+		/// <summary>
+		/// Ends the process at once.
+		/// </summary>
+		public void Kill()
+		{
+			if (!NativeMethods.TerminateProcess(handle, -1))
+			{
+				throw new Win32Exception(Marshal.GetLastWin32Error());
+			}
+		}
+
+		/// <summary>
+		/// Releases the process handle.
+		/// </summary>
+		public void Close()
+		{
+			if (handle != IntPtr.Zero)
+			{
+				NativeMethods.CloseHandle(handle);
+				handle = IntPtr.Zero;
 			}
 		}
 
