@@ -34,7 +34,11 @@ namespace InTheHand.Configuration
 					lock (typeof(ConfigurationManager))
 					{
 						appSettings = new ReadOnlyNameValueCollection();
-						string configFile = InTheHand.Reflection.Assembly2.GetEntryAssembly().GetName().CodeBase + ".config";
+						string codeBase = InTheHand.Reflection.Assembly2.GetEntryAssembly().GetName().CodeBase;
+						// The device gives the code base as a path, the desktop as a file URI.
+						if (codeBase.StartsWith("file:"))
+							codeBase = new System.Uri(codeBase).LocalPath;
+						string configFile = codeBase + ".config";
 						if (File.Exists(configFile))
 						{ 
 							XmlDocument doc = new XmlDocument();

@@ -53,12 +53,12 @@ namespace InTheHand.Win32
 		}
 
 		/// <summary>
-		/// Deletes the subkey name; a missing subkey throws ArgumentException only when
-		/// throwOnMissingSubKey is true.
+		/// Deletes the subkey name with its own subkeys, as the device's RegDeleteKey does; a
+		/// missing subkey throws ArgumentException only when throwOnMissingSubKey is true.
 		/// </summary>
 		public void DeleteSubKey(string subkey, bool throwOnMissingSubKey)
 		{
-			key.DeleteSubKey(subkey, throwOnMissingSubKey);
+			key.DeleteSubKeyTree(subkey, throwOnMissingSubKey);
 		}
 
 		public object GetValue(string name)
