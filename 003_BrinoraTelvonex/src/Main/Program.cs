@@ -25,6 +25,9 @@ namespace Brinora.Telvonex.Main {
             MoApp.InitSingleton();
             // components are created after MoApp: their constructors use MoApp.INST
             ComponentMainView home = new ComponentMainView();
+            Component.Chat.Component chat = new Component.Chat.Component();
+            MoApp.INST.ComponentManager.AddComponent(chat);
+            home.AddComponent(chat);
             SmartRenderer.INST.ShowCanvas(home);
 
             // the login threads show their boxes through the form's window: it must exist first

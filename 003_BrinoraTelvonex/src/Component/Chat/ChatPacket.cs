@@ -85,7 +85,7 @@ namespace Brinora.Telvonex.Component.Chat
                             ChatAccount ma = fContent[0] as ChatAccount;
                             if (ma != null)
                             {
-                                ma.ToStream(outStream, UIRFieldType.PWD);
+                                ma.ToStream(outStream, new UIRFieldType[] { UIRFieldType.PWD });
                             }
                         }
                         break;

@@ -643,7 +643,7 @@ namespace Brinora.Telvonex.Component.Chat
         }
         public void RequestContinueLoginWithVCode(ChatAccount account, string verCode)
         {
-            SendRequest(new ChatPacket(Action.LOGIN_VCODE, account, verCode));
+            SendRequest(new ChatPacket(Action.CONTINUE_LOGIN_WITH_VCODE, account, verCode));
         }
 
         #endregion

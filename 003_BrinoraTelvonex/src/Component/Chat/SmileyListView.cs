@@ -18,9 +18,9 @@ namespace Brinora.Telvonex.Component.Chat
 
         public SmileyListView():base()
         {
-            fCmdSelect = new SmartCommand(StringResources.INST.Get(StringResources.IDs.SELECT));
+            fCmdSelect = new SmartCommand(StringResources.INST.Get("SELECT"));
             fCmdSelect.Listener = this;
-            Title = StringResources.INST.Get(StringResources.IDs.SMILEY);
+            Title = StringResources.INST.Get("SMILEY");
         }
 
         public void ShowWithCallback(SmileySelectedCallback callback)

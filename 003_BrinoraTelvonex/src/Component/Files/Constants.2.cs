@@ -9,7 +9,6 @@ namespace Brinora.Telvonex.Component.Files
     public sealed partial class Constants
     {
         #region Route info definitions
-        public const string FIELD_FILE_LIST_NAME = StringResources.FIELD_FILE_LIST_NAME;
         #endregion
     }
 

@@ -4,6 +4,7 @@ using Brinora.Telvonex.Net;
 using Brinora.Telvonex.Net.MoNet;
 using Brinora.Telvonex.Component;
 using Brinora.Telvonex.Component.Contact;
+using Brinora.Telvonex.Util;
 
 namespace Brinora.Telvonex.Component.MoChat
 {
@@ -17,6 +18,18 @@ namespace Brinora.Telvonex.Component.MoChat
 			new MoRouteInfo(MSGTYPE)
 		};
         #endregion
+
+        public const string MOCHAT_UIR_TABLE = "MOCHAT_UIR";
+
+        public static readonly string[] MOCHAT_DATA_COLUMNS = {
+            "UIRID", "ACCNT", "APPR", "PRESENCE", "NICK", "FULLNAME", "EMAIL", "ADDR", "PHONE", "HOMEPAGE", "GENDER", "BIRTHDAY", "HAS_PICTURE" };
+
+        public static readonly Type[] MOCHAT_DATA_TYPES = {
+            DataTypes.INT32, DataTypes.STRING, DataTypes.BYTE, DataTypes.BYTE, DataTypes.STRING, DataTypes.STRING, DataTypes.STRING,
+            DataTypes.STRING, DataTypes.STRING, DataTypes.STRING, DataTypes.BYTE, DataTypes.STRING, DataTypes.BOOLEAN };
+
+        // friends are kept by account name: one just asked for has no UIR ID yet
+        public static readonly int[] MOCHAT_UIR_PRIMARY_KEY = { 1 };
     }
     public enum ChatMsgType : byte {
         TEXT = 0,
@@ -37,6 +50,7 @@ namespace Brinora.Telvonex.Component.MoChat
         UPDATE_FRIEND           = 0x06,
         NEW_FRIEND_REQ          = 0x07,
         CHANGE_STATUS           = 0x09,
+        DEL_MSG_SESSION         = 0x0a,
         SAVE_CONTACT_LIST       = 0x1a,
         RETRIEVE_CONTACT_LIST   = 0x1b,
         GET_PICTURE             = 0x1c,

@@ -389,7 +389,7 @@ namespace Brinora.Telvonex.Component.MoChat {
         }
 
         public void SendSaveContactList(ICollection contactList) {
-            SendRequest(new MoChatPacket(Action.UPLOAD_CONTACT_LIST, contactList.Count, contactList));
+            SendRequest(new MoChatPacket(Action.SAVE_CONTACT_LIST, contactList.Count, contactList));
             SmartMsgBox.Info(StringResources.INST.Get("UPLOAD_CONTACT_SUCCEEDED")).Show();
         }
 

@@ -5,7 +5,6 @@
  * also carries the remote parent's ID.
  */
 using Brinora.Telvonex.Component.Files;
-using Brinora.Telvonex.Component.Organizer;
 using Brinora.Telvonex.Smartui;
 
 using System;
