@@ -19,6 +19,8 @@ namespace Brinora.Telvonex.Stubs.Server {
 		public Dictionary<int, IService> Services { get; private set; }
 		// Replaced only by test code; the default refuses every payment.
 		public IBillingPolicy BillingPolicy { get; set; }
+		// Raised when a logged-in session ends (logout, closed connection, kicked); may come more than once.
+		public event Action<Session> SessionClosed;
 		public int TcpPort { get { return fTcpPort; } }
 		public int HttpPort { get { return fHttpPort; } }
 
@@ -130,6 +132,13 @@ namespace Brinora.Telvonex.Stubs.Server {
 				Session cur;
 				if (s.User != null && fOnline.TryGetValue(s.User, out cur) && cur == s) fOnline.Remove(s.User);
 			}
+			if (s.User != null && SessionClosed != null) SessionClosed(s);
+		}
+
+		// The session a user is logged in with, or null.
+		public Session SessionOf(string user) {
+			Session s;
+			lock (fOnline) return user != null && fOnline.TryGetValue(user, out s) ? s : null;
 		}
 	}
 }
