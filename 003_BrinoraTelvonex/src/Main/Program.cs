@@ -25,6 +25,9 @@ namespace Brinora.Telvonex.Main {
             MoApp.InitSingleton();
             // components are created after MoApp: their constructors use MoApp.INST
             ComponentMainView home = new ComponentMainView();
+            Brinora.Telvonex.Component.IComponent rss = new Brinora.Telvonex.Component.Rss2.Component();
+            MoApp.INST.ComponentManager.AddComponent(rss);
+            home.AddComponent(rss);
             SmartRenderer.INST.ShowCanvas(home);
 
             // the login threads show their boxes through the form's window: it must exist first

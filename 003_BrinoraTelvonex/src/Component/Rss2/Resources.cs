@@ -54,6 +54,14 @@ namespace Brinora.Telvonex.Component.Rss2
     
     class StringResources : AbstractStringResources
     {
+        // Keys of the channel list's commands and title.
+        internal static class IDs
+        {
+            internal const string UPDATE_ALL = "UPDATE_ALL";
+            internal const string RSS_SETTINGS = "RSS_SETTINGS";
+            internal const string MY_CHANNELS = "MY_CHANNELS";
+        }
+
         private static StringResources gInstance = null;
         public static StringResources INST
         {

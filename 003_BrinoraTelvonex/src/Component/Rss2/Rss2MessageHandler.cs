@@ -34,7 +34,13 @@ namespace Brinora.Telvonex.Component.Rss2
 		ITEMS			 = 0x31,
 		BODY			 = 0x32,
 		RESOURCES		 = 0x33,
-		RESOURCE        = 0x34
+		RESOURCE        = 0x34,
+		// Names the component sends under: a delete is an unsubscribe, the original body, a scaled picture;
+		// PUSH is a free code of the feed data group.
+		DELETE           = UNSUBSCRIBE,
+		SEARCH_BODY      = FETCH_ORG_BODY,
+		RESOURCE2        = FETCH_PICT,
+		PUSH             = 0x15
 	}
 
 	public enum RssMainViewCategoryType: byte

@@ -71,7 +71,7 @@ public class RssMainViewCategory : ISmartListEntry, IComparable
 	{
 		get
 		{
-			return Resources.AbstractImageResources.EMPTY_IMAGE;
+			return Brinora.Telvonex.Resources.AbstractImageResources.EMPTY_IMAGE;
 		}
 	}
 

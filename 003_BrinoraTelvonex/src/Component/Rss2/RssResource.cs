@@ -175,7 +175,7 @@ namespace Brinora.Telvonex.Component.Rss2
 		/// <returns></returns>
 		public bool IsImage()
 		{
-			if(Resources.AbstractStringResources.IsEmptyString(fMimeType))
+			if(Brinora.Telvonex.Resources.AbstractStringResources.IsEmptyString(fMimeType))
 				return false;
 			else if (fMimeType.StartsWith("image"))
 				return true;

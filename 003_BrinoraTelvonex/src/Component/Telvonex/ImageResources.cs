@@ -9,7 +9,7 @@ using Brinora.Telvonex.Resources;
 namespace Brinora.Telvonex.Component.Telvonex { 
 	internal class ImageResources : AbstractImageResources {
 		
-		private static readonly string ICON_PACKAGE = typeof(Resources.Resources).FullName + ".images."; 
+		private static readonly string ICON_PACKAGE = typeof(Resources).FullName + ".images."; 
 		private static ImageResources gInstance;
 		
 		static ImageResources() {
