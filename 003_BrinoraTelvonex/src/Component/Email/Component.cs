@@ -1181,7 +1181,7 @@ namespace Brinora.Telvonex.Component.Email
             }
         }
 
-        protected override Telvonex.Logging.ILog ChildLogger
+        protected override Brinora.Telvonex.Logging.ILog ChildLogger
         {
             get
             {

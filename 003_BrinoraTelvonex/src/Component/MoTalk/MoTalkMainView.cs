@@ -163,7 +163,7 @@ namespace Brinora.Telvonex.Component.MoTalk
             fTextBoxDesNumber = new SmartNormalTextBox();
             fTextBoxDesNumber.Font = SmartCanvas.Font;
             fTextBoxDesNumber.Text = "+";
-            fTextBoxDesNumber.InputMode = Telvonex.Native.InputMode.NUMBERS;
+            fTextBoxDesNumber.InputMode = Brinora.Telvonex.Native.InputMode.NUMBERS;
             fTextBoxDesNumber.LostFocus += new EventHandler(TextBoxDesNumber_LostFocus);            
             Add(fTextBoxDesNumber);
 
