@@ -50,7 +50,7 @@ namespace Brinora.Telvonex.Stubs.Server {
 				case "GET /addcredit": text = root + "/credit"; break;
 				case "POST /credit": text = Topup(req.QueryString["userid"], req.QueryString["pin"]).ToString(); break;
 				case "POST /": resp = Wap(req.Headers["mrgkie"], body.ToArray(), c.Response); break;
-				default: c.Response.StatusCode = 404; text = ""; break;
+				default: resp = FeedFile(req.Url.AbsolutePath); if (resp == null) { c.Response.StatusCode = 404; text = ""; } break;
 			}
 			if (resp == null) resp = Encoding.UTF8.GetBytes(text);
 			try {

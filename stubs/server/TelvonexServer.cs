@@ -30,6 +30,7 @@ namespace Brinora.Telvonex.Stubs.Server {
 			BillingPolicy = new UnpaidBillingPolicy();
 			Services = new Dictionary<int, IService>();
 			Services[MessageType.BILLING] = new BillingService(this);
+			Services[MessageType.RSS] = new RssService(this, dataDir);
 		}
 
 		public void Start() {
