@@ -15,8 +15,7 @@
 #include <string.h>
 #include <sys/stat.h>
 #include <sys/statvfs.h>
-
-typedef uint16_t wchar;
+#include "device.h"
 
 #define SCREEN_W 240
 #define SCREEN_H 320
@@ -24,7 +23,7 @@ typedef uint16_t wchar;
 
 /* ---- helpers ---- */
 
-static const char *device_dir(void)
+const char *device_dir(void)
 {
 	static char dir[1024];
 	const char *env = getenv("DEVICE_DIR");
@@ -36,7 +35,7 @@ static const char *device_dir(void)
 }
 
 /* Makes the folder and its parents; 0 on success. */
-static int make_dirs(const char *path)
+int make_dirs(const char *path)
 {
 	char buf[1024];
 	snprintf(buf, sizeof buf, "%s", path);
@@ -52,7 +51,7 @@ static int make_dirs(const char *path)
 }
 
 /* UTF-16 (at most n units, or up to NUL when n < 0) to UTF-8. */
-static void to_utf8(const wchar *s, int n, char *out, size_t size)
+void to_utf8(const wchar *s, int n, char *out, size_t size)
 {
 	size_t o = 0;
 	for (int i = 0; s && (n < 0 || i < n) && s[i] && o + 4 < size; i++) {
@@ -79,7 +78,7 @@ static void to_utf8(const wchar *s, int n, char *out, size_t size)
 }
 
 /* UTF-8 to UTF-16 into a buffer of size units; 0 when it does not fit. */
-static int to_utf16(const char *s, wchar *out, size_t size)
+int to_utf16(const char *s, wchar *out, size_t size)
 {
 	size_t o = 0;
 	const unsigned char *p = (const unsigned char *)s;
@@ -111,7 +110,7 @@ static int to_utf16(const char *s, wchar *out, size_t size)
 }
 
 /* Appends one line to a file in the device folder; 0 on success. */
-static int append_line(const char *file, const char *a, const char *b)
+int append_line(const char *file, const char *a, const char *b)
 {
 	char path[1200];
 	if (make_dirs(device_dir()) != 0)
@@ -170,12 +169,6 @@ void GetSystemInfo(SYSTEM_INFO *si)
 int IsBadCodePtr(void *fn)
 {
 	return fn == NULL;
-}
-
-/* The stand-in has no windows: a message (e.g. EM_SETINPUTMODE) reaches no one. */
-intptr_t SendMessage(void *hwnd, int msg, intptr_t wparam, intptr_t lparam)
-{
-	return 0;
 }
 
 /* Enters fn as a window procedure, the argument array in the message slot. */
