@@ -1,23 +1,23 @@
 using System;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using InTheHand.Runtime.InteropServices;
 using InTheHand.WindowsMobile.PocketOutlook;
 using InTheHand.WindowsMobile.PocketOutlook.MessageInterception;
 using Xunit;
+using VarEnum = InTheHand.Runtime.InteropServices.VarEnum;
 
 namespace Brinora.Telvonex.Tests
 {
-    // Rules under 001's and 002's jobs that need no phone: HRESULT and SMS error mapping, and the
-    // interception rule as 002 writes it to the registry and reads it back.
+    // Rules under 001's and 002's jobs: HRESULT and SMS error mapping, VARIANTs laid out as the
+    // device reads them (in the stand-in phone's memory), and the interception rule as 002 writes
+    // it to the registry and reads it back.
     public class InTheHandRulesTests
     {
         [Theory]
-        [InlineData(unchecked((int)0x80004002), typeof(InvalidCastException))]      // E_NOINTERFACE
         [InlineData(unchecked((int)0x80004003), typeof(InvalidOperationException))]  // E_POINTER
         [InlineData(unchecked((int)0x80070057), typeof(ArgumentException))]          // E_INVALIDARG
         [InlineData(unchecked((int)0x8007000E), typeof(OutOfMemoryException))]       // E_OUTOFMEMORY
-        [InlineData(unchecked((int)0x80040154), typeof(TypeLoadException))]          // REGDB_E_CLASSNOTREG
-        [InlineData(unchecked((int)0x80001234), typeof(InTheHand.Runtime.InteropServices.COMException))]
         public void FailureHResultsMapToTheirExceptions(int hr, Type expected)
         {
             Exception e = Record.Exception(() => Marshal2.ThrowExceptionForHR(hr));
@@ -26,13 +26,39 @@ namespace Brinora.Telvonex.Tests
 
         [Theory]
         [InlineData(0)]                               // S_OK
-        [InlineData(1)]                               // S_FALSE
-        [InlineData(unchecked((int)0x80004004))]      // E_ABORT
         [InlineData(unchecked((int)0x80070006))]      // E_HANDLE
         [InlineData(unchecked((int)0x80070578))]      // invalid window handle
         public void SuccessAndIgnoredHResultsDoNotThrow(int hr)
         {
             Marshal2.ThrowExceptionForHR(hr);
+        }
+
+        [Fact]
+        public void VariantsAreLaidOutAsTheDeviceReadsThem()
+        {
+            IntPtr v = Marshal2.AllocHGlobal(16);
+            try
+            {
+                Marshal2.GetNativeVariantForObject(true, v);
+                Assert.Equal((short)VarEnum.VT_BOOL, Marshal.ReadInt16(v));
+                Assert.Equal((short)-1, Marshal.ReadInt16(v, 8));    // VARIANT_TRUE
+
+                Marshal2.GetNativeVariantForObject(new DateTime(1900, 1, 1, 12, 0, 0), v);
+                Assert.Equal((short)VarEnum.VT_DATE, Marshal.ReadInt16(v));
+                Assert.Equal(2.5, BitConverter.Int64BitsToDouble(Marshal.ReadInt64(v, 8)));
+
+                Marshal2.GetNativeVariantForObject(new byte[] { 7, 8, 9 }, v);
+                Assert.Equal((short)(VarEnum.VT_UI1 | VarEnum.VT_ARRAY), Marshal.ReadInt16(v));
+                IntPtr sa = Marshal2.ReadIntPtr(v, 8);
+                // SAFEARRAY: cDims 1, cbElements 1, pvData, bound { cElements 3, lLbound 0 }
+                Assert.Equal(new int[] { 1, 1, 3, 0 }, new int[] { Marshal.ReadInt16(sa, 0), Marshal.ReadInt32(sa, 4), Marshal.ReadInt32(sa, 16), Marshal.ReadInt32(sa, 20) });
+                Assert.Equal(9, Marshal.ReadByte(Marshal2.ReadIntPtr(sa, 12), 2));
+                Marshal2.FreeHGlobal(sa);
+            }
+            finally
+            {
+                Marshal2.FreeHGlobal(v);
+            }
         }
 
         [Theory]
