@@ -158,13 +158,13 @@ namespace InTheHand.Examples
 
         static void StartAndEndProcess()
         {
-            Process process = Process.Start("sleep", "60");
+            Process process = Process.Start(@"\Windows\calc.exe", "");
             if (process == null)
             {
-                Console.WriteLine("  started; the shell gave no process handle");
+                Console.WriteLine("  started \\Windows\\calc.exe; the shell gave no process handle to end it by");
                 return;
             }
-            Console.WriteLine("  started sleep 60");
+            Console.WriteLine("  started \\Windows\\calc.exe");
             process.Kill();
             process.Close();
             Console.WriteLine("  ended it");

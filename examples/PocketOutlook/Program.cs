@@ -164,11 +164,10 @@ namespace InTheHand.Examples
 
         static void TimeZones()
         {
-            for (int i = 0; i < 3; i++)
+            // the phone's indexes of Pacific, Eastern, W. Europe and China time
+            foreach (int i in new int[] { 4, 35, 110, 210 })
             {
                 OutlookTimeZone zone = session.GetTimeZoneFromIndex(i);
-                if (zone == null)
-                    break;
                 Console.WriteLine("  " + i + ": " + zone.StandardName + ", bias " + zone.Bias + " min, DST " + zone.SupportsDst
                     + ", UTC offset in July " + zone.GetUtcOffset(new DateTime(DateTime.Today.Year, 7, 1)));
             }
