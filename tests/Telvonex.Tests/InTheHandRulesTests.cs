@@ -10,8 +10,8 @@ using VarEnum = InTheHand.Runtime.InteropServices.VarEnum;
 namespace Brinora.Telvonex.Tests
 {
     // Rules under 001's and 002's jobs: HRESULT and SMS error mapping, VARIANTs laid out as the
-    // device reads them (in the stand-in phone's memory), and the interception rule as 002 writes
-    // it to the registry and reads it back.
+    // device reads them (in the stand-in phone's memory), the interception rule as 002 writes it to
+    // the registry and reads it back, and the recurrence fields of each pattern type.
     public class InTheHandRulesTests
     {
         [Theory]
@@ -103,6 +103,67 @@ namespace Brinora.Telvonex.Tests
             {
                 GC.SuppressFinalize(writer);
                 Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Microsoft\Inbox\Rules\" + id, false);
+            }
+        }
+
+        [Theory]
+        [InlineData(RecurrenceType.Daily)]
+        [InlineData(RecurrenceType.Weekly)]
+        [InlineData(RecurrenceType.Monthly)]
+        [InlineData(RecurrenceType.MonthByNumber)]
+        [InlineData(RecurrenceType.Yearly)]
+        [InlineData(RecurrenceType.YearByNumber)]
+        public void RecurrenceFieldsOfEachTypeSurviveTheStore(RecurrenceType type)
+        {
+            Assert.NotNull(InTheHandJobTests.DeviceDir);
+            using (OutlookSession session = new OutlookSession())
+            {
+                Task task = session.Tasks.Items.AddNew();
+                task.Subject = "Recurs " + type;
+                task.StartDate = new DateTime(2027, 1, 4);
+                TaskRecurrence pattern = task.RecurrencePattern;
+                pattern.RecurrenceType = type;
+                if (type <= RecurrenceType.MonthByNumber)
+                    pattern.Interval = 3;
+                if (type == RecurrenceType.Weekly || type == RecurrenceType.MonthByNumber || type == RecurrenceType.YearByNumber)
+                    pattern.DaysOfWeekMask = DaysOfWeek.Tuesday | DaysOfWeek.Friday;
+                if (type == RecurrenceType.MonthByNumber || type == RecurrenceType.YearByNumber)
+                    pattern.Instance = WeekOfMonth.Last;
+                if (type == RecurrenceType.Monthly || type == RecurrenceType.Yearly)
+                    pattern.DayOfMonth = 17;
+                if (type == RecurrenceType.Yearly || type == RecurrenceType.YearByNumber)
+                    pattern.MonthOfYear = Month.October;
+                pattern.Occurrences = 6;
+                task.Update();
+
+                Task read = new Task(task.ItemId);
+                try
+                {
+                    TaskRecurrence back = read.RecurrencePattern;
+                    Assert.True(read.IsRecurring);
+                    Assert.Equal(type, back.RecurrenceType);
+                    Assert.Equal(6, back.Occurrences);
+                    if (type <= RecurrenceType.MonthByNumber)
+                        Assert.Equal(3, back.Interval);
+                    else
+                        Assert.Throws<NotSupportedException>(() => back.Interval);
+                    if (type == RecurrenceType.Weekly || type == RecurrenceType.MonthByNumber || type == RecurrenceType.YearByNumber)
+                        Assert.Equal(DaysOfWeek.Tuesday | DaysOfWeek.Friday, back.DaysOfWeekMask);
+                    else
+                        Assert.Throws<NotSupportedException>(() => back.DaysOfWeekMask);
+                    if (type == RecurrenceType.MonthByNumber || type == RecurrenceType.YearByNumber)
+                        Assert.Equal(WeekOfMonth.Last, back.Instance);
+                    if (type == RecurrenceType.Monthly || type == RecurrenceType.Yearly)
+                        Assert.Equal(17, back.DayOfMonth);
+                    else
+                        Assert.Throws<NotSupportedException>(() => back.DayOfMonth);
+                    if (type == RecurrenceType.Yearly || type == RecurrenceType.YearByNumber)
+                        Assert.Equal(Month.October, back.MonthOfYear);
+                }
+                finally
+                {
+                    read.Delete();
+                }
             }
         }
     }
