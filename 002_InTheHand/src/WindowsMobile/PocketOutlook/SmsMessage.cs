@@ -232,7 +232,8 @@ namespace InTheHand.WindowsMobile.PocketOutlook
             }
             finally
             {
-                NativeMethods.FreeProws(pNativeRows);
+                // the recipients' property arrays were allocated onto the list: one free releases all
+                NativeMethods.MAPIFreeBuffer(pNativeRows);
             }
         }
 
