@@ -118,8 +118,12 @@ namespace InTheHand.WindowsMobile.PocketOutlook.ContextMenus
 					messageWindow.Dispose();
 					messageWindow = null;
 
+					// the id goes with the registration, so Dispose does not remove it again
 					if (!persistent && ApplicationLaunchId != null)
+					{
 						Unregister(applicationLaunchId);
+						applicationLaunchId = null;
+					}
 				}
 			}
 		}
@@ -371,6 +375,11 @@ namespace InTheHand.WindowsMobile.PocketOutlook.ContextMenus
 				
 				if (storedValue != null)
 					text = storedValue.ToString();
+
+				storedValue = c.GetValue("Menu");
+
+				if (storedValue != null)
+					menu = (ExtensibleMenu)(int)storedValue;
 
 				c.Close();
 				this.applicationLaunchId = applicationLaunchId;

@@ -89,9 +89,13 @@ namespace InTheHand.WindowsMobile.PocketOutlook.MessageInterception
 					// Unregister only if this is a transient MessageInterceptor
 					if (!persistent)
 					{
-						// If the ApplicationLaunchId is set then unregister if transient
+						// If the ApplicationLaunchId is set then unregister if transient; the
+						// id goes with the rule, so Dispose does not remove it a second time
 						if (this.applicationLaunchId != null)
+						{
 							Unregister(this.applicationLaunchId);
+							this.applicationLaunchId = null;
+						}
 					}
 				}
 			}
