@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using InTheHand.Runtime.InteropServices;
 using InTheHand.WindowsMobile.PocketOutlook;
+using InTheHand.WindowsMobile.PocketOutlook.ContextMenus;
 using InTheHand.WindowsMobile.PocketOutlook.MessageInterception;
 using Xunit;
 using VarEnum = InTheHand.Runtime.InteropServices.VarEnum;
@@ -104,6 +105,26 @@ namespace Brinora.Telvonex.Tests
                 GC.SuppressFinalize(writer);
                 Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Microsoft\Inbox\Rules\" + id, false);
             }
+        }
+
+        [Fact]
+        public void TransientRegistrationsGoWithTheirLastHandler()
+        {
+            Assert.NotNull(InTheHandJobTests.DeviceDir);
+            MessageInterceptor interceptor = new MessageInterceptor(InterceptionAction.Notify);
+            MessageInterceptorEventHandler received = delegate { };
+            interceptor.MessageReceived += received;
+            string rule = interceptor.ApplicationLaunchId;
+            Assert.True(MessageInterceptor.IsApplicationLauncherEnabled(rule));
+            interceptor.MessageReceived -= received;
+            Assert.False(MessageInterceptor.IsApplicationLauncherEnabled(rule));
+            interceptor.Dispose();
+
+            MenuExtension menu = new MenuExtension("Test", ExtensibleMenu.Tasks);
+            MenuExtensionEventHandler click = delegate { };
+            menu.Click += click;
+            menu.Click -= click;
+            menu.Dispose();
         }
 
         [Theory]
