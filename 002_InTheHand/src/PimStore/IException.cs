@@ -14,7 +14,8 @@ namespace InTheHand.PimStore
         public void get_AppointmentItem(out IAppointment ppAppt)
         {
             IntPtr appointment = (IntPtr)PropertyGet(28, VarEnum.VT_DISPATCH);
-            ppAppt = (IAppointment)Marshal2.GetTypedObjectForIUnknown(appointment, typeof(IAppointment));
+            // a deleted occurrence has no appointment
+            ppAppt = appointment == IntPtr.Zero ? null : (IAppointment)Marshal2.GetTypedObjectForIUnknown(appointment, typeof(IAppointment));
         }
 
         public void get_OriginalDate(out DateTime pdate)
