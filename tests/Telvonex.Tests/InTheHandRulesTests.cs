@@ -187,5 +187,35 @@ namespace Brinora.Telvonex.Tests
                 }
             }
         }
+
+        [Fact]
+        public void ADeletedOccurrenceIsAnExceptionWithoutAppointment()
+        {
+            Assert.NotNull(InTheHandJobTests.DeviceDir);
+            using (OutlookSession session = new OutlookSession())
+            {
+                Appointment series = session.Appointments.Items.AddNew();
+                DateTime start = new DateTime(2027, 2, 1, 9, 0, 0);
+                series.Subject = "Daily";
+                series.Start = start;
+                series.Duration = TimeSpan.FromMinutes(30);
+                series.RecurrencePattern.RecurrenceType = RecurrenceType.Daily;
+                series.RecurrencePattern.Occurrences = 3;
+                series.Update();
+                try
+                {
+                    series.RecurrencePattern.GetOccurrence(start.AddDays(1)).Delete();
+
+                    RecurrenceException exception = ((Appointment)PimItem.FromItemId(series.ItemId)).RecurrencePattern.Exceptions[0];
+                    Assert.True(exception.Deleted);
+                    Assert.Equal(start.AddDays(1).Date, exception.OriginalDate.Date);
+                    Assert.Null(exception.AppointmentItem);
+                }
+                finally
+                {
+                    series.Delete();
+                }
+            }
+        }
     }
 }
