@@ -32,14 +32,20 @@ namespace Brinora.Telvonex.Tests
 		{
 			TelvonexServer server = new TelvonexServer(0, httpPort, dir);
 			server.Start();
-			string feeds = Path.Combine(dir, "rss", "feeds"), root = "http://127.0.0.1:" + server.HttpPort + "/feeds";
+			WriteFeeds(server);
+			return server;
+		}
+
+		public static void WriteFeeds(TelvonexServer server)
+		{
+			string feeds = ((RssService)server.Services[8]).FeedFolder, root = "http://127.0.0.1:" + server.HttpPort + "/feeds";
 			File.WriteAllText(Path.Combine(feeds, "harbour.xml"), string.Format(RSS2, "", root));
 			File.WriteAllText(Path.Combine(feeds, "tech.xml"), string.Format(ATOM, "", root));
+			File.WriteAllText(Path.Combine(feeds, "empty.xml"), "<rss version=\"2.0\"><channel><title>Empty</title></channel></rss>");
 			File.WriteAllText(Path.Combine(feeds, "page.html"), "<html><body><p>Not a feed</p></body></html>");
 			using (Bitmap b = new Bitmap(480, 320)) b.Save(Path.Combine(feeds, "pic.png"), ImageFormat.Png);
-			File.WriteAllText(Path.Combine(dir, "rss", "directory.txt"), "# language, category, feed URL\nEN\tNews\t" + root + "/harbour.xml\nEN\tNews\t"
+			File.WriteAllText(Path.Combine(feeds, "..", "directory.txt"), "# language, category, feed URL\nEN\tNews\t" + root + "/harbour.xml\nEN\tNews\t"
 				+ root + "/tech.xml\nCN\t科技\t" + root + "/tech.xml\n");
-			return server;
 		}
 
 		public static string Url(TelvonexServer server, string file)

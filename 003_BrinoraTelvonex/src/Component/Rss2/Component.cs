@@ -443,7 +443,7 @@ namespace Brinora.Telvonex.Component.Rss2
 
 		private SmartMsgBox GetAddFeedDlg(string url)
 		{
-			return SmartProgressMsgBox.Progress(StringResources.INST.Get(StringResources.INST.Get("SUBSCRIBING_TO") + " " + url));
+			return SmartProgressMsgBox.Progress(StringResources.INST.Get("SUBSCRIBING_TO") + " " + url);
 		}
 
 		private SmartMsgBox GetDelDlg()
@@ -744,10 +744,11 @@ namespace Brinora.Telvonex.Component.Rss2
 				SimpleProgressProvider spp = new SimpleProgressProvider(packet.Content.Count);
 				updateFeedMsg.ProgressProvider = spp;
 
-				RssFeed nFeed = fRssDataManager.GetFeed(((RssItem)packet.Content[0]).ParentFeedID);
+				// an empty reply, or one for a feed deleted meanwhile, syncs nothing: go on with the next feed
+				RssFeed nFeed = packet.Content.Count == 0 ? null : fRssDataManager.GetFeed(((RssItem)packet.Content[0]).ParentFeedID);
 				IList newMItems = packet.Content;
 
-				ArrayList oldItems = fRssDataManager.GetFeedItems(nFeed);
+				ArrayList oldItems = nFeed == null ? new ArrayList() : fRssDataManager.GetFeedItems(nFeed);
 
 				for (int i=0; i<oldItems.Count; ++i)
 				{
@@ -756,7 +757,7 @@ namespace Brinora.Telvonex.Component.Rss2
 				}
 
 
-				for (int i = 0; i < packet.Content.Count; i++)
+				for (int i = 0; nFeed != null && i < packet.Content.Count; i++)
 				{
 					if (updateFeedMsg.Result == SmartMsgBoxStyle.CANCEL)
 					{
@@ -988,7 +989,7 @@ namespace Brinora.Telvonex.Component.Rss2
 				{
 					if (fSetting.Pushable)
 					{
-						RequestListFeedItem(feed, 0);
+						RequestListNewItems(fRssDataManager.GetFeed(feed.FeedID));
 					}
 				}
 				else
@@ -1040,7 +1041,7 @@ namespace Brinora.Telvonex.Component.Rss2
 			if (HasRequestMsgBox(msgID))
 			{
 				RssResourceContent resc = (RssResourceContent)packet.Content[0];
-				if (fItemContentView.Item != null && resc.ItemID.Equals(fItemContentView.Item.ItemID))
+				if (fItemContentView.Item != null && resc.ItemID.Equals(fItemContentView.Item.ItemID) && resc.ParentFeedID == fItemContentView.Item.ParentFeedID)
 					fRssDataManager.AddResourceContent(resc);
 				GetRequestMsgBox(msgID).Close();
 				fItemContentView.Update();

@@ -245,6 +245,8 @@ namespace Brinora.Telvonex.Component.Rss2
 
 		internal void RemoveItemWithContent(RssItem item) {
 			if(fItems.ContainsKey(item.Key)) {
+				// its resources go too, or the item fetched again could not list them
+				foreach(RssResource resource in GetResourcesOfItem(item)) RemoveResourceWithContent(resource);
 				RemoveItem(item);
 				RemoveItemContent(item);
 			}
@@ -424,7 +426,7 @@ namespace Brinora.Telvonex.Component.Rss2
 		internal ArrayList GetResourcesOfItem(RssItem item) {
 			ArrayList resources = new ArrayList();
 			foreach(RssResource resource in fResources.Values) {
-				if(resource.ItemID == item.ItemID)
+				if(resource.ItemID == item.ItemID && resource.ParentFeedID == item.ParentFeedID)
 					resources.Add(resource);
 			}
 			return resources;
