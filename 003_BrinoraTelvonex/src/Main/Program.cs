@@ -31,6 +31,12 @@ namespace Brinora.Telvonex.Main {
             Brinora.Telvonex.Component.IComponent rss = new Brinora.Telvonex.Component.Rss2.Component();
             MoApp.INST.ComponentManager.AddComponent(rss);
             home.AddComponent(rss);
+            Brinora.Telvonex.Component.IComponent email = new Brinora.Telvonex.Component.Email.Component();
+            MoApp.INST.ComponentManager.AddComponent(email);
+            home.AddComponent(email);
+            Brinora.Telvonex.Component.IComponent files = new Brinora.Telvonex.Component.Files.Component();
+            MoApp.INST.ComponentManager.AddComponent(files);
+            home.AddComponent(files);
             SmartRenderer.INST.ShowCanvas(home);
 
             // the login threads show their boxes through the form's window: it must exist first

@@ -955,6 +955,7 @@ namespace Brinora.Telvonex.Component.Email
                         OnUpdateAccntRecved(packet, msgID);
                         break;
                     case Action.DELETE_EMAIL:
+                        OnDeleteEmailRecved(packet, msgID);
                         break;
                     case Action.GET_EMAIL_CONTENT:
                         OnGetEmailContentRecved(packet, msgID);

@@ -1,7 +1,6 @@
 using System.Collections;
 using Brinora.Telvonex.Core;
 using Brinora.Telvonex.Smartui;
-using Brinora.Telvonex.Component.Organizer;
 using Brinora.Telvonex.Component.Files;
 
 namespace Brinora.Telvonex.Component.Email

@@ -91,7 +91,7 @@ namespace Brinora.Telvonex.Component.Files
 			get 
             {
                 if (IsRoot)
-                    return fOwnerDisk.Name + "\\\\";
+                    return fOwnerDisk.Name + "\\";
                 else
                 {
                     StringBuilder bdl = new StringBuilder(ParentDir.Path);
@@ -250,7 +250,7 @@ namespace Brinora.Telvonex.Component.Files
             {
                 if (IsDir)
                     return "";
-                return SizeConverter.ByteCntToString(fSize);
+                return Util.SizeConverter.ByteCntToString(fSize);
             }
         }
 
