@@ -1,11 +1,13 @@
 // Stand-in for the app's server: command line entry.
 //   TelvonexServer.exe [--port N (4018)] [--http-port N (8080)] [--data DIR (./server-data)]
+//   TelvonexServer.exe --desktop USER PASSWORD DIR [PORT]: the stand-in desktop agent (DesktopAgent.cs)
 using System;
 using System.Threading;
 
 namespace Brinora.Telvonex.Stubs.Server {
 	static class Program {
 		static int Main(string[] args) {
+			if (args.Length > 0 && args[0] == "--desktop") return DesktopAgent.Run(args);
 			int port = 4018, httpPort = 8080;
 			string data = "server-data";
 			for (int i = 0; i < args.Length; i += 2) {

@@ -30,6 +30,7 @@ namespace Brinora.Telvonex.Stubs.Server {
 			BillingPolicy = new UnpaidBillingPolicy();
 			Services = new Dictionary<int, IService>();
 			Services[MessageType.BILLING] = new BillingService(this);
+			Services[MessageType.ORGANIZER] = Services[MessageType.MOBILE_DESKTOP] = Services[MessageType.DESKTOP_MOBILE] = new DesktopRelay(this);
 		}
 
 		public void Start() {
@@ -111,6 +112,10 @@ namespace Brinora.Telvonex.Stubs.Server {
 				s.Close();
 				return;
 			}
+			if (key[23] == DEVICE_DESKTOP) {
+				DesktopLogin(s, a);
+				return;
+			}
 			Session old;
 			lock (fOnline) {
 				fOnline.TryGetValue(a.Id, out old);
@@ -126,6 +131,7 @@ namespace Brinora.Telvonex.Stubs.Server {
 
 		private void Drop(Session s) {
 			s.Close();
+			DesktopDropped(s);
 			lock (fOnline) {
 				Session cur;
 				if (s.User != null && fOnline.TryGetValue(s.User, out cur) && cur == s) fOnline.Remove(s.User);
