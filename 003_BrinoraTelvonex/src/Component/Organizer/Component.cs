@@ -358,7 +358,9 @@ namespace Brinora.Telvonex.Component.Organizer {
 		mail.IsUnread = bUnread;
 
 		Email dataManagerEmail = fDataManager.GetEmail( mail.Key );
-		if( dataManagerEmail != null && dataManagerEmail.MergeChanges( mail ) ) {
+		if( dataManagerEmail != null ) {
+			// mail may be the stored object itself, so nothing is left to merge: store it anyway
+			dataManagerEmail.MergeChanges( mail );
 			fDataManager.UpdateEmailHeader( dataManagerEmail );
 		}
 
@@ -626,7 +628,7 @@ namespace Brinora.Telvonex.Component.Organizer {
 			int iHits = (int) content[ 2 ];
 			content.RemoveRange( 0, 3 );
 
-			EmailSearchResultView.SetOffsetAndCounts( iOffset, iTotal, iHits );
+			EmailSearchResultView.SetOffsetAndCounts( iTotal, iOffset, iHits );
 			EmailSearchResultView.UpdateNextPreviousMenus();
 			
 			if( HasRequestMsgBox( msgID ) ) {

@@ -1,6 +1,5 @@
 using System.Collections;
 
-using Brinora.Telvonex.Component.Files;
 using Brinora.Telvonex.Core;
 using Brinora.Telvonex.Resources;
 using Brinora.Telvonex.Smartui;

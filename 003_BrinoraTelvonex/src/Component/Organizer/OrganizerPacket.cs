@@ -21,6 +21,10 @@ namespace Brinora.Telvonex.Component.Organizer
 {
 	public class OrganizerPacket:IDataPacket
 	{
+		private ArrayList fContent;
+		private Action fAction;
+		private FolderIndex fFolderIndex;
+
 		public FolderIndex FolderIndex
 		{
 			get{return fFolderIndex;}
@@ -285,11 +289,11 @@ namespace Brinora.Telvonex.Component.Organizer
 						packet.fContent.Add(email);
 						break;
 					case Action.EMAIL_SEARCH:
-						// Content is the count, the offset and the total, followed by the e-mails.
-						// The folder id is kept only on each e-mail.
+						// Content is the page's offset, the number of hits and the number of e-mails
+						// in this page, followed by the e-mails. The folder id is kept only on each e-mail.
 						folderID = IOUtils.ReadUTF8WithByteLeng(reader);//search folder name
-						packet.fContent.Add(IOUtils.ReadInt32(reader));//search current count
 						packet.fContent.Add(IOUtils.ReadInt32(reader));//search current offset
+						packet.fContent.Add(IOUtils.ReadInt32(reader));//search total hits
 						TotalMail = IOUtils.ReadInt32(reader);
 						packet.fContent.Add(TotalMail);
 						for(int i =0;i<TotalMail;i++)

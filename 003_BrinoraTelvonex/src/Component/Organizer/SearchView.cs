@@ -44,7 +44,7 @@ namespace Brinora.Telvonex.Component.Organizer
             fCbBoxSearchFolder.Font = SmartCanvas.Font;
             for (int i = 0; i < SEARCH_FOLDER.Length; ++i)
             {
-                fCbBoxSearchFolder.AddItem(StringResources.INST.Get(SEARCH_FOLDER[i]));
+                fCbBoxSearchFolder.AddItem(SEARCH_FOLDER[i]);
             }
             fCbBoxSearchFolder.SelectedItemChanged +=
                 new ComboBoxEventHandler(fCbBoxSearchFolder_SelectedItemChanged);
