@@ -70,6 +70,7 @@ namespace Brinora.Telvonex.Stubs.Server {
 					BinaryWriter w = new BinaryWriter(m);
 					Wire.WriteInt(w, type);
 					if (type == MessageType.ORGANIZER) AnswerMail(body, w);
+					else if (type == MessageType.FILE) AnswerFile(body, w);
 					else continue;
 					fSession.Send(Packet.Build(MessageType.DESKTOP_MOBILE, 0, p.MsgID, m.ToArray()));
 				}

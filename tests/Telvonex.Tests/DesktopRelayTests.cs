@@ -3,6 +3,7 @@
 using System;
 using System.IO;
 using System.Net.Sockets;
+using System.Text;
 using Brinora.Telvonex.Net;
 using Brinora.Telvonex.Net.MoNet;
 using Brinora.Telvonex.Stubs.Server;
@@ -51,7 +52,9 @@ namespace Brinora.Telvonex.Tests
 		[Fact]
 		public void RelayAndStatusWhileTheAgentComesAndGoes()
 		{
-			DesktopAgent agent = new DesktopAgent(Server.TcpPort, "ann", "pw", Path.GetTempPath());
+			string desk = Path.Combine(Path.GetTempPath(), "telvonex-desk-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(Path.Combine(desk, "Disks/C"));
+			DesktopAgent agent = new DesktopAgent(Server.TcpPort, "ann", "pw", desk);
 			agent.Start();
 			MoPacket status = Receive();
 			Assert.Equal(new object[] { MessageType.CONTACT, (byte)3 }, new object[] { status.Type, status.Payload[0] });
@@ -61,6 +64,12 @@ namespace Brinora.Telvonex.Tests
 			MoPacket answer = Receive();
 			Assert.Equal(new object[] { MessageType.ORGANIZER, DeviceType.DESKTOP, "m1", 1, 0 },
 				new object[] { answer.Type, answer.DeviceType, answer.MessageID, (int)answer.Payload[0], (int)answer.Payload[1] });
+
+			// a desktop FILE request: the disks
+			Send(new MoPacket(MessageType.FILE, 0, "m4", Encoding.UTF8.GetBytes("\bls -root"), DeviceType.DESKTOP));
+			answer = Receive();
+			Assert.Equal(new object[] { MessageType.FILE, DeviceType.DESKTOP, "m4", "\bls -root\u0001C\u0007Disks/C" },
+				new object[] { answer.Type, answer.DeviceType, answer.MessageID, Encoding.UTF8.GetString(answer.Payload) });
 
 			agent.Stop();
 			status = Receive();
