@@ -24,7 +24,7 @@ namespace Brinora.Telvonex.Stubs.Server {
 			PushDesktopStatus(a.Id, STATUS_BOTH);
 		}
 
-		private void DesktopDropped(Session s) {
+		internal void DesktopDropped(Session s) {
 			lock (fDesktops) {
 				Session cur;
 				if (s.User == null || !fDesktops.TryGetValue(s.User, out cur) || cur != s) return;
@@ -34,21 +34,14 @@ namespace Brinora.Telvonex.Stubs.Server {
 		}
 
 		private void PushDesktopStatus(string user, byte status) {
-			Session phone = Online(fOnline, user);
+			Session phone = SessionOf(user);
 			if (phone != null) phone.Send(Packet.Build(MessageType.CONTACT, 0, "", new byte[] { status }));
 		}
 
-		internal Session Online(Dictionary<string, Session> table, string user) {
+		internal Session DesktopOf(string user) {
 			Session s;
-			lock (table) return table.TryGetValue(user, out s) ? s : null;
+			lock (fDesktops) return user != null && fDesktops.TryGetValue(user, out s) ? s : null;
 		}
-
-		internal bool IsDesktop(Session s) {
-			return Online(fDesktops, s.User) == s;
-		}
-
-		internal Session DesktopOf(string user) { return Online(fDesktops, user); }
-		internal Session PhoneOf(string user) { return Online(fOnline, user); }
 	}
 
 	// ORGANIZER and MOBILE_DESKTOP from the phone, DESKTOP_MOBILE from the agent.
@@ -57,10 +50,11 @@ namespace Brinora.Telvonex.Stubs.Server {
 
 		public DesktopRelay(TelvonexServer server) {
 			fServer = server;
+			server.SessionClosed += server.DesktopDropped;
 		}
 
 		public void Handle(Session session, Packet packet) {
-			Session to = fServer.IsDesktop(session) ? fServer.PhoneOf(session.User) : fServer.DesktopOf(session.User);
+			Session to = fServer.DesktopOf(session.User) == session ? fServer.SessionOf(session.User) : fServer.DesktopOf(session.User);
 			if (to != null) {
 				to.Send(packet.Raw);
 			} else if (packet.Type == MessageType.ORGANIZER) {
