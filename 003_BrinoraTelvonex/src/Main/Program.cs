@@ -28,6 +28,14 @@ namespace Brinora.Telvonex.Main {
             Component.Chat.Component chat = new Component.Chat.Component();
             MoApp.INST.ComponentManager.AddComponent(chat);
             home.AddComponent(chat);
+            try {
+                // its constructor opens the phone's Pocket Outlook store: without one the app starts without contacts
+                Component.Contact.Component contact = new Component.Contact.Component();
+                MoApp.INST.ComponentManager.AddComponent(contact);
+                home.AddComponent(contact);
+            } catch (Exception e) {
+                Console.Error.WriteLine("Contacts unavailable: " + e.Message);
+            }
             Brinora.Telvonex.Component.IComponent rss = new Brinora.Telvonex.Component.Rss2.Component();
             MoApp.INST.ComponentManager.AddComponent(rss);
             home.AddComponent(rss);

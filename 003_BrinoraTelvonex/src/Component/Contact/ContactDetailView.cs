@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using Brinora.Telvonex.Smartui;
-using Brinora.Telvonex.Component.MoChat.MoContact;
+using static Brinora.Telvonex.Component.MoChat.MoContact;
 using Brinora.Telvonex.Resources;
 using Brinora.Telvonex.Core;
 using Brinora.Telvonex.Component.Chat;

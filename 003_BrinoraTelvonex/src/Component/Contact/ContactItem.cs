@@ -62,7 +62,7 @@ namespace Brinora.Telvonex.Component.Contact
         {
             get
             {
-                return IsActive ? ImageResources.INSTANCE.Get("CONTACT") : ImageResources.INSTANCE.GetGrayScale("CONTACT");
+                return IsActive ? ImageResources.INST.Get("CONTACT") : ImageResources.INST.GetGrayScale("CONTACT");
             }
         }
 

@@ -176,6 +176,12 @@ namespace Brinora.Telvonex.Component.Contact
         protected override void ContributeMenuCmd(ArrayList cmds)
         {
             base.ContributeMenuCmd(cmds);
+            // the local list's contacts go to and come from the server
+            if (fReqProcessor == fComponent && fOnSelectedCallback == null && !InMultiSelectMode)
+            {
+                cmds.Add(fCmdUploadContact);
+                cmds.Add(fCmdDownloadContact);
+            }
         }
 
         #endregion

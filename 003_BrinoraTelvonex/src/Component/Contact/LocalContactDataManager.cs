@@ -138,7 +138,7 @@ namespace Brinora.Telvonex.Component.Contact
 				for (int i=0; i<fContacts.Count;i++)
 				{			
 					ContactItem  slContact = (ContactItem)fContacts[i];
-					if (contact.LastName.ToLower().Equals(slContact.LastName.ToLower()))
+					if (contact.LastName.ToLower().Equals(slContact.LastName.ToLower()) && contact.FirstName.ToLower().Equals(slContact.FirstName.ToLower()))
 					{					
 						int cIndex;
 						cIndex = fContacts.IndexOf(slContact);
