@@ -21,6 +21,7 @@ void *arena_alloc(size_t n);	/* zeroed; NULL when the arena is full */
 void arena_free(void *p);
 void *arena_realloc(void *p, size_t n);
 void *arena_alloc_more(size_t n, void *parent);	/* freed with its parent */
+void *LocalAlloc(uint32_t flags, int bytes);
 wchar *bstr_from_utf8(const char *s);
 char *utf8_dup(const wchar *s);	/* malloc'd */
 

@@ -39,7 +39,7 @@ static const char *const props[] = {
 	"sOtherAddressState", "sOtherAddressPostalCode", "sOtherAddressCountry", "sBusinessAddressStreet",
 	"sBusinessAddressCity", "sBusinessAddressState", "sBusinessAddressPostalCode",
 	"sBusinessAddressCountry", "sRadioTelephoneNumber", "sFileAs", "sBody", "sYomiCompanyName",
-	"sYomiFirstName", "sYomiLastName",
+	"sYomiFirstName", "sYomiLastName", "sBodyInk",
 };
 #define NPROPS (int)(sizeof props / sizeof *props)
 #define CONTACT_FIRST 38	/* index of dBirthday */
@@ -104,7 +104,7 @@ static void set_text(item *it, int p, const char *text)
 static void set_num(item *it, int p, double d)
 {
 	char t[64];
-	snprintf(t, sizeof t, "%.10g", d);
+	snprintf(t, sizeof t, "%.17g", d);
 	set_text(it, p, t);
 }
 
@@ -497,6 +497,29 @@ static void skip_occurrence(item *it)
 	set_num(it, prop_index("DueDate"), day + due);
 }
 
+/* BodyInk as a CEBLOB {count, 32-bit pointer}, kept in hex. */
+static void ink(item *it, uint32_t *blob, int put)
+{
+	int p = prop_index("BodyInk");
+	const char *hex = get_text(it, "BodyInk");
+	unsigned char *bytes;
+	if (put) {
+		char *text = malloc(2 * blob[0] + 1);
+		bytes = (unsigned char *)(uintptr_t)blob[1];
+		for (uint32_t i = 0; i < blob[0] && bytes; i++)
+			sprintf(text + 2 * i, "%02x", bytes[i]);
+		text[bytes ? 2 * blob[0] : 0] = 0;
+		set_text(it, p, text);
+		free(text);
+		return;
+	}
+	blob[0] = (uint32_t)strlen(hex) / 2;
+	bytes = blob[0] ? LocalAlloc(0x40, (int)blob[0]) : NULL;
+	for (uint32_t i = 0; i < blob[0]; i++)
+		sscanf(hex + 2 * i, "%2hhx", &bytes[i]);
+	blob[1] = (uint32_t)(uintptr_t)bytes;
+}
+
 static int item_call(com_object *o, int slot, variant **a, int n)
 {
 	item_obj *io = (item_obj *)o;
@@ -549,9 +572,8 @@ static int item_call(com_object *o, int slot, variant **a, int n)
 		out_ptr(a[0], part_new(&recipients_class, io, 0));
 	else if (strcmp(name, "Skip") == 0)
 		skip_occurrence(it);
-	else	/* ink: the stand-in has no ink, an empty CEBLOB */
-		if (strcmp(name, "GetInk") == 0 && n > 0)
-			memset(arg_ptr(a[0]), 0, 8);
+	else if (n > 0)
+		ink(it, arg_ptr(a[0]), strcmp(name, "PutInk") == 0);
 	return S_OK;
 }
 
@@ -601,9 +623,7 @@ static int recurrence_call(com_object *o, int slot, variant **a, int n)
 	} else if (slot == 33)
 		out_ptr(a[0], part_new(&exceptions_class, owner, 0));
 	else if (slot == 35 && n >= 2) {
-		item_obj *occ = occurrence(owner->it, arg_double(a[0]));
-		out_ptr(a[1], occ);
-		return occ ? S_OK : E_INVALIDARG;
+		out_ptr(a[1], occurrence(owner->it, arg_double(a[0])));	/* NULL: no occurrence that day */
 	} else
 		return E_NOTIMPL;
 	return S_OK;
@@ -924,6 +944,9 @@ static const struct zone {
 	int index, bias, std_month, std_instance, dst_month, dst_instance;
 	const char *std_name, *dst_name;
 } zones[] = {
+	{ 0, 720, 0, 0, 0, 0, "Dateline Standard Time", "Dateline Standard Time" },
+	{ 1, 660, 0, 0, 0, 0, "Samoa Standard Time", "Samoa Standard Time" },
+	{ 2, 600, 0, 0, 0, 0, "Hawaiian Standard Time", "Hawaiian Standard Time" },
 	{ 4, 480, 11, 1, 3, 2, "Pacific Standard Time", "Pacific Daylight Time" },
 	{ 35, 300, 11, 1, 3, 2, "Eastern Standard Time", "Eastern Daylight Time" },
 	{ 85, 0, 10, 5, 3, 5, "GMT Standard Time", "GMT Daylight Time" },

@@ -4,8 +4,8 @@
  * ending programs (ShellExecuteEx, OpenProcess, TerminateProcess, CloseHandle) and Pocket Streets'
  * CePimCommand. What the phone would show or play is logged to log.txt in the device folder.
  * A program is started for real when its path names an executable file inside the device folder
- * (\Windows\x.exe is <device folder>/Windows/x.exe); phone programs such as poutlook.exe or
- * tmail.exe are only logged.
+ * (\Windows\x.exe is <device folder>/Windows/x.exe) or, failing that, a program of this machine
+ * (a path, or a name on PATH); phone programs such as poutlook.exe or tmail.exe are only logged.
  */
 #include <ctype.h>
 #include <signal.h>
@@ -80,6 +80,22 @@ static void device_path(const char *phone, char *out, size_t size)
 			*p = '/';
 }
 
+/* A program of this machine: the path itself, or the name found on PATH. */
+static void host_program(const char *file, char *out, size_t size)
+{
+	char dirs[4096], *save;
+	snprintf(out, size, "%s", file);
+	if (strchr(file, '/') || strchr(file, '\\') || !getenv("PATH"))
+		return;
+	snprintf(dirs, sizeof dirs, "%s", getenv("PATH"));
+	for (char *d = strtok_r(dirs, ":", &save); d; d = strtok_r(NULL, ":", &save)) {
+		snprintf(out, size, "%s/%s", d, file);
+		if (access(out, X_OK) == 0)
+			return;
+	}
+	snprintf(out, size, "%s", file);
+}
+
 int ShellExecuteEx(SHELLEXECUTEINFO *sei)
 {
 	char *file = utf8_dup(sei->lpFile), *params = utf8_dup(sei->lpParameters);
@@ -88,6 +104,8 @@ int ShellExecuteEx(SHELLEXECUTEINFO *sei)
 	pid_t pid = 0;
 	device_path(file, path, sizeof path);
 	snprintf(line, sizeof line, "%s%s%s", verb, *verb ? " " : "", file);
+	if (!(stat(path, &st) == 0 && S_ISREG(st.st_mode) && (st.st_mode & S_IXUSR)))
+		host_program(file, path, sizeof path);
 	if (stat(path, &st) == 0 && S_ISREG(st.st_mode) && (st.st_mode & S_IXUSR)) {
 		char *argv[] = { "/bin/sh", "-c", "exec \"$0\" $1", path, params, NULL };
 		if (posix_spawn(&pid, "/bin/sh", NULL, NULL, argv, environ) != 0)

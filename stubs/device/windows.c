@@ -16,6 +16,7 @@
 
 #define WM_QUIT 0x12
 
+
 typedef intptr_t (*window_callback)(void *hwnd, int msg, intptr_t wparam, intptr_t lparam, int posted);
 
 typedef struct window {
@@ -260,4 +261,35 @@ void pim_notify(int folder, int msg, int oid)
 	pthread_mutex_unlock(&window_mutex);
 	for (int i = 0; i < n; i++)
 		PostMessage(targets[i], msg, oid, oids[i]);
+}
+
+/* Reads the next record (the databases are opened to move on after each read): a category's name
+   as one CEPROPVAL {propid, flags, value @8} of type VT_LPWSTR, the string after it. The buffer
+   is the caller's to free (LocalFree). Returns the record's oid, 0 at the end. */
+int CeReadRecordPropsEx(uintptr_t handle, int flags, int16_t *count, const uint32_t *ids, void **buffer, int *size, void *heap)
+{
+	static char names[256][64];
+	int i = (int)(handle - CEDB_HANDLE), record = -1;
+	if (handle < CEDB_HANDLE || i >= MAX_DBS || !dbs[i].used || dbs[i].folder != 0)
+		return 0;
+	device_lock();
+	int n = poom_categories(names, 256);
+	if (dbs[i].next_record < n) {
+		record = dbs[i].next_record++;
+		wchar text[64];
+		to_utf16(names[record], text, 64);
+		size_t len = 0;
+		while (text[len])
+			len++;
+		unsigned char *rec = LocalAlloc(0x40, (int)(16 + 2 * (len + 1)));
+		uint32_t propid = 0x00010000 | 31, str = (uint32_t)(uintptr_t)(rec + 16);	/* VT_LPWSTR */
+		memcpy(rec, &propid, 4);
+		memcpy(rec + 8, &str, 4);
+		memcpy(rec + 16, text, 2 * len);
+		*buffer = rec;
+		*size = (int)(16 + 2 * (len + 1));
+		*count = 1;
+	}
+	device_unlock();
+	return record < 0 ? 0 : 0x2000 + record;
 }
