@@ -25,7 +25,7 @@ namespace InTheHand.Examples
             Run("contacts", Contacts);
             Run("change notifications", Notifications);
             Run("time zone from its index", TimeZones);
-            Run("categories", delegate { Console.WriteLine("  " + string.Join(", ", session.Categories ?? new string[0])); });
+            Run("categories", Categories);
             Run("beam, show dialog, find on map", ItemCommands);
             Run("launch Pocket Outlook and Messaging", Launch);
             Run("e-mail and SMS accounts", Accounts);
@@ -147,10 +147,12 @@ namespace InTheHand.Examples
         static void Notifications()
         {
             TaskCollection tasks = session.Tasks.Items;
-            PimItemEventHandler print = delegate (object sender, PimItemEventArgs e) { Console.WriteLine("  event for item " + e.ItemId); };
-            tasks.ItemAdded += delegate (object sender, PimItemEventArgs e) { Console.Write("  added:"); print(sender, e); };
-            tasks.ItemChanged += delegate (object sender, PimItemEventArgs e) { Console.Write("  changed:"); print(sender, e); };
-            tasks.ItemDeleted += delegate (object sender, PimItemEventArgs e) { Console.Write("  deleted:"); print(sender, e); };
+            PimItemEventHandler added = delegate (object sender, PimItemEventArgs e) { Console.WriteLine("  added item " + e.ItemId); };
+            PimItemEventHandler changed = delegate (object sender, PimItemEventArgs e) { Console.WriteLine("  changed item " + e.ItemId); };
+            PimItemEventHandler deleted = delegate (object sender, PimItemEventArgs e) { Console.WriteLine("  deleted item " + e.ItemId); };
+            tasks.ItemAdded += added;
+            tasks.ItemChanged += changed;
+            tasks.ItemDeleted += deleted;
             Task task = tasks.AddNew();
             task.Subject = "Watched";
             task.Update();
@@ -160,6 +162,19 @@ namespace InTheHand.Examples
             Pump(500);
             task.Delete();
             Pump(500);
+            tasks.ItemAdded -= added;
+            tasks.ItemChanged -= changed;
+            tasks.ItemDeleted -= deleted;
+        }
+
+        static void Categories()
+        {
+            Task task = session.Tasks.Items.AddNew();
+            task.Subject = "Filed";
+            task.Categories = "Work, Calls";
+            task.Update();
+            Console.WriteLine("  " + string.Join(", ", session.Categories ?? new string[0]));
+            task.Delete();
         }
 
         static void TimeZones()
