@@ -136,7 +136,7 @@ namespace Brinora.Telvonex.Tests
         [InlineData(RecurrenceType.YearByNumber)]
         public void RecurrenceFieldsOfEachTypeSurviveTheStore(RecurrenceType type)
         {
-            Assert.NotNull(InTheHandJobTests.DeviceDir);
+            PocketOutlookJobTests.PhoneFiles();
             using (OutlookSession session = new OutlookSession())
             {
                 Task task = session.Tasks.Items.AddNew();
@@ -191,7 +191,7 @@ namespace Brinora.Telvonex.Tests
         [Fact]
         public void ADeletedOccurrenceIsAnExceptionWithoutAppointment()
         {
-            Assert.NotNull(InTheHandJobTests.DeviceDir);
+            PocketOutlookJobTests.PhoneFiles();
             using (OutlookSession session = new OutlookSession())
             {
                 Appointment series = session.Appointments.Items.AddNew();
