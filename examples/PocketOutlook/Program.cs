@@ -273,7 +273,7 @@ namespace InTheHand.Examples
                 interceptor.MessageReceived += delegate (object sender, MessageInterceptorEventArgs e)
                 {
                     SmsMessage received = (SmsMessage)e.Message;
-                    Console.WriteLine("  intercepted from " + received.To[0].Address + ": \"" + received.Body + "\"");
+                    Console.WriteLine("  intercepted \"" + received.Body + "\" (" + received.To.Count + " address(es) on it)");
                 };
                 Console.WriteLine("  waiting 5 s for an incoming SMS starting \"Telvonex\" (rule " + interceptor.ApplicationLaunchId + ")");
                 Pump(5000);
