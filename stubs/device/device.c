@@ -4,7 +4,8 @@
  * signatures they have under 64-bit Mono, and does the plain thing: a 240x320 Pocket PC screen
  * that cannot rotate, a soft input panel 80 pixels high, LEDs and vibrator that keep their state,
  * a data connection that is always up, no dial-up (RAS) connections, no network shares and no
- * wireless adapters. Sent text messages go to outbox.txt and dialled numbers to calls.txt, and
+ * wireless adapters. Sent text messages go to outbox.txt (a number that is not an optional + and
+ * three or more digits is refused as an invalid address) and dialled numbers to calls.txt, and
  * the phone's folders (My Documents, Windows/StartUp, Windows/Start Menu) lie in the device
  * folder: $DEVICE_DIR, else $HOME/.device.
  * Strings: UTF-16 where the managed side says CharSet.Unicode, else UTF-8 (Mono's default).
@@ -414,6 +415,18 @@ intptr_t SmsOpen(const char *protocol, intptr_t modes, intptr_t *handle, intptr_
 	return 0;
 }
 
+#define SMS_E_INVALIDADDRESS ((intptr_t)(int)0x82B00007)
+
+/* A number the network takes: an optional +, then at least three digits. */
+static int valid_number(const char *n)
+{
+	int digits = 0;
+	for (const char *p = n + (*n == '+'); *p; p++, digits++)
+		if (*p < '0' || *p > '9')
+			return 0;
+	return digits >= 3;
+}
+
 /* The destination is an SMS_ADDRESS: a 4-byte type, then the number in UTF-16. */
 intptr_t SmsSendMessage(intptr_t handle, void *smsc, unsigned char *dest, void *validity,
 	const unsigned char *data, intptr_t data_size, const unsigned char *psd, intptr_t psd_size,
@@ -429,6 +442,8 @@ intptr_t SmsSendMessage(intptr_t handle, void *smsc, unsigned char *dest, void *
 	memcpy(body, data, n * 2);
 	to_utf8(addr, -1, number, sizeof number);
 	to_utf8(body, (int)n, text, sizeof text);
+	if (!valid_number(number))
+		return SMS_E_INVALIDADDRESS;
 	return append_line("outbox.txt", number, text) == 0 ? 0 : -1;
 }
 

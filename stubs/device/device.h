@@ -7,6 +7,7 @@
 #define DEVICE_H
 #include <stddef.h>
 #include <stdint.h>
+#include <stdio.h>
 
 typedef uint16_t wchar;
 
@@ -15,6 +16,9 @@ int make_dirs(const char *path);
 void to_utf8(const wchar *s, int n, char *out, size_t size);
 int to_utf16(const char *s, wchar *out, size_t size);
 int append_line(const char *file, const char *a, const char *b);
+/* a field of the stand-in's tab-separated files (poom.c): \, tab and newline escaped with \ */
+void put_escaped(FILE *f, const char *s);
+void unescape(char *s);
 
 /* ---- memory below 2 GB (ole.c) ---- */
 void *arena_alloc(size_t n);	/* zeroed; NULL when the arena is full */
@@ -22,6 +26,7 @@ void arena_free(void *p);
 void *arena_realloc(void *p, size_t n);
 void *arena_alloc_more(size_t n, void *parent);	/* freed with its parent */
 void *LocalAlloc(uint32_t flags, int bytes);
+int arena_owns(void *parent, void *child);	/* child was allocated with parent (arena_alloc_more) */
 wchar *bstr_from_utf8(const char *s);
 char *utf8_dup(const wchar *s);	/* malloc'd */
 
@@ -82,5 +87,12 @@ int poom_categories(char names[][64], int max);
 /* windows (windows.c): a PIM database change posted to the windows that asked for it */
 void pim_notify(int folder, int msg, int oid);
 int PostMessage(void *hwnd, int msg, intptr_t wparam, intptr_t lparam);
+intptr_t SendMessage(void *hwnd, int msg, intptr_t wparam, intptr_t lparam);
+void *FindWindow(const char *cls, const char *title);
+
+/* programs (system.c): starts a phone or host program; its process id, 0 when only logged */
+int device_start(const char *file, const char *params);
+/* the radio thread (mapi.c): incoming SMS and context-menu choices */
+void radio_on(void);
 
 #endif

@@ -104,6 +104,16 @@ void *arena_alloc_more(size_t n, void *parent)
 	return q;
 }
 
+int arena_owns(void *parent, void *child)
+{
+	int found = 0;
+	pthread_mutex_lock(&arena_mutex);
+	for (uint32_t m = ((block *)parent - 1)->more; m && !found; m = ((block *)(uintptr_t)m - 1)->more)
+		found = (void *)(uintptr_t)m == child;
+	pthread_mutex_unlock(&arena_mutex);
+	return found;
+}
+
 /* ---- coredll and ole32 memory ---- */
 
 void *LocalAlloc(uint32_t flags, int bytes)

@@ -174,7 +174,7 @@ static int folder_of(int type)
 
 /* ---- pim.txt: one line per item, "oid type parent" then name=value fields, tab-separated ---- */
 
-static void put_escaped(FILE *f, const char *s)
+void put_escaped(FILE *f, const char *s)
 {
 	for (; *s; s++)
 		if (*s == '\\' || *s == '\t' || *s == '\n')
@@ -183,7 +183,7 @@ static void put_escaped(FILE *f, const char *s)
 			fputc(*s, f);
 }
 
-static void unescape(char *s)
+void unescape(char *s)
 {
 	char *o = s;
 	for (; *s; s++)

@@ -96,21 +96,28 @@ static void host_program(const char *file, char *out, size_t size)
 	snprintf(out, size, "%s", file);
 }
 
-int ShellExecuteEx(SHELLEXECUTEINFO *sei)
+int device_start(const char *file, const char *params)
 {
-	char *file = utf8_dup(sei->lpFile), *params = utf8_dup(sei->lpParameters);
-	char *verb = utf8_dup(sei->lpVerb), path[1200], line[1200];
+	char path[1200];
 	struct stat st;
 	pid_t pid = 0;
 	device_path(file, path, sizeof path);
-	snprintf(line, sizeof line, "%s%s%s", verb, *verb ? " " : "", file);
 	if (!(stat(path, &st) == 0 && S_ISREG(st.st_mode) && (st.st_mode & S_IXUSR)))
 		host_program(file, path, sizeof path);
 	if (stat(path, &st) == 0 && S_ISREG(st.st_mode) && (st.st_mode & S_IXUSR)) {
-		char *argv[] = { "/bin/sh", "-c", "exec \"$0\" $1", path, params, NULL };
+		char *argv[] = { "/bin/sh", "-c", "exec \"$0\" $1", path, (char *)params, NULL };
 		if (posix_spawn(&pid, "/bin/sh", NULL, NULL, argv, environ) != 0)
 			pid = 0;
 	}
+	return pid;
+}
+
+int ShellExecuteEx(SHELLEXECUTEINFO *sei)
+{
+	char *file = utf8_dup(sei->lpFile), *params = utf8_dup(sei->lpParameters);
+	char *verb = utf8_dup(sei->lpVerb), line[1200];
+	pid_t pid = device_start(file, params);
+	snprintf(line, sizeof line, "%s%s%s", verb, *verb ? " " : "", file);
 	append_line("log.txt", "ShellExecuteEx", line);
 	append_line("log.txt", "  arguments", params);
 	if (sei->fMask & SEE_MASK_NOCLOSEPROCESS)

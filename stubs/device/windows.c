@@ -1,7 +1,8 @@
 /*
  * Stand-in for the phone's window messages in coredll, for the message windows of the stand-in
  * Microsoft.WindowsCE.Forms (each registers itself with a callback): window titles
- * (SetWindowText, GetWindowText, FindWindow), posted messages kept in one queue and taken either
+ * (SetWindowText, GetWindowText, FindWindow, which compares titles without case, as the
+ * registry keeps key names in lower case), posted messages kept in one queue and taken either
  * by the window's own thread through GetMessage/DispatchMessage (a thread that pumps itself, as
  * 002's interception windows do) or by the stand-in's MessageWindow on its Windows Forms thread,
  * and SendMessage, delivered at once. A message to any other window reaches no one. Also the CE
@@ -12,6 +13,7 @@
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <strings.h>
 #include "device.h"
 
 #define WM_QUIT 0x12
@@ -58,6 +60,7 @@ void MessageWindowRegister(void *hwnd, window_callback callback)
 	w->next = windows;
 	windows = w;
 	pthread_mutex_unlock(&window_mutex);
+	radio_on();
 }
 
 void MessageWindowUnregister(void *hwnd)
@@ -194,7 +197,7 @@ void *FindWindow(const char *cls, const char *title)
 	void *hwnd = NULL;
 	pthread_mutex_lock(&window_mutex);
 	for (window *w = windows; w && !hwnd; w = w->next)
-		if (title && strcmp(w->title, title) == 0)
+		if (title && strcasecmp(w->title, title) == 0)
 			hwnd = w->hwnd;
 	pthread_mutex_unlock(&window_mutex);
 	return hwnd;

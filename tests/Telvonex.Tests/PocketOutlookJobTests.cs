@@ -4,6 +4,8 @@ using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using InTheHand.WindowsMobile.PocketOutlook;
+using InTheHand.WindowsMobile.PocketOutlook.ContextMenus;
+using InTheHand.WindowsMobile.PocketOutlook.MessageInterception;
 using Xunit;
 
 namespace Brinora.Telvonex.Tests
@@ -215,6 +217,109 @@ namespace Brinora.Telvonex.Tests
 			string log = InTheHandJobTests.LogLines();
 			Assert.Contains("ShellExecuteEx\tpoutlook.exe\n  arguments\ttasks\n", log);
 			Assert.Contains("ShellExecuteEx\ttmail.exe\n", log);
+		}
+	
+		// What the phone's radio or shell hands over: a file dropped whole into a folder of the device folder.
+		internal static void Drop(string folder, string text)
+		{
+			string dir = Path.Combine(InTheHandJobTests.DeviceDir, folder), temp = Path.Combine(InTheHandJobTests.DeviceDir, "drop.tmp");
+			Directory.CreateDirectory(dir);
+			File.WriteAllText(temp, text);
+			File.Move(temp, Path.Combine(dir, Guid.NewGuid().ToString("N")));
+		}
+
+		[Fact]
+		public void EmailAndSmsAccountsAreTheStores()
+		{
+			Assert.Equal("SMS", session.SmsAccount.Name);
+			foreach (EmailAccount account in session.EmailAccounts)
+				Assert.Equal("ActiveSync", account.Name);
+		}
+
+		[Fact]
+		public void SmsMessagesAreCreatedReadMovedAndDeleted()
+		{
+			SmsAccount sms = session.SmsAccount;
+			int sent = sms.SentItems.Count, deleted = sms.DeletedItems.Count;
+			SmsMessage message = new SmsMessage("+15550100", "Stored");
+			message.Update();
+			Assert.Equal(sent + 1, sms.SentItems.Count);
+
+			SmsMessage read = new SmsMessage(message.ItemId);
+			Assert.Equal("Stored", read.Body);
+			Assert.Equal("+15550100", read.To[0].Address);
+			read.MoveTo(sms.DeletedItems);
+			Assert.Equal(sent, sms.SentItems.Count);
+			Assert.Equal(deleted + 1, sms.DeletedItems.Count);
+			read.Delete();
+			Assert.Equal(deleted, sms.DeletedItems.Count);
+		}
+
+		[Fact]
+		public void SmsIsSentAndAnInvalidRecipientRefused()
+		{
+			new SmsMessage("+15550100", "Sent by the test").Send();
+			Assert.Contains("+15550100\tSent by the test\n", File.ReadAllText(Path.Combine(InTheHandJobTests.DeviceDir, "outbox.txt")));
+			Assert.Throws<InvalidSmsRecipientException>(() => new SmsMessage("12", "To nobody").Send());
+		}
+
+		[Fact]
+		public void IncomingSmsIsInterceptedByItsConditionAndDeleted()
+		{
+			using (MessageInterceptor interceptor = new MessageInterceptor(InterceptionAction.NotifyAndDelete))
+			{
+				interceptor.MessageCondition = new MessageCondition(MessageProperty.Body, MessagePropertyComparisonType.StartsWith, "Telvonex", false);
+				SmsMessage received = null;
+				interceptor.MessageReceived += delegate (object sender, MessageInterceptorEventArgs e) { received = (SmsMessage)e.Message; };
+				int inbox = session.SmsAccount.Inbox.Count;
+				Drop("incoming", "+15550177\nhello");
+				Drop("incoming", "+15550100\ntelvonex code 42");
+				Pump(() => received != null);
+				Assert.Equal("telvonex code 42", received.Body);
+				Assert.Equal("+15550100", received.To[0].Address);
+				Assert.Equal(inbox + 1, session.SmsAccount.Inbox.Count);
+			}
+		}
+
+		[Fact]
+		public void IncomingSmsStartsTheApplicationOfItsRule()
+		{
+			string started = Path.Combine(InTheHandJobTests.DeviceDir, "launched");
+			try
+			{
+				using (MessageInterceptor launcher = new MessageInterceptor(InterceptionAction.Notify))
+				{
+					launcher.MessageCondition = new MessageCondition(MessageProperty.Sender, MessagePropertyComparisonType.Equal, "+15550199");
+					launcher.EnableApplicationLauncher("TelvonexTest", "/usr/bin/touch", started);
+				}
+				Assert.True(MessageInterceptor.IsApplicationLauncherEnabled("TelvonexTest"));
+				Drop("incoming", "+15550199\nwake up");
+				Pump(() => File.Exists(started));
+				Assert.True(File.Exists(started));
+			}
+			finally
+			{
+				Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Microsoft\Inbox\Rules\TelvonexTest", false);
+			}
+		}
+
+		[Fact]
+		public void ContextMenuExtensionReceivesTheChosenItems()
+		{
+			Contact ann = session.Contacts.Items.AddNew();
+			ann.FirstName = "Ann";
+			ann.LastName = "Menu";
+			ann.Update();
+			using (MenuExtension menu = new MenuExtension("Send with Telvonex", ExtensibleMenu.Contacts))
+			{
+				PimItem chosen = null;
+				menu.Click += delegate (object sender, MenuExtensionEventArgs e) { chosen = e.SelectedItems[0]; };
+				Drop("menu", "Send with Telvonex\n" + ann.ItemId + "\n");
+				Pump(() => chosen != null);
+				Assert.Equal(ann.ItemId, chosen.ItemId);
+				Assert.Equal("Menu", ((Contact)chosen).LastName);
+			}
+			ann.Delete();
 		}
 	}
 }
