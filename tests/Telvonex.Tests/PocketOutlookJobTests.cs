@@ -285,22 +285,17 @@ namespace Brinora.Telvonex.Tests
 		public void IncomingSmsStartsTheApplicationOfItsRule()
 		{
 			string started = Path.Combine(InTheHandJobTests.DeviceDir, "launched");
-			try
+			using (MessageInterceptor launcher = new MessageInterceptor(InterceptionAction.Notify))
 			{
-				using (MessageInterceptor launcher = new MessageInterceptor(InterceptionAction.Notify))
-				{
-					launcher.MessageCondition = new MessageCondition(MessageProperty.Sender, MessagePropertyComparisonType.Equal, "+15550199");
-					launcher.EnableApplicationLauncher("TelvonexTest", "/usr/bin/touch", started);
-				}
-				Assert.True(MessageInterceptor.IsApplicationLauncherEnabled("TelvonexTest"));
-				Drop("incoming", "+15550199\nwake up");
-				Pump(() => File.Exists(started));
-				Assert.True(File.Exists(started));
+				launcher.MessageCondition = new MessageCondition(MessageProperty.Sender, MessagePropertyComparisonType.Equal, "+15550199");
+				launcher.EnableApplicationLauncher("TelvonexTest", "/usr/bin/touch", started);
 			}
-			finally
-			{
-				Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Microsoft\Inbox\Rules\TelvonexTest", false);
-			}
+			Drop("incoming", "+15550199\nwake up");
+			Pump(() => File.Exists(started));
+			using (MessageInterceptor launcher = new MessageInterceptor("TelvonexTest"))
+				launcher.DisableApplicationLauncher();
+			Assert.True(File.Exists(started));
+			Assert.False(MessageInterceptor.IsApplicationLauncherEnabled("TelvonexTest"));
 		}
 
 		[Fact]
