@@ -266,7 +266,8 @@ namespace Brinora.Telvonex.Tests
 		[Fact]
 		public void IncomingSmsIsInterceptedByItsConditionAndDeleted()
 		{
-			using (MessageInterceptor interceptor = new MessageInterceptor(InterceptionAction.NotifyAndDelete))
+			// its window on the library's own pump thread (GetMessage/DispatchMessage); the menu extension's on this one
+			using (MessageInterceptor interceptor = new MessageInterceptor(InterceptionAction.NotifyAndDelete, false))
 			{
 				interceptor.MessageCondition = new MessageCondition(MessageProperty.Body, MessagePropertyComparisonType.StartsWith, "Telvonex", false);
 				SmsMessage received = null;
