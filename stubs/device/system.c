@@ -138,7 +138,7 @@ int TerminateProcess(void *process, int exit_code)
 	char t[32];
 	if (pid <= 0 || kill(pid, SIGKILL) != 0)
 		return 0;
-	waitpid(pid, NULL, WNOHANG);
+	waitpid(pid, NULL, 0);
 	snprintf(t, sizeof t, "%d", (int)pid);
 	append_line("log.txt", "TerminateProcess", t);
 	return 1;

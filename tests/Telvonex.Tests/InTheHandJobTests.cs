@@ -133,18 +133,21 @@ namespace Brinora.Telvonex.Tests
 		}
 
 		[Fact]
-		public void StartRunsAProgramOfThePhone()
+		public void StartAndEndAProgramOfThePhone()
 		{
 			string windows = Path.Combine(DeviceDir, "Windows");
 			Directory.CreateDirectory(windows);
-			string script = Path.Combine(windows, "touch.sh");
-			File.WriteAllText(script, "#!/bin/sh\necho \"$@\" > \"$(dirname \"$0\")/touched\"\n");
+			string script = Path.Combine(windows, "wait.sh"), started = Path.Combine(windows, "started");
+			File.WriteAllText(script, "#!/bin/sh\necho $$ \"$@\" > \"$(dirname \"$0\")/started\"\nexec sleep 60\n");
 			System.Diagnostics.Process.Start("chmod", "+x " + script).WaitForExit();
-			InTheHand.Diagnostics.Process.Start(@"\Windows\touch.sh", "a b");
-			string touched = Path.Combine(windows, "touched");
-			for (int i = 0; i < 50 && !File.Exists(touched); i++) System.Threading.Thread.Sleep(100);
-			Assert.Equal("a b\n", File.ReadAllText(touched));
-			Assert.Contains("ShellExecuteEx\t\\Windows\\touch.sh\n  arguments\ta b\n", LogLines());
+			InTheHand.Diagnostics.Process process = InTheHand.Diagnostics.Process.Start(@"\Windows\wait.sh", "a b");
+			for (int i = 0; i < 50 && !File.Exists(started); i++) System.Threading.Thread.Sleep(100);
+			string[] line = File.ReadAllText(started).Split(' ');
+			Assert.Equal("a b\n", line[1] + " " + line[2]);
+			Assert.Contains("ShellExecuteEx\t\\Windows\\wait.sh\n  arguments\ta b\n", LogLines());
+			process.Kill();
+			process.Close();
+			Assert.False(File.Exists("/proc/" + line[0] + "/stat") && File.ReadAllText("/proc/" + line[0] + "/stat").Split(' ')[2] != "Z");
 		}
 	}
 }
