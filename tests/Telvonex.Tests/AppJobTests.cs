@@ -22,7 +22,7 @@ namespace Brinora.Telvonex.Tests
 {
 	// Each job runs in an application domain of its own, shared by the jobs: the app's singletons (MoApp, the
 	// renderer) belong to the first thread that touches them, and other tests build theirs in the default domain.
-	public class AppJobTests
+	public partial class AppJobTests
 	{
 		private static AppDomain gDomain;
 
@@ -74,7 +74,7 @@ namespace Brinora.Telvonex.Tests
 		[Fact] public void TestFormConnectAndDisconnect() { Job(nameof(AppJobScenarios.TestFormConnectAndDisconnect)); }
 	}
 
-	public class AppJobScenarios
+	public partial class AppJobScenarios
 	{
 		private readonly AppFixture fApp;
 		private static MoApp App { get { return MoApp.INST; } }
