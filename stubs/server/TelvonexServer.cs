@@ -32,6 +32,7 @@ namespace Brinora.Telvonex.Stubs.Server {
 			BillingPolicy = new UnpaidBillingPolicy();
 			Services = new Dictionary<int, IService>();
 			Services[MessageType.BILLING] = new BillingService(this);
+			Services[MessageType.CHAT] = new ChatService(this, dataDir);
 		}
 
 		public void Start() {

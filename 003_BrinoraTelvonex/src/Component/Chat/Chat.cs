@@ -235,7 +235,11 @@ namespace Brinora.Telvonex.Component.Chat
       {
         if (fSession.Status == SessionStatus.ONLINE)
         {
-          fComponent.FilesComponent.SelectFile(new FileSelectedHandler(OnFileSelected));
+          // the Files component may be absent from this build
+          if (fComponent.FilesComponent == null)
+            SmartMsgBox.Info(StringResources.INST.Get("FILES_NOT_AVAILABLE")).Show();
+          else
+            fComponent.FilesComponent.SelectFile(new FileSelectedHandler(OnFileSelected));
         }
         e.Handled = true;
       }
@@ -280,6 +284,7 @@ namespace Brinora.Telvonex.Component.Chat
         if (fSession.Account is Brinora.Telvonex.Component.MoChat.MoChatAccount)
         {
           cmds.Add(fCmdSendSnapshot);
+          cmds.Add(fCmdSendFile);
         }
       }
       cmds.Add(fCmdClose);

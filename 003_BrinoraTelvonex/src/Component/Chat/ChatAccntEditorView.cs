@@ -5,6 +5,7 @@
  */
 using System;
 
+using Brinora.Telvonex.Core;
 using Brinora.Telvonex.Smartui;
 
 namespace Brinora.Telvonex.Component.Chat
@@ -104,7 +105,8 @@ namespace Brinora.Telvonex.Component.Chat
                     if (fAccntToEdit != null) fComponent.RemoveContactForAccnt(fAccntToEdit);
                     fComponent.UpdateAccnt(accnt);
                     CanCloseEditor = true;
-                    SwitchBack();
+                    // leaving the view belongs to the UI thread
+                    MoApp.INST.UIInvoke(new EventHandler(OnRegistered));
                     break;
                 case RegAccntResult.PWD_INVALID:
                     SmartMsgBox.Error(StringResources.INST.Get("CHAT_PWD_INVALID")).Show();
@@ -116,6 +118,11 @@ namespace Brinora.Telvonex.Component.Chat
                     SmartMsgBox.Error(StringResources.INST.Get("UNKNOWN_ERROR")).Show();
                     break;
             }
+        }
+
+        private void OnRegistered(object sender, EventArgs e)
+        {
+            SwitchBack();
         }
 
         protected internal override void OnShown()

@@ -227,13 +227,13 @@ namespace Brinora.Telvonex.Component.Chat
                 else
                 {
                     int ii = 0;
-                    while (entries.Count <= entries.MaxSize && ii < fSessionMgr.Count)
+                    while (entries.Count < entries.MaxSize - 1 && ii < fSessionMgr.Count)
                     {
                         if (fSessionMgr.SessionAt(ii).HasUnreadMsg) entries.Add(fSessionMgr.SessionAt(ii));
                         ii++;
                     }
                     ii = 0;
-                    while (entries.Count <= entries.MaxSize - 1 && ii < fSessionMgr.Count)
+                    while (entries.Count < entries.MaxSize - 1 && ii < fSessionMgr.Count)
                     {
                         if (!fSessionMgr.SessionAt(ii).HasUnreadMsg) entries.Add(fSessionMgr.SessionAt(ii));
                         ii++;
@@ -387,7 +387,6 @@ namespace Brinora.Telvonex.Component.Chat
         {
             if (fSessionMgr.HasSession(session))
             {
-                session.Close();
                 fSessionMgr.RemoveSession(session);
 
                 OnPreviewChanged();

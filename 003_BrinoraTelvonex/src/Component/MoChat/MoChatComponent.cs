@@ -443,7 +443,7 @@ namespace Brinora.Telvonex.Component.MoChat {
             MoContact contactTemp = null;
             int qrupconut = (int)packet.Content[0];
 
-            if (packet.Content.Count <= 2) { //Count = 2, TotalCount and MeContactCount
+            if (packet.Content.Count < 2) { // the version, then me, then my friends
                 return;
             }
             
@@ -635,8 +635,8 @@ namespace Brinora.Telvonex.Component.MoChat {
 
             switch ((UploadPictureStatus)status) {
                 case UploadPictureStatus.SUCCESS: break;
-                case UploadPictureStatus.TOO_BIG: SmartMsgBox.Error("THE_PICTURE_IS_TOO_BIG").Show(); break;
-                case UploadPictureStatus.OTHER_ERROR: SmartMsgBox.Error("UNKNOWN_ERROR").Show(); break;
+                case UploadPictureStatus.TOO_BIG: SmartMsgBox.Error(StringResources.INST.Get("THE_PICTURE_IS_TOO_BIG")).Show(); break;
+                case UploadPictureStatus.OTHER_ERROR: SmartMsgBox.Error(StringResources.INST.Get("UNKNOWN_ERROR")).Show(); break;
             }
         }
 
