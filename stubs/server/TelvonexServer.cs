@@ -32,6 +32,8 @@ namespace Brinora.Telvonex.Stubs.Server {
 			BillingPolicy = new UnpaidBillingPolicy();
 			Services = new Dictionary<int, IService>();
 			Services[MessageType.BILLING] = new BillingService(this);
+			Services[MessageType.RSS] = new RssService(this, dataDir);
+			Services[MessageType.ORGANIZER] = Services[MessageType.MOBILE_DESKTOP] = Services[MessageType.DESKTOP_MOBILE] = new DesktopRelay(this);
 			Services[MessageType.CHAT] = new ChatService(this, dataDir);
 		}
 
@@ -112,6 +114,10 @@ namespace Brinora.Telvonex.Stubs.Server {
 			if (result != LoginResult.SUCCEED) {
 				s.Send(Packet.Sys(SysMsgType.LOGINRESULT, Wire.Ints(result)));
 				s.Close();
+				return;
+			}
+			if (key[23] == DEVICE_DESKTOP) {
+				DesktopLogin(s, a);
 				return;
 			}
 			Session old;
