@@ -31,6 +31,9 @@ namespace Brinora.Telvonex.Main {
             Brinora.Telvonex.Component.IComponent rss = new Brinora.Telvonex.Component.Rss2.Component();
             MoApp.INST.ComponentManager.AddComponent(rss);
             home.AddComponent(rss);
+            Brinora.Telvonex.Component.IComponent organizer = new Brinora.Telvonex.Component.Organizer.Component();
+            MoApp.INST.ComponentManager.AddComponent(organizer);
+            home.AddComponent(organizer);
             SmartRenderer.INST.ShowCanvas(home);
 
             // the login threads show their boxes through the form's window: it must exist first
