@@ -31,6 +31,12 @@ namespace Brinora.Telvonex.Main {
             Brinora.Telvonex.Component.IComponent rss = new Brinora.Telvonex.Component.Rss2.Component();
             MoApp.INST.ComponentManager.AddComponent(rss);
             home.AddComponent(rss);
+            Brinora.Telvonex.Component.IComponent email = new Brinora.Telvonex.Component.Email.Component();
+            MoApp.INST.ComponentManager.AddComponent(email);
+            home.AddComponent(email);
+            Brinora.Telvonex.Component.IComponent files = new Brinora.Telvonex.Component.Files.Component();
+            MoApp.INST.ComponentManager.AddComponent(files);
+            home.AddComponent(files);
             Brinora.Telvonex.Component.IComponent organizer = new Brinora.Telvonex.Component.Organizer.Component();
             MoApp.INST.ComponentManager.AddComponent(organizer);
             home.AddComponent(organizer);
