@@ -45,6 +45,9 @@ namespace Brinora.Telvonex.Main {
             Brinora.Telvonex.Component.IComponent files = new Brinora.Telvonex.Component.Files.Component();
             MoApp.INST.ComponentManager.AddComponent(files);
             home.AddComponent(files);
+            Brinora.Telvonex.Component.IComponent organizer = new Brinora.Telvonex.Component.Organizer.Component();
+            MoApp.INST.ComponentManager.AddComponent(organizer);
+            home.AddComponent(organizer);
             SmartRenderer.INST.ShowCanvas(home);
 
             // the login threads show their boxes through the form's window: it must exist first
