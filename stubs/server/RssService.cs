@@ -14,11 +14,6 @@ using System.Threading;
 
 namespace Brinora.Telvonex.Stubs.Server {
 	public partial class TelvonexServer {
-		internal Session OnlineSession(string user) {
-			Session s;
-			lock (fOnline) return fOnline.TryGetValue(user, out s) ? s : null;
-		}
-
 		// A file of the RSS feed folder for GET /feeds/<name>, or null.
 		private byte[] FeedFile(string path) {
 			RssService rss = Services.ContainsKey(MessageType.RSS) ? Services[MessageType.RSS] as RssService : null;
@@ -309,7 +304,7 @@ namespace Brinora.Telvonex.Stubs.Server {
 					MemoryStream m = new MemoryStream();
 					WriteFeeds(new BinaryWriter(m), 0, new List<Feed> { feed });
 					foreach (KeyValuePair<string, long> s in fSubs.Where(s => s.Value == feed.Id)) {
-						Session session = fServer.OnlineSession(s.Key);
+						Session session = fServer.SessionOf(s.Key);
 						if (session != null) session.Send(Packet.Build(MessageType.RSS, 0, Guid.NewGuid().ToString("N"), m.ToArray()));
 					}
 				}

@@ -28,7 +28,7 @@ namespace Brinora.Telvonex.Main {
             Component.Chat.Component chat = new Component.Chat.Component();
             MoApp.INST.ComponentManager.AddComponent(chat);
             home.AddComponent(chat);
-            Brinora.Telvonex.Component.IComponent rss = new Brinora.Telvonex.Component.Rss2.Component();
+            Component.Rss2.Component rss = new Component.Rss2.Component();
             MoApp.INST.ComponentManager.AddComponent(rss);
             home.AddComponent(rss);
             SmartRenderer.INST.ShowCanvas(home);
