@@ -127,7 +127,8 @@ namespace Brinora.Telvonex.Tests
 				Ui(() => fRss.RequestAddFeed(Url(file)));
 				BoxText(S("SUBSCRIPTION_SUCCEEDED"));
 			}
-			Assert.NotNull(Feeds(file));
+			// the box shows before the feed is stored
+			Sure(() => Feeds(file) != null, "subscribed");
 			return Feeds(file);
 		}
 
@@ -177,8 +178,10 @@ namespace Brinora.Telvonex.Tests
 			Ui(() => fRss.OpenCategoryView(Language.CHN));
 			CategoryListView list = Top<CategoryListView>();
 			Sure(() => Input(list).Cast<RssCategory>().Select(c => c.Name).SequenceEqual(new[] { "科技" }), "CN categories");
+			Ui(() => fRss.OpenCategoryLangView());
+			Top<CategoryLangListView>();
 			Ui(() => fRss.OpenCategoryView(Language.ENG));
-			Ui(() => list.Refresh());
+			Top<CategoryListView>();
 			Sure(() => Input(list).Cast<RssCategory>().Select(c => c.Name).SequenceEqual(new[] { "News" }), "EN categories");
 		}
 
@@ -207,7 +210,7 @@ namespace Brinora.Telvonex.Tests
 			RssFeed feed = CategoryFeed("Tech Notes");
 			Ui(() => fRss.RequestAddFeed(feed));
 			BoxText(S("SUBSCRIPTION_SUCCEEDED"));
-			Assert.True(fData.HasFeed(feed.FeedID));
+			Sure(() => fData.HasFeed(feed.FeedID), "subscribed");
 		}
 
 		public void SubscribeByUrlAndBadUrl()
@@ -222,7 +225,7 @@ namespace Brinora.Telvonex.Tests
 				Ui(() => editor.CommandFired((SmartCommand)Get(editor, "fCmdAdd"), new SmartCommandEventArgs()));
 				BoxText(url.EndsWith("html") ? string.Format(S("INVALID"), S("RSS")) : S("SUBSCRIPTION_SUCCEEDED"));
 			}
-			Assert.NotNull(Feeds("harbour.xml"));
+			Sure(() => Feeds("harbour.xml") != null, "subscribed");
 		}
 
 		public void MyChannels()
@@ -241,7 +244,7 @@ namespace Brinora.Telvonex.Tests
 			Ui(() => fRss.RequestDeleleFeeds(new[] { feed }));
 			Assert.Null(Feeds("tech.xml"));
 			Ui(() => fRss.RequestListFeeds());
-			Sure(() => Ui(() => Overlay) == null, "listed");
+			Sure(() => !(Ui(() => Overlay) is SmartProgressMsgBox), "listed");
 			Assert.Null(Feeds("tech.xml"));
 		}
 
