@@ -271,7 +271,9 @@ namespace Brinora.Telvonex.Tests
 			// a feed with no items does not stop the update of the others
 			RssFeed harbour = Subscribed("harbour.xml"), tech = Subscribed("tech.xml"), empty = Subscribed("empty.xml");
 			Ui(() => fRss.RemoveItemFromDB(ItemsOf(harbour).Concat(ItemsOf(tech)).ToArray()));
-			Ui(() => fRss.RequestUpdateAllFeed());
+			Ui(() => fRss.OpenMyFeedView());
+			FeedlListView list = Top<FeedlListView>();
+			Ui(() => list.CommandFired((SmartCommand)Get(list, "fCmdUpdateAll"), new SmartCommandEventArgs()));
 			Sure(() => ItemsOf(harbour).Length == 2 && ItemsOf(tech).Length == 1 && Ui(() => Overlay) == null, "all updated");
 		}
 
@@ -302,7 +304,9 @@ namespace Brinora.Telvonex.Tests
 
 		public void SettingsReadBack()
 		{
-			Ui(() => new RssSettingEditorView(fRss).Show());
+			Ui(() => fRss.OpenMyFeedView());
+			FeedlListView list = Top<FeedlListView>();
+			Ui(() => list.CommandFired((SmartCommand)Get(list, "fCmdSetting"), new SmartCommandEventArgs()));
 			RssSettingEditorView editor = Top<RssSettingEditorView>();
 			try
 			{
