@@ -36,16 +36,16 @@ namespace Brinora.Telvonex.Main {
             } catch (Exception e) {
                 Console.Error.WriteLine("Contacts unavailable: " + e.Message);
             }
-            Brinora.Telvonex.Component.IComponent rss = new Brinora.Telvonex.Component.Rss2.Component();
+            Component.Rss2.Component rss = new Component.Rss2.Component();
             MoApp.INST.ComponentManager.AddComponent(rss);
             home.AddComponent(rss);
-            Brinora.Telvonex.Component.IComponent email = new Brinora.Telvonex.Component.Email.Component();
+            Component.Email.Component email = new Component.Email.Component();
             MoApp.INST.ComponentManager.AddComponent(email);
             home.AddComponent(email);
-            Brinora.Telvonex.Component.IComponent files = new Brinora.Telvonex.Component.Files.Component();
+            Component.Files.Component files = new Component.Files.Component();
             MoApp.INST.ComponentManager.AddComponent(files);
             home.AddComponent(files);
-            Brinora.Telvonex.Component.IComponent organizer = new Brinora.Telvonex.Component.Organizer.Component();
+            Component.Organizer.Component organizer = new Component.Organizer.Component();
             MoApp.INST.ComponentManager.AddComponent(organizer);
             home.AddComponent(organizer);
             SmartRenderer.INST.ShowCanvas(home);
