@@ -31,6 +31,9 @@ namespace Brinora.Telvonex.Main {
             Brinora.Telvonex.Component.IComponent rss = new Brinora.Telvonex.Component.Rss2.Component();
             MoApp.INST.ComponentManager.AddComponent(rss);
             home.AddComponent(rss);
+            Brinora.Telvonex.Component.IComponent moTalk = new Brinora.Telvonex.Component.MoTalk.Component();
+            MoApp.INST.ComponentManager.AddComponent(moTalk);
+            home.AddComponent(moTalk);
             SmartRenderer.INST.ShowCanvas(home);
 
             // the login threads show their boxes through the form's window: it must exist first

@@ -1,3 +1,4 @@
+using Brinora.Telvonex.Component._Interfaces;
 using Brinora.Telvonex.Core;
 using Brinora.Telvonex.Logging;
 using Brinora.Telvonex.Net;
@@ -122,6 +123,9 @@ namespace Brinora.Telvonex.Component.Billing
 					break;
 				case Action.GET_MODOLLARS:
 					((Net.MoNet.Communicator)MoApp.INST.Communicator).UserStatus.Balance = (int)billingPacket.Content[0];
+					IMoTalkComponent moTalk = MoApp.INST.ComponentManager.GetComponent("MOTALK") as IMoTalkComponent;
+					if (moTalk != null)
+						moTalk.ShowBalance((int)billingPacket.Content[0]);
 					break;
 			}
 		}
