@@ -54,6 +54,8 @@ namespace Brinora.Telvonex.Smartui.CustContrl
 
 		protected override void OnPaint(System.Windows.Forms.PaintEventArgs e)
 		{
+			// a paint that comes after the view took the button off its form has no parent to blend into
+			if (Parent == null) return;
 			if (m_bmpOffscreen==null)
 			{
 				m_bmpOffscreen=new Bitmap(this.ClientSize.Width,this.ClientSize.Height);
