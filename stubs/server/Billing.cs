@@ -16,6 +16,8 @@ namespace Brinora.Telvonex.Stubs.Server {
 		bool VerifyUpgrade(Account account, string code);
 		// The credit a PIN adds; 0 or less refuses it.
 		int Topup(Account account, string pin);
+		// The MoDollars the user has: GET_MODOLLARS reports them and MOCALLBACK calls need them.
+		int GetBalance(Account account);
 	}
 
 	// The default: nothing is ever paid.
@@ -24,6 +26,7 @@ namespace Brinora.Telvonex.Stubs.Server {
 		public byte RequestUpgradeCode(Account account, string mobile) { return 0; }
 		public bool VerifyUpgrade(Account account, string code) { return false; }
 		public int Topup(Account account, string pin) { return 0; }
+		public int GetBalance(Account account) { return 0; }
 	}
 
 	public class BillingService : IService {
@@ -56,7 +59,7 @@ namespace Brinora.Telvonex.Stubs.Server {
 					w.Write(ok ? VERIFY_OK : VERIFY_WRONG_CODE);
 					break;
 				case GET_MODOLLARS:
-					Wire.WriteInt(w, account.Balance);
+					Wire.WriteInt(w, policy.GetBalance(account));
 					break;
 				default:
 					// SEND_SMS and unknown actions: this stand-in sends no SMS.

@@ -33,6 +33,7 @@ namespace Brinora.Telvonex.Stubs.Server {
 			Services = new Dictionary<int, IService>();
 			Services[MessageType.BILLING] = new BillingService(this);
 			Services[MessageType.RSS] = new RssService(this, dataDir);
+			Services[MessageType.MOCALLBACK] = new MoCallbackService(this, dataDir);
 		}
 
 		public void Start() {

@@ -1,0 +1,253 @@
+// MoTalk call-back calls and the balance from the start, against the stand-in server; the MOCALLBACK and call-record rules.
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Brinora.Telvonex.Component.MoTalk;
+using Brinora.Telvonex.Core;
+using Brinora.Telvonex.Smartui;
+using Brinora.Telvonex.Stubs.Server;
+using Brinora.Telvonex.Util;
+using Xunit;
+using static Brinora.Telvonex.Tests.AppFixture;
+using MoTalkComponent = Brinora.Telvonex.Component.MoTalk.Component;
+
+namespace Brinora.Telvonex.Tests
+{
+	public class MoTalkJobTests
+	{
+		// The jobs run in AppJobTests' domain, beside its app and server.
+		private static void Job(string name)
+		{
+			FieldInfo domain = typeof(AppJobTests).GetField("gDomain", BindingFlags.NonPublic | BindingFlags.Static);
+			lock (typeof(AppJobTests))
+				if (domain.GetValue(null) == null)
+					domain.SetValue(null, AppDomain.CreateDomain("AppJobTests", null, AppDomain.CurrentDomain.SetupInformation));
+			Runner runner = (Runner)((AppDomain)domain.GetValue(null)).CreateInstanceAndUnwrap(typeof(Runner).Assembly.FullName, typeof(Runner).FullName);
+			string failure = runner.Run(name);
+			Assert.True(failure == null, failure);
+		}
+
+		public class Runner : MarshalByRefObject
+		{
+			public string Run(string name)
+			{
+				try
+				{
+					typeof(MoTalkJobScenarios).GetMethod(name).Invoke(new MoTalkJobScenarios(AppFixture.Instance), null);
+					return null;
+				}
+				catch (Exception e)
+				{
+					return (e is TargetInvocationException ? e.InnerException : e).ToString();
+				}
+			}
+		}
+
+		[Fact] public void OpenCallScreenShowsBalance() { Job(nameof(MoTalkJobScenarios.OpenCallScreenShowsBalance)); }
+		[Fact] public void CallRefusedForWantOfBalance() { Job(nameof(MoTalkJobScenarios.CallRefusedForWantOfBalance)); }
+		[Fact] public void CallAcceptedWithPayingPolicy() { Job(nameof(MoTalkJobScenarios.CallAcceptedWithPayingPolicy)); }
+		[Fact] public void EmptyNumberAsksForOne() { Job(nameof(MoTalkJobScenarios.EmptyNumberAsksForOne)); }
+		[Fact] public void CallAgainFromRecord() { Job(nameof(MoTalkJobScenarios.CallAgainFromRecord)); }
+		[Fact] public void SetMyNumberReadBack() { Job(nameof(MoTalkJobScenarios.SetMyNumberReadBack)); }
+		[Fact] public void BalanceThroughBillingStandIn() { Job(nameof(MoTalkJobScenarios.BalanceThroughBillingStandIn)); }
+		[Fact] public void CallRecordsTrimmedToTheNewest() { Job(nameof(MoTalkJobScenarios.CallRecordsTrimmedToTheNewest)); }
+
+		[Fact]
+		public void CallbackEstimateAndResults()
+		{
+			Assert.Equal(new[] { 0, 0, 0, 1, 3 }, new[] { -5, 0, 9, 10, 39 }.Select(MoCallbackService.TalkMinutes));
+			Assert.Equal(3, MoCallbackService.Accept("+", "+6590000001", 100));
+			Assert.Equal(3, MoCallbackService.Accept("+6561234567", "", 100));
+			Assert.Equal(1, MoCallbackService.Accept("+6561234567", "+6590000001", 9));
+			Assert.Equal(0, MoCallbackService.Accept("+6561234567", "+6590000001", 10));
+		}
+	}
+
+	// Pays for everything, with a fixed balance; test code only.
+	class PayingPolicy : IBillingPolicy
+	{
+		private readonly int fBalance;
+		public PayingPolicy(int balance) { fBalance = balance; }
+		public string GetPrice(Account account) { return "5.00 USD"; }
+		public byte RequestUpgradeCode(Account account, string mobile) { return 0; }
+		public bool VerifyUpgrade(Account account, string code) { return true; }
+		public int Topup(Account account, string pin) { return 100; }
+		public int GetBalance(Account account) { return fBalance; }
+	}
+
+	public class MoTalkJobScenarios
+	{
+		private readonly AppFixture fApp;
+		private static MoApp App { get { return MoApp.INST; } }
+		private static MoTalkComponent MoTalk { get { return (MoTalkComponent)App.ComponentManager.GetComponent("MOTALK"); } }
+		private static MoTalkDataManager Records { get { return (MoTalkDataManager)Get(MoTalk, "DataManager"); } }
+		private string CallLog { get { return Path.Combine(fApp.Dir, "server", "calls.txt"); } }
+
+		public MoTalkJobScenarios(AppFixture app)
+		{
+			fApp = app;
+			CloseOverlays();
+		}
+
+		private void Online()
+		{
+			typeof(AppJobScenarios).GetMethod("Online", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new AppJobScenarios(fApp), new object[] { "bob" });
+		}
+
+		private static T Top<T>() where T : SmartCanvas
+		{
+			T c = null;
+			Assert.True(Wait(() => (c = Ui(() => Canvas) as T) != null && (bool)Get(c, "fShown")), "shown " + typeof(T).Name);
+			return c;
+		}
+
+		private static string Text(object view, string widget)
+		{
+			return Ui(() => (string)Get(Get(view, widget), "Text"));
+		}
+
+		private static void Command(SmartView view, string cmd)
+		{
+			Ui(() => view.CommandFired((SmartCommand)Get(view, cmd), new SmartCommandEventArgs()));
+		}
+
+		private MoTalkMainView OpenCallScreen(string number)
+		{
+			Online();
+			// from the home view, as its MOTALK tile opens it
+			for (int i = 0; i < 10 && !(Ui(() => Canvas) is Component.ComponentMainView); i++)
+				Ui(() => ((SmartCanvas)Canvas).SwitchBack(SmartCanvasSlidingMode.NONE));
+			MoTalk.ShowBalance(-1);
+			Ui(() => MoTalk.OpenMainView());
+			MoTalkMainView view = Top<MoTalkMainView>();
+			SetText(view, "fTextBoxDesNumber", number);
+			return view;
+		}
+
+		// Places a call from the call screen and answers the talk-time confirmation with YES.
+		private MoTalkMainView PlaceCall(string number, int minutes)
+		{
+			MoTalkMainView view = OpenCallScreen(number);
+			Command(view, "fCmdMakeCall");
+			string text = string.Format(S("ESTIMATED_TALK_TIME"), number, minutes);
+			SmartMsgBox box = null;
+			Wait(() => (box = Ui(() => Overlay) as SmartMsgBox) != null && box.Text == text);
+			Assert.Equal(text, box == null ? null : box.Text);
+			Press(box, "YES");
+			return view;
+		}
+
+		public void OpenCallScreenShowsBalance()
+		{
+			Online();
+			fApp.Server.Accounts.Update("bob" + Postfix, a => a.Balance = 500);
+			try
+			{
+				MoTalkMainView view = OpenCallScreen("+");
+				Assert.True(Wait(() => Text(view, "fLabelBalance") == S("BALANCE") + " 0"), Text(view, "fLabelBalance"));
+			}
+			finally
+			{
+				fApp.Server.Accounts.Update("bob" + Postfix, a => a.Balance = 0);
+			}
+		}
+
+		public void CallRefusedForWantOfBalance()
+		{
+			Online();
+			int records = Records.CallRecords.Count;
+			PlaceCall("+6561234567", 0);
+			Box("NOT_ENOUGH_MONEY");
+			Assert.Equal(records, Records.CallRecords.Count);
+			Assert.False(File.Exists(CallLog) && File.ReadAllText(CallLog).Contains("+6561234567"));
+		}
+
+		public void CallAcceptedWithPayingPolicy()
+		{
+			fApp.Server.BillingPolicy = new PayingPolicy(100);
+			try
+			{
+				Online();
+				MoTalk.Setting.CallerNumber = "+6590000001";
+				MoTalkMainView view = PlaceCall("+8613800000000", 10);
+				Assert.True(Wait(() => Text(view, "fLabelStatus") == S("CALL_ENDED")), Text(view, "fLabelStatus"));
+				Assert.Equal(S("BALANCE") + " 100", Text(view, "fLabelBalance"));
+				Assert.Contains(Records.CallRecords.Cast<CallRecordEntry>(), r => r.CalledNumber == "+8613800000000");
+				Assert.Contains(File.ReadAllLines(CallLog), l => l.EndsWith("\tbob" + Postfix + "\t+6590000001\t+8613800000000"));
+			}
+			finally
+			{
+				fApp.Server.BillingPolicy = new UnpaidBillingPolicy();
+			}
+		}
+
+		public void EmptyNumberAsksForOne()
+		{
+			MoTalkMainView view = OpenCallScreen("+");
+			Command(view, "fCmdMakeCall");
+			Box("PLEASE_ENTER_THE_PHONE_NUMBER_WITH_COUNTRY_CODE");
+		}
+
+		public void CallAgainFromRecord()
+		{
+			Online();
+			Ui(() => Records.AddCallRecord(new CallRecordEntry("+6561110000", "Ann", TimeConverter.DateTimeToTimeStamp(DateTime.Now) + 1000)));
+			MoTalkMainView view = OpenCallScreen("+");
+			Command(view, "fCmdShowCallRecord");
+			CallRecordView list = Top<CallRecordView>();
+			Ui(() => ((SmartListControl)Get(list, "fListCtrl")).SelectedItemIdx = 0);
+			Call(list, "OnItemClicked");
+			Assert.Same(view, Top<MoTalkMainView>());
+			Assert.True(Wait(() => Text(view, "fTextBoxDesNumber") == "+6561110000"), Text(view, "fTextBoxDesNumber"));
+			Assert.Equal("Ann", view.CalledName);
+		}
+
+		public void SetMyNumberReadBack()
+		{
+			MoTalkMainView view = OpenCallScreen("+");
+			Command(view, "fCmdSetMyNumber");
+			SetMyNumberEditorView editor = Top<SetMyNumberEditorView>();
+			SetText(editor, "fTextBoxMyNumber", "+6590001234");
+			Call(editor, "OnConfirmed");
+			Assert.Equal("+6590001234", new MoTalkSetting().CallerNumber);
+		}
+
+		public void BalanceThroughBillingStandIn()
+		{
+			Online();
+			Net.MoNet.UserStatus status = ((Net.MoNet.Communicator)App.Communicator).UserStatus;
+			fApp.Server.BillingPolicy = new PayingPolicy(70);
+			try
+			{
+				App.BillingComponent.RequestGetMoDollars();
+				Assert.True(Wait(() => status.Balance == 70), status.Balance.ToString());
+			}
+			finally
+			{
+				fApp.Server.BillingPolicy = new UnpaidBillingPolicy();
+			}
+		}
+
+		public void CallRecordsTrimmedToTheNewest()
+		{
+			Online();
+			MoTalkDataManager records = Records;
+			foreach (CallRecordEntry r in new ArrayList(records.CallRecords)) records.RemoveCallRecord(r);
+			MoTalk.Setting.MaxNumberOfCallRecord = 3;
+			try
+			{
+				foreach (int t in new[] { 1003, 1001, 1005, 1002, 1004 })
+					records.AddCallRecord(new CallRecordEntry("+65" + t, "", t));
+				Assert.Equal(new[] { 1003, 1004, 1005 }, records.CallRecords.Cast<CallRecordEntry>().Select(r => r.StartCallTime).OrderBy(t => t));
+				Call(records, "Load");
+				Assert.Equal(new[] { 1003, 1004, 1005 }, records.CallRecords.Cast<CallRecordEntry>().Select(r => r.StartCallTime).OrderBy(t => t));
+			}
+			finally
+			{
+				MoTalk.Setting.MaxNumberOfCallRecord = 20;
+			}
+		}
+	}
+}
