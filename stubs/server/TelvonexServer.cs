@@ -33,6 +33,7 @@ namespace Brinora.Telvonex.Stubs.Server {
 			Services = new Dictionary<int, IService>();
 			Services[MessageType.BILLING] = new BillingService(this);
 			Services[MessageType.RSS] = new RssService(this, dataDir);
+			Services[MessageType.ORGANIZER] = Services[MessageType.MOBILE_DESKTOP] = Services[MessageType.DESKTOP_MOBILE] = new DesktopRelay(this);
 		}
 
 		public void Start() {
@@ -112,6 +113,10 @@ namespace Brinora.Telvonex.Stubs.Server {
 			if (result != LoginResult.SUCCEED) {
 				s.Send(Packet.Sys(SysMsgType.LOGINRESULT, Wire.Ints(result)));
 				s.Close();
+				return;
+			}
+			if (key[23] == DEVICE_DESKTOP) {
+				DesktopLogin(s, a);
 				return;
 			}
 			Session old;
