@@ -34,6 +34,8 @@ namespace Brinora.Telvonex.Stubs.Server {
 			Services[MessageType.BILLING] = new BillingService(this);
 			Services[MessageType.RSS] = new RssService(this, dataDir);
 			Services[MessageType.ORGANIZER] = Services[MessageType.MOBILE_DESKTOP] = Services[MessageType.DESKTOP_MOBILE] = new DesktopRelay(this);
+			Services[MessageType.CHAT] = new ChatService(this, dataDir);
+			Services[MessageType.FILE] = new FileService(this, dataDir);
 		}
 
 		public void Start() {
