@@ -152,7 +152,7 @@ namespace Brinora.Telvonex.Tests
 			Press(Box("REGISTRATION_SUCCEEDED"), "OK");
 			Assert.Equal("pw12", fApp.Server.Accounts.Find("carol" + Postfix).Password);
 			Sure(() => App.Communicator.IsOnline && fApp.IsOnlineAtServer("carol"), "2");
-			Assert.True(App.Setting.AutoLogin && App.Setting.UserVerified);
+			Sure(() => App.Setting.AutoLogin && App.Setting.UserVerified, "verified");
 		}
 
 		public void RegisterNameTaken()
@@ -296,10 +296,10 @@ namespace Brinora.Telvonex.Tests
 			Logout();
 			Login("bob", "secret");
 			Sure(() => App.Communicator.IsOnline, "11");
-			Ui(() => App.Setting.LoadFromRegistry());
+			// the login marks the user verified just after it goes online
+			Sure(() => { Ui(() => App.Setting.LoadFromRegistry()); return App.Setting.UserVerified; }, "verified");
 			Assert.Equal("bob" + Postfix, App.Setting.UserID);
 			Assert.True(App.Setting.AutoLogin);
-			Assert.True(App.Setting.UserVerified);
 			Assert.Equal(App.Communicator.GenPasskey("bob" + Postfix, "secret"), App.Setting.PassKey);
 			Assert.Equal("Internet", App.Setting.GetConnectionTypeFromReg());
 		}
