@@ -212,6 +212,8 @@ namespace Brinora.Telvonex.Tests
 		{
 			Online("bob");
 			Logout();
+			// the components' load requests may leave their progress boxes open when the logout cuts them short
+			CloseOverlays();
 			// a server that takes the connection and never answers keeps the login going
 			TcpListener silent = new TcpListener(IPAddress.Parse("127.0.0.2"), fApp.Server.TcpPort);
 			silent.Start();
