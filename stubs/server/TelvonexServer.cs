@@ -35,6 +35,7 @@ namespace Brinora.Telvonex.Stubs.Server {
 			Services[MessageType.RSS] = new RssService(this, dataDir);
 			Services[MessageType.ORGANIZER] = Services[MessageType.MOBILE_DESKTOP] = Services[MessageType.DESKTOP_MOBILE] = new DesktopRelay(this);
 			Services[MessageType.CHAT] = new ChatService(this, dataDir);
+			Services[MessageType.MOCHAT] = new MoChatService(this, dataDir);
 		}
 
 		public void Start() {
