@@ -204,7 +204,7 @@ namespace Brinora.Telvonex.Stubs.Server {
 			if (s != null) s.Send(Packet.Build(MessageType.MOCHAT, 0, "mochat" + System.Threading.Interlocked.Increment(ref fPushes), payload));
 		}
 
-		public static bool Matches(string[] profile, Dictionary<byte, string> conds) {
+		private static bool Matches(string[] profile, Dictionary<byte, string> conds) {
 			foreach (KeyValuePair<byte, string> c in conds) {
 				string v = c.Value;
 				switch (c.Key) {
