@@ -36,6 +36,8 @@ namespace Brinora.Telvonex.Stubs.Server {
 			Services[MessageType.ORGANIZER] = Services[MessageType.MOBILE_DESKTOP] = Services[MessageType.DESKTOP_MOBILE] = new DesktopRelay(this);
 			Services[MessageType.CHAT] = new ChatService(this, dataDir);
 			Services[MessageType.MOCHAT] = new MoChatService(this, dataDir);
+			Services[MessageType.FILE] = new FileService(this, dataDir);
+			Services[MessageType.MOCALLBACK] = new MoCallbackService(this, dataDir);
 		}
 
 		public void Start() {

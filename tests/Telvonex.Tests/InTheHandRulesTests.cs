@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using InTheHand.Runtime.InteropServices;
 using InTheHand.WindowsMobile.PocketOutlook;
+using InTheHand.WindowsMobile.PocketOutlook.ContextMenus;
 using InTheHand.WindowsMobile.PocketOutlook.MessageInterception;
 using Xunit;
 using VarEnum = InTheHand.Runtime.InteropServices.VarEnum;
@@ -106,6 +107,26 @@ namespace Brinora.Telvonex.Tests
             }
         }
 
+        [Fact]
+        public void TransientRegistrationsGoWithTheirLastHandler()
+        {
+            Assert.NotNull(InTheHandJobTests.DeviceDir);
+            MessageInterceptor interceptor = new MessageInterceptor(InterceptionAction.Notify);
+            MessageInterceptorEventHandler received = delegate { };
+            interceptor.MessageReceived += received;
+            string rule = interceptor.ApplicationLaunchId;
+            Assert.True(MessageInterceptor.IsApplicationLauncherEnabled(rule));
+            interceptor.MessageReceived -= received;
+            Assert.False(MessageInterceptor.IsApplicationLauncherEnabled(rule));
+            interceptor.Dispose();
+
+            MenuExtension menu = new MenuExtension("Test", ExtensibleMenu.Tasks);
+            MenuExtensionEventHandler click = delegate { };
+            menu.Click += click;
+            menu.Click -= click;
+            menu.Dispose();
+        }
+
         [Theory]
         [InlineData(RecurrenceType.Daily)]
         [InlineData(RecurrenceType.Weekly)]
@@ -115,7 +136,7 @@ namespace Brinora.Telvonex.Tests
         [InlineData(RecurrenceType.YearByNumber)]
         public void RecurrenceFieldsOfEachTypeSurviveTheStore(RecurrenceType type)
         {
-            Assert.NotNull(InTheHandJobTests.DeviceDir);
+            PocketOutlookJobTests.PhoneFiles();
             using (OutlookSession session = new OutlookSession())
             {
                 Task task = session.Tasks.Items.AddNew();
@@ -163,6 +184,36 @@ namespace Brinora.Telvonex.Tests
                 finally
                 {
                     read.Delete();
+                }
+            }
+        }
+
+        [Fact]
+        public void ADeletedOccurrenceIsAnExceptionWithoutAppointment()
+        {
+            PocketOutlookJobTests.PhoneFiles();
+            using (OutlookSession session = new OutlookSession())
+            {
+                Appointment series = session.Appointments.Items.AddNew();
+                DateTime start = new DateTime(2027, 2, 1, 9, 0, 0);
+                series.Subject = "Daily";
+                series.Start = start;
+                series.Duration = TimeSpan.FromMinutes(30);
+                series.RecurrencePattern.RecurrenceType = RecurrenceType.Daily;
+                series.RecurrencePattern.Occurrences = 3;
+                series.Update();
+                try
+                {
+                    series.RecurrencePattern.GetOccurrence(start.AddDays(1)).Delete();
+
+                    RecurrenceException exception = ((Appointment)PimItem.FromItemId(series.ItemId)).RecurrencePattern.Exceptions[0];
+                    Assert.True(exception.Deleted);
+                    Assert.Equal(start.AddDays(1).Date, exception.OriginalDate.Date);
+                    Assert.Null(exception.AppointmentItem);
+                }
+                finally
+                {
+                    series.Delete();
                 }
             }
         }
