@@ -4,7 +4,10 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Reflection;
+using Brinora.Telvonex.Component._Interfaces;
 using Brinora.Telvonex.Component.Chat;
+using Brinora.Telvonex.Component.Files;
 using Brinora.Telvonex.Component.Contact;
 using Brinora.Telvonex.Component.MoChat;
 using Brinora.Telvonex.Smartui;
@@ -133,8 +136,15 @@ namespace Brinora.Telvonex.Tests
 				byte[] snapshot = Jpeg(160, 120);
 				Ui(() => Chat.RequestSendSnapshot(session, snapshot));
 				Assert.Equal(snapshot, MoChatOf(dave, MoAction.SEND_MSG).Content[3]);
-				// what the Files picker hands back for a file on the server
-				Ui(() => Chat.RequestSendFile(session, "f7", "notes.txt", 12));
+				// Send file is in the menu and opens the Files picker, whose pick of a file on the server is sent
+				SmartCommand sendFile = (SmartCommand)Get(view, "fCmdSendFile");
+				System.Collections.ArrayList cmds = new System.Collections.ArrayList();
+				Ui(() => view.GetType().GetMethod("ContributeMenuCmd", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(view, new object[] { cmds }));
+				Assert.Contains(sendFile, cmds.ToArray());
+				Ui(() => view.CommandFired(sendFile, new SmartCommandEventArgs()));
+				BaseFileListView picker = Top<BaseFileListView>();
+				FileSelectedHandler picked = (FileSelectedHandler)Get(picker, "fFileSelectedHandler");
+				Ui(() => picked("f7", "notes.txt", 12, FileSelectedType.REMOTE));
 				Assert.Equal("f7|notes.txt|12", MoChatOf(dave, MoAction.SEND_MSG).Content[3]);
 				Assert.Equal(4, session.NumOfEntries);
 
