@@ -167,11 +167,20 @@ namespace Brinora.Telvonex.Tests
 			ChatServer.Registered.Change(r => r.Add(new[] { "dave" + Postfix, "MSN", "pal@msn.example", "pw" }));
 			Ui(() => Chat.RequestLogin(a));
 			Sure(() => a.IsOnline, "signed in");
+			Ui(() => Chat.RequestGetOfflineContact(a));
+			Sure(() => Contact(a, "pal@msn.example") != null, "pal listed");
+			// a message to a contact nobody has signed in waits in the data folder
+			ChatSession waiting = new ChatSession(a, Contact(a, "pal@msn.example"));
+			Ui(() => Chat.SendChatMsg(waiting, Component.MoChat.ChatMsgType.TEXT, "are you there"));
+			Sure(() => ChatServer.Undelivered.Find(x => x[2] == "pal@msn.example") != null, "kept");
+			waiting.Close();
 			using (Peer pal = new Peer(fApp, "dave"))
 			{
 				ChatAccount palAccnt = new ChatAccount(AccountType.MSN, "pal@msn.example");
 				pal.Send(WireType.CHAT, new ChatPacket(ChatAction.LOGIN, palAccnt));
 				Assert.Equal(ChatLogin.SUCCEED, pal.Chat(ChatAction.LOGIN).Content[1]);
+				Assert.Equal("are you there", pal.Chat(ChatAction.CHAT).Content[2]);
+				Assert.Null(ChatServer.Undelivered.Find(x => x[2] == "pal@msn.example"));
 				// the pal's sign-in shows as an online contact
 				Sure(() => Contact(a, "pal@msn.example") != null && Contact(a, "pal@msn.example").IsOnline, "pal online");
 

@@ -111,6 +111,9 @@ namespace Brinora.Telvonex.Tests
 			Friends("erin");
 			using (Peer erin = new Peer(fApp, "erin"))
 			{
+				// erin's client coming online is pushed to her friends
+				PeerFriends(erin);
+				Sure(() => Friend("erin").Presence == ContactPresence.ONLINE, "erin online");
 				Ui(() => ((IChatRequestProcessor)MoChat).RequestDelContacts(MoChat.MoChatAccnt, new ChatContact[] { Friend("erin").ChatCnctAdapter }));
 				Assert.Null(Friend("erin"));
 				Assert.Equal(MoChat.MyContact.UirID, MoChatOf(erin, MoAction.DEL_FRIEND).Content[0]);
