@@ -34,6 +34,7 @@ namespace Brinora.Telvonex.Stubs.Server {
 			Services[MessageType.BILLING] = new BillingService(this);
 			Services[MessageType.RSS] = new RssService(this, dataDir);
 			Services[MessageType.FILE] = new FileService(this, dataDir);
+			Services[MessageType.EMAIL] = new EmailService(this, dataDir, (FileService)Services[MessageType.FILE]);
 		}
 
 		public void Start() {

@@ -20,6 +20,7 @@ namespace Brinora.Telvonex.Component.Email
 
         private SmartCommand fCmdSend;
         private SmartCommand fCmdResend;
+        private SmartCommand fCmdRetrieve;
 
         public EmailListView(Component component)
         {
@@ -49,6 +50,8 @@ namespace Brinora.Telvonex.Component.Email
 
             fCmdSend = new SmartCommand(StringResources.INSTANCE.Get("SEND"));
             fCmdSend.Listener = this;
+            fCmdRetrieve = new SmartCommand(StringResources.INSTANCE.Get("GET_NEW_EMAILS"));
+            fCmdRetrieve.Listener = this;
 
             Title = StringResources.INSTANCE.Get("EMAIL");
             Order = SmartListSortOrder.DESC;
@@ -68,6 +71,11 @@ namespace Brinora.Telvonex.Component.Email
             else if (command == fCmdOpenAccListView)
             {
                 fComponent.OpenAccntListView();
+                e.Handled = true;
+            }
+            else if (command == fCmdRetrieve)
+            {
+                OnRetrieveFired();
                 e.Handled = true;
             }
             else if (command == fCmdCompose)
@@ -205,6 +213,7 @@ namespace Brinora.Telvonex.Component.Email
                     }
                 }
                 cmds.Add(fCmdCompose);
+                cmds.Add(fCmdRetrieve);
                 cmds.Add(fCmdOpenAccListView);
                 cmds.Add(fCmdSettings);
             }

@@ -142,6 +142,7 @@ namespace Brinora.Telvonex.Component.Email
 							}	
 						}
 						break;
+					case Action.ON_NEW_EMAIL_FOR_ALL_ACCOUNTS:
 					case Action.FETCH_EMAIL_FOR_ACCOUNTS:
 						if (fContent.Count > 1)
 						{
