@@ -33,8 +33,11 @@ namespace Brinora.Telvonex.Stubs.Server {
 			Services = new Dictionary<int, IService>();
 			Services[MessageType.BILLING] = new BillingService(this);
 			Services[MessageType.RSS] = new RssService(this, dataDir);
+			Services[MessageType.ORGANIZER] = Services[MessageType.MOBILE_DESKTOP] = Services[MessageType.DESKTOP_MOBILE] = new DesktopRelay(this);
+			Services[MessageType.CHAT] = new ChatService(this, dataDir);
 			Services[MessageType.FILE] = new FileService(this, dataDir);
 			Services[MessageType.EMAIL] = new EmailService(this, dataDir, (FileService)Services[MessageType.FILE]);
+			Services[MessageType.MOCALLBACK] = new MoCallbackService(this, dataDir);
 		}
 
 		public void Start() {
@@ -114,6 +117,10 @@ namespace Brinora.Telvonex.Stubs.Server {
 			if (result != LoginResult.SUCCEED) {
 				s.Send(Packet.Sys(SysMsgType.LOGINRESULT, Wire.Ints(result)));
 				s.Close();
+				return;
+			}
+			if (key[23] == DEVICE_DESKTOP) {
+				DesktopLogin(s, a);
 				return;
 			}
 			Session old;

@@ -184,7 +184,7 @@ namespace Brinora.Telvonex.Tests
 			MoDisk mine = Disks.OfType<MoDisk>().Single(d => d.OwnerID == "bob" + Postfix);
 			Assert.Equal("MoSpace", mine.Name);
 			Assert.Contains(LocalDisk.DeviceDisk, Disks);
-			Assert.Equal(Path.GetFullPath(Path.Combine(Environment.GetEnvironmentVariable("HOME"), ".device")), DeviceRoot.TrimEnd('/'));
+			Assert.Equal(Path.GetFullPath(Environment.GetEnvironmentVariable("DEVICE_DIR") ?? Path.Combine(Environment.GetEnvironmentVariable("HOME"), ".device")), DeviceRoot.TrimEnd('/'));
 		}
 
 		public void BrowseRemoteAndLocalFolders()
