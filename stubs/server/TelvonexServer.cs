@@ -37,6 +37,7 @@ namespace Brinora.Telvonex.Stubs.Server {
 			Services[MessageType.CHAT] = new ChatService(this, dataDir);
 			Services[MessageType.MOCHAT] = new MoChatService(this, dataDir);
 			Services[MessageType.FILE] = new FileService(this, dataDir);
+			Services[MessageType.EMAIL] = new EmailService(this, dataDir, (FileService)Services[MessageType.FILE]);
 			Services[MessageType.MOCALLBACK] = new MoCallbackService(this, dataDir);
 		}
 
