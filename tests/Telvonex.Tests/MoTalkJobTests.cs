@@ -157,6 +157,7 @@ namespace Brinora.Telvonex.Tests
 		public void CallRefusedForWantOfBalance()
 		{
 			Online();
+			MoTalk.Setting.CallerNumber = "+6590000001";
 			int records = Records.CallRecords.Count;
 			PlaceCall("+6561234567", 0);
 			Box("NOT_ENOUGH_MONEY");
@@ -206,6 +207,10 @@ namespace Brinora.Telvonex.Tests
 
 		public void SetMyNumberReadBack()
 		{
+			// none set yet: empty, as every call request needs a string
+			using (Microsoft.Win32.RegistryKey k = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Telvonex\MoTalk"))
+				k.DeleteValue("CallerNumber", false);
+			Assert.Equal("", new MoTalkSetting().CallerNumber);
 			MoTalkMainView view = OpenCallScreen("+");
 			Command(view, "fCmdSetMyNumber");
 			SetMyNumberEditorView editor = Top<SetMyNumberEditorView>();

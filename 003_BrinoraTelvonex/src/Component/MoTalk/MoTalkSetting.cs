@@ -56,7 +56,9 @@ namespace Brinora.Telvonex.Component.MoTalk
             try
             {
                 Object value = rootKey.GetValue(CALLER_NUMBER);
-                fCallerNumber = (string) value;
+                // a value not there yet reads as null: the empty default stays
+                if (value != null)
+                    fCallerNumber = (string) value;
                 rootKey.Close();
             }
             catch (Exception)
