@@ -50,6 +50,7 @@ namespace Brinora.Telvonex.Tests
 		[Fact] public void CallAcceptedWithPayingPolicy() { Job(nameof(MoTalkJobScenarios.CallAcceptedWithPayingPolicy)); }
 		[Fact] public void EmptyNumberAsksForOne() { Job(nameof(MoTalkJobScenarios.EmptyNumberAsksForOne)); }
 		[Fact] public void CallAgainFromRecord() { Job(nameof(MoTalkJobScenarios.CallAgainFromRecord)); }
+		[Fact] public void PickedContactFillsCallScreen() { Job(nameof(MoTalkJobScenarios.PickedContactFillsCallScreen)); }
 		[Fact] public void SetMyNumberReadBack() { Job(nameof(MoTalkJobScenarios.SetMyNumberReadBack)); }
 		[Fact] public void BalanceThroughBillingStandIn() { Job(nameof(MoTalkJobScenarios.BalanceThroughBillingStandIn)); }
 		[Fact] public void CallRecordsTrimmedToTheNewest() { Job(nameof(MoTalkJobScenarios.CallRecordsTrimmedToTheNewest)); }
@@ -203,6 +204,17 @@ namespace Brinora.Telvonex.Tests
 			Assert.Same(view, Top<MoTalkMainView>());
 			Assert.True(Wait(() => Text(view, "fTextBoxDesNumber") == "+6561110000"), Text(view, "fTextBoxDesNumber"));
 			Assert.Equal("Ann", view.CalledName);
+		}
+
+		// The handler MoTalk hands to IContactComponent.SelectContact (the Contact component is not in the build yet).
+		public void PickedContactFillsCallScreen()
+		{
+			MoTalkMainView view = OpenCallScreen("+");
+			Func<object[], bool> picked = a => Ui(() => (bool)typeof(MoTalkComponent).GetMethod("OnContactSelected", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(MoTalk, a));
+			Assert.False(picked(new object[] { "Ann", "ann@mail.example", "", "", "" }));
+			Assert.True(picked(new object[] { "Bea", "", "+6560000002", "+6560000003", "" }));
+			Assert.True(Wait(() => Text(view, "fTextBoxDesNumber") == "+6560000002"), Text(view, "fTextBoxDesNumber"));
+			Assert.Equal("Bea", view.CalledName);
 		}
 
 		public void SetMyNumberReadBack()

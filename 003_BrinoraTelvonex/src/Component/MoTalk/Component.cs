@@ -155,7 +155,7 @@ namespace Brinora.Telvonex.Component.MoTalk
 				contact.SelectContact(new ContactSelectedHandler(OnContactSelected), fMainView, SmartCanvasSlidingMode.BACK);
 		}
 
-		internal bool OnContactSelected(string contactName, string emailAddr, string officeNumber, string homeNumber, string mobileNumber)
+		private bool OnContactSelected(string contactName, string emailAddr, string officeNumber, string homeNumber, string mobileNumber)
 		{
 			string number = !AbstractStringResources.IsEmptyString(mobileNumber) ? mobileNumber :
 				!AbstractStringResources.IsEmptyString(officeNumber) ? officeNumber : homeNumber;
