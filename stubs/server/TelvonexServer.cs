@@ -33,6 +33,9 @@ namespace Brinora.Telvonex.Stubs.Server {
 			Services = new Dictionary<int, IService>();
 			Services[MessageType.BILLING] = new BillingService(this);
 			Services[MessageType.RSS] = new RssService(this, dataDir);
+			Services[MessageType.ORGANIZER] = Services[MessageType.MOBILE_DESKTOP] = Services[MessageType.DESKTOP_MOBILE] = new DesktopRelay(this);
+			Services[MessageType.CHAT] = new ChatService(this, dataDir);
+			Services[MessageType.FILE] = new FileService(this, dataDir);
 			Services[MessageType.MOCALLBACK] = new MoCallbackService(this, dataDir);
 		}
 
@@ -113,6 +116,10 @@ namespace Brinora.Telvonex.Stubs.Server {
 			if (result != LoginResult.SUCCEED) {
 				s.Send(Packet.Sys(SysMsgType.LOGINRESULT, Wire.Ints(result)));
 				s.Close();
+				return;
+			}
+			if (key[23] == DEVICE_DESKTOP) {
+				DesktopLogin(s, a);
 				return;
 			}
 			Session old;
