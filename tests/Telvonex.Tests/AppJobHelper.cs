@@ -45,7 +45,8 @@ namespace Brinora.Telvonex.Tests
 			using (RegistryKey k = Registry.CurrentUser.CreateSubKey(@"Software\Telvonex"))
 				foreach (DictionaryEntry v in Values("", new byte[128], false, Server.TcpPort))
 					k.SetValue((string)v.Key, v.Value);
-			Phone();
+			// the app's phone is the tests' stand-in phone (one device folder for the run), with Pocket Outlook
+			PocketOutlookJobTests.PhoneFiles();
 			Thread ui = new Thread(() => Brinora.Telvonex.Main.Program.Main(new string[0]));
 			ui.SetApartmentState(ApartmentState.STA);
 			ui.IsBackground = true;
@@ -53,20 +54,6 @@ namespace Brinora.Telvonex.Tests
 			Assert.True(Wait(() => Application.OpenForms.Count > 0 && Application.OpenForms[0].Visible, 30000));
 			Assert.True(Wait(() => Ui(() => Overlay) != null));
 			StartOverlay = Ui(() => Overlay);
-		}
-
-		// The app's phone is the tests' stand-in phone (one device folder for the run), with Pocket Outlook: 002 knows
-		// it by \windows\pimstore.dll, named with backslashes here or in /windows when MONO_IOMAP maps it.
-		public static string Phone()
-		{
-			string file = @"\windows\pimstore.dll";
-			try { File.WriteAllText(file, ""); }
-			catch (DirectoryNotFoundException)
-			{
-				Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(file)));
-				File.WriteAllText(file, "");
-			}
-			return InTheHandJobTests.DeviceDir;
 		}
 
 		// The settings values Setting reads as a set, and the per-user server.
