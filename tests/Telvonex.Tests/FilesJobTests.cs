@@ -184,7 +184,7 @@ namespace Brinora.Telvonex.Tests
 			MoDisk mine = Disks.OfType<MoDisk>().Single(d => d.OwnerID == "bob" + Postfix);
 			Assert.Equal("MoSpace", mine.Name);
 			Assert.Contains(LocalDisk.DeviceDisk, Disks);
-			Assert.Equal(Path.GetFullPath(InTheHandJobTests.DeviceDir), DeviceRoot.TrimEnd('/')); // the run's stand-in phone
+			Assert.Equal(Path.GetFullPath(Environment.GetEnvironmentVariable("DEVICE_DIR") ?? Path.Combine(Environment.GetEnvironmentVariable("HOME"), ".device")), DeviceRoot.TrimEnd('/'));
 		}
 
 		public void BrowseRemoteAndLocalFolders()
