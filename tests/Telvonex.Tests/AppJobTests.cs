@@ -152,7 +152,7 @@ namespace Brinora.Telvonex.Tests
 			Press(Box("REGISTRATION_SUCCEEDED"), "OK");
 			Assert.Equal("pw12", fApp.Server.Accounts.Find("carol" + Postfix).Password);
 			Sure(() => App.Communicator.IsOnline && fApp.IsOnlineAtServer("carol"), "2");
-			Assert.True(App.Setting.AutoLogin && App.Setting.UserVerified);
+			Sure(() => App.Setting.AutoLogin && App.Setting.UserVerified, "verified");
 		}
 
 		public void RegisterNameTaken()
@@ -212,6 +212,8 @@ namespace Brinora.Telvonex.Tests
 		{
 			Online("bob");
 			Logout();
+			// the components' load requests may leave their progress boxes open when the logout cuts them short
+			CloseOverlays();
 			// a server that takes the connection and never answers keeps the login going
 			TcpListener silent = new TcpListener(IPAddress.Parse("127.0.0.2"), fApp.Server.TcpPort);
 			silent.Start();
@@ -296,10 +298,10 @@ namespace Brinora.Telvonex.Tests
 			Logout();
 			Login("bob", "secret");
 			Sure(() => App.Communicator.IsOnline, "11");
-			Ui(() => App.Setting.LoadFromRegistry());
+			// the login marks the user verified just after it goes online
+			Sure(() => { Ui(() => App.Setting.LoadFromRegistry()); return App.Setting.UserVerified; }, "verified");
 			Assert.Equal("bob" + Postfix, App.Setting.UserID);
 			Assert.True(App.Setting.AutoLogin);
-			Assert.True(App.Setting.UserVerified);
 			Assert.Equal(App.Communicator.GenPasskey("bob" + Postfix, "secret"), App.Setting.PassKey);
 			Assert.Equal("Internet", App.Setting.GetConnectionTypeFromReg());
 		}

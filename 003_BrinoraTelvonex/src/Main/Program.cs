@@ -48,6 +48,9 @@ namespace Brinora.Telvonex.Main {
             Component.Organizer.Component organizer = new Component.Organizer.Component();
             MoApp.INST.ComponentManager.AddComponent(organizer);
             home.AddComponent(organizer);
+            Component.MoTalk.Component moTalk = new Component.MoTalk.Component();
+            MoApp.INST.ComponentManager.AddComponent(moTalk);
+            home.AddComponent(moTalk);
             SmartRenderer.INST.ShowCanvas(home);
 
             // the login threads show their boxes through the form's window: it must exist first
