@@ -3,7 +3,9 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Xml;
 using InTheHand;
+using InTheHand.Configuration;
 using InTheHand.Media;
 using InTheHand.Reflection;
 using InTheHand.Runtime.InteropServices;
@@ -117,11 +119,17 @@ namespace Brinora.Telvonex.Tests
 		}
 
 		[Fact]
-		public void EntryAssemblyIsTheRunningProgram()
+		public void EntryAssemblyIsTheRunningProgramAndItsConfigGivesTheAppSettings()
 		{
 			string[] args = File.ReadAllText("/proc/self/cmdline").Split('\0');
 			string program = Array.Find(args, a => a.EndsWith(".exe"));
 			Assert.Equal(Path.GetFullPath(program), Assembly2.GetEntryAssembly().Location);
+			XmlDocument config = new XmlDocument();
+			config.Load(program + ".config");
+			XmlNodeList settings = config.SelectNodes("/configuration/appSettings/add");
+			Assert.NotEmpty(settings);
+			foreach (XmlElement setting in settings)
+				Assert.Equal(setting.GetAttribute("value"), ConfigurationManager.AppSettings[setting.GetAttribute("key")]);
 		}
 
 		[Fact]
