@@ -37,7 +37,7 @@ namespace Brinora.Telvonex.Stubs.Server {
 		private class Feed {
 			public long Id;
 			public string Url, Title = "";
-			public int LastUpdate, LastItemId, Notified;
+			public int LastUpdate, LastItemId;
 			public ParsedFeed Parsed;
 			public readonly Dictionary<string, int> ItemIds = new Dictionary<string, int>();
 		}
@@ -47,6 +47,8 @@ namespace Brinora.Telvonex.Stubs.Server {
 		private readonly object fLock = new object();
 		private readonly Dictionary<long, Feed> fFeeds = new Dictionary<long, Feed>();
 		private readonly List<KeyValuePair<string, long>> fSubs = new List<KeyValuePair<string, long>>();
+		// "user <tab> feed ID" → the last item ID the user has been sent, by a list of items or a push.
+		private readonly Dictionary<string, int> fSeen = new Dictionary<string, int>();
 
 		public string FeedFolder { get { return Path.Combine(fDir, "feeds"); } }
 		// How often the subscribed feeds are fetched for pushed updates; 0 stops it.
@@ -61,7 +63,7 @@ namespace Brinora.Telvonex.Stubs.Server {
 			foreach (string[] i in Lines("items.txt")) {
 				Feed f = fFeeds[long.Parse(i[0])];
 				f.ItemIds[i[2]] = int.Parse(i[1]);
-				f.LastItemId = f.Notified = Math.Max(f.LastItemId, int.Parse(i[1]));
+				f.LastItemId = Math.Max(f.LastItemId, int.Parse(i[1]));
 			}
 			foreach (string[] s in Lines("subscriptions.txt"))
 				fSubs.Add(new KeyValuePair<string, long>(s[0], long.Parse(s[1])));
@@ -97,6 +99,7 @@ namespace Brinora.Telvonex.Stubs.Server {
 						fSubs.Add(new KeyValuePair<string, long>(user, feed.Id));
 						Append("subscriptions.txt", user, feed.Id);
 					}
+					fSeen[user + "\t" + feed.Id] = feed.LastItemId;
 					WriteFeeds(w, SUBSCRIBE, new List<Feed> { feed });
 					break;
 				case UNSUBSCRIBE:
@@ -138,6 +141,7 @@ namespace Brinora.Telvonex.Stubs.Server {
 				case LIST_ITEMS:
 					feed = Known(ReadLong(r));
 					Refresh(feed);
+					fSeen[user + "\t" + feed.Id] = feed.LastItemId;
 					offset = Wire.ReadInt(r);
 					count = Wire.ReadInt(r);
 					List<ParsedItem> items = feed.Parsed.Items.Skip(offset).Take(count > 0 ? count : int.MaxValue).ToList();
@@ -230,7 +234,6 @@ namespace Brinora.Telvonex.Stubs.Server {
 				feed.ItemIds[key] = ++feed.LastItemId;
 				Append("items.txt", feed.Id, feed.LastItemId, key);
 			}
-			if (isNew) feed.Notified = feed.LastItemId;
 		}
 
 		private Feed Known(long id) {
@@ -290,23 +293,29 @@ namespace Brinora.Telvonex.Stubs.Server {
 			return cats;
 		}
 
-		// Fetches the subscribed feeds; one that gained items goes to its online subscribers as a FEEDS push.
+		// Fetches the subscribed feeds; one that gained items since a subscriber last had them goes to that
+		// subscriber, when online, as a FEEDS push.
 		public void CheckUpdates() {
 			lock (fLock) {
-				foreach (Feed feed in fSubs.Select(s => fFeeds[s.Value]).Distinct().ToList()) {
+				List<Feed> fetched = new List<Feed>();
+				foreach (Feed feed in fSubs.Select(s => fFeeds[s.Value]).Distinct().ToList())
 					try {
 						Refresh(feed);
+						fetched.Add(feed);
 					} catch (FeedException) {
-						continue;
 					}
-					if (feed.LastItemId == feed.Notified) continue;
-					feed.Notified = feed.LastItemId;
+				foreach (KeyValuePair<string, long> sub in fSubs.Where(s => fetched.Contains(fFeeds[s.Value]))) {
+					Feed feed = fFeeds[sub.Value];
+					string key = sub.Key + "\t" + feed.Id;
+					int seen;
+					Session session = fServer.SessionOf(sub.Key);
+					// a subscription not yet seen since the start counts from now
+					if (!fSeen.TryGetValue(key, out seen)) fSeen[key] = seen = feed.LastItemId;
+					if (seen == feed.LastItemId || session == null) continue;
+					fSeen[key] = feed.LastItemId;
 					MemoryStream m = new MemoryStream();
 					WriteFeeds(new BinaryWriter(m), 0, new List<Feed> { feed });
-					foreach (KeyValuePair<string, long> s in fSubs.Where(s => s.Value == feed.Id)) {
-						Session session = fServer.SessionOf(s.Key);
-						if (session != null) session.Send(Packet.Build(MessageType.RSS, 0, Guid.NewGuid().ToString("N"), m.ToArray()));
-					}
+					session.Send(Packet.Build(MessageType.RSS, 0, Guid.NewGuid().ToString("N"), m.ToArray()));
 				}
 			}
 		}

@@ -188,14 +188,18 @@ namespace Brinora.Telvonex.Tests
 
 				Recorder online = new Recorder();
 				((IDictionary)AppFixture.Get(server, "fOnline"))["bob@users.example"] = online;
-				((RssService)server.Services[8]).CheckUpdates();
+				RssService rss = (RssService)server.Services[8];
+				string file = Path.Combine(dir, "rss", "feeds", "harbour.xml");
+				rss.CheckUpdates();
+				// an item the user has already listed is not pushed; one gained since then is
+				File.WriteAllText(file, string.Format(RSS2, "<item><title>Storm</title><guid>n3</guid></item>", "http://h"));
+				Assert.Equal(3, Ask(server, new RssPacket(RssAction.ITEMS, harbour, 0, 1, 0)).Content.Cast<RssItem>().Single().ItemID);
+				rss.CheckUpdates();
 				Assert.Empty(online.Sent);
-				File.WriteAllText(Path.Combine(dir, "rss", "feeds", "harbour.xml"),
-					string.Format(RSS2, "<item><title>Storm</title><guid>n3</guid><description>Wind.</description></item>", "http://h"));
-				((RssService)server.Services[8]).CheckUpdates();
+				File.WriteAllText(file, string.Format(RSS2, "<item><title>Calm</title><guid>n4</guid></item><item><title>Storm</title><guid>n3</guid></item>", "http://h"));
+				rss.CheckUpdates();
 				RssPacket push = RssPacket.FromByte(online.Sent.Single().Payload);
 				Assert.Equal(new object[] { RssAction.FEEDS, RssAction.NO_ACTION, 2L, url }, new object[] { push.Action, push.RefAction, ((RssFeed)push.Content[0]).FeedID, ((RssFeed)push.Content[0]).URL });
-				Assert.Equal(3, Ask(server, new RssPacket(RssAction.ITEMS, harbour, 0, 1, 0)).Content.Cast<RssItem>().Single().ItemID);
 			}
 			finally
 			{
