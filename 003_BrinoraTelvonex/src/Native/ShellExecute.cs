@@ -1,8 +1,8 @@
 /*
- * Opens a file with the program the system associates with it.
+ * Opens a file with the program the system associates with it, through the shell's ShellExecuteEx.
  */
 using System;
-using System.Diagnostics;
+using System.Runtime.InteropServices;
 
 namespace Brinora.Telvonex.Native
 {
@@ -12,35 +12,33 @@ namespace Brinora.Telvonex.Native
 		{
 		}
 
+		[DllImport("coredll.dll", SetLastError = true)]
+		private static extern bool ShellExecuteEx([In, Out] ShellExecuteInfo info);
+
 		/// <summary>
 		/// False when nothing could be started; hwnd owns any error box the system shows.
 		/// </summary>
 		public static bool Execute(string file, WindowStyle style, string args, string verb, int hwnd)
 		{
-			ProcessStartInfo info = new ProcessStartInfo(file, args);
-			info.UseShellExecute = true;
-			info.Verb = verb;
-			info.ErrorDialogParentHandle = new IntPtr(hwnd);
-			switch (style)
-			{
-				case WindowStyle.Hidden:
-					info.WindowStyle = ProcessWindowStyle.Hidden;
-					break;
-				case WindowStyle.Minimized:
-					info.WindowStyle = ProcessWindowStyle.Minimized;
-					break;
-				case WindowStyle.Maximized:
-					info.WindowStyle = ProcessWindowStyle.Maximized;
-					break;
-			}
+			ShellExecuteInfo info = new ShellExecuteInfo();
+			info.hwnd = new IntPtr(hwnd);
+			info.lpFile = Marshal.StringToHGlobalUni(file);
+			info.lpParameters = Marshal.StringToHGlobalUni(args);
+			info.lpVerb = Marshal.StringToHGlobalUni(verb);
+			info.nShow = (int)style;
 			try
 			{
-				Process.Start(info);
-				return true;
+				return ShellExecuteEx(info);
 			}
 			catch (Exception)
 			{
 				return false;
+			}
+			finally
+			{
+				Marshal.FreeHGlobal(info.lpFile);
+				Marshal.FreeHGlobal(info.lpParameters);
+				Marshal.FreeHGlobal(info.lpVerb);
 			}
 		}
 	}

@@ -3,9 +3,11 @@
  * shell, with every handle and pointer zeroed by default.
  */
 using System;
+using System.Runtime.InteropServices;
 
 namespace Brinora.Telvonex.Native
 {
+    [StructLayout(LayoutKind.Sequential)]
     public sealed class ShellExecuteInfo
     {
         /// <summary>
