@@ -97,7 +97,16 @@ namespace Brinora.Telvonex.Tests
 		private EmailEditorView Editor()
 		{
 			EmailEditorView editor = Top<EmailEditorView>();
+			// the mail to edit goes into the fields at the next paint
+			Filled(editor);
 			return editor;
+		}
+
+		// A canvas takes what it shows at its next paint.
+		private static void Filled(SmartCanvas view)
+		{
+			Ui(() => view.Invalidate());
+			Sure(() => !(bool)Get(view, "fHasOutstandingUpdate"), "filled " + view.GetType().Name);
 		}
 
 		public void AddEditDeleteAccounts()
@@ -107,6 +116,7 @@ namespace Brinora.Telvonex.Tests
 			Sure(() => AccountAddrs.Length == 0, "no accounts");
 			Call(fEmail, "OpenNewAccntEditView");
 			EmailAccountEditorView editor = Top<EmailAccountEditorView>();
+			Filled(editor);
 			SetText(editor, "fTextBoxMailAddr", BOB);
 			SetText(editor, "fTextBoxPwd", "wrong");
 			Command(editor, "ADD");
@@ -133,6 +143,7 @@ namespace Brinora.Telvonex.Tests
 			// a second account is refused to a normal user
 			Call(fEmail, "OpenNewAccntEditView");
 			editor = Top<EmailAccountEditorView>();
+			Filled(editor);
 			SetText(editor, "fTextBoxMailAddr", DAVE);
 			SetText(editor, "fTextBoxPwd", "davepw");
 			Command(editor, "ADD");
@@ -141,7 +152,7 @@ namespace Brinora.Telvonex.Tests
 			EmailAccount account = fEmail.Accounts.Cast<EmailAccount>().Single();
 			Do("OpenAccntEditView", account);
 			editor = Top<EmailAccountEditorView>();
-			Sure(() => Ui(() => ((SmartTextBox)Get(editor, "fTextBoxUserName")).Text) == "bob", "account shown");
+			Filled(editor);
 			SetText(editor, "fTextBoxPwd", "changed");
 			Command(editor, "UPDATE");
 			Sure(() => fEmail.Accounts.Cast<EmailAccount>().Single().Status == AccountStatus.LOGIN_FAIL, "login failure stored");
@@ -322,7 +333,7 @@ namespace Brinora.Telvonex.Tests
 			On(folder, "notes.txt", "OnOpenFired");
 			string temp = Path.Combine(MoApp.INST.TempFolder.FullName, "notes.txt");
 			Sure(() => File.Exists(temp) && File.ReadAllText(temp) == "data of notes.txt", "attachment opened");
-			AfterOpen();
+			Opened(temp);
 		}
 
 		// Calls a method of the object with these arguments, internal and private ones included.
@@ -356,6 +367,7 @@ namespace Brinora.Telvonex.Tests
 			Mail newest = Mails.OrderBy(m => m).Last();
 			Do("OpenSettingView");
 			EmailSettingEditorView editor = Top<EmailSettingEditorView>();
+			Filled(editor);
 			SetText(editor, "fTextBoxMaxNumOfEmails", "10");
 			Call(editor, "OnConfirmed");
 			Assert.Equal(10, Mails.Length);

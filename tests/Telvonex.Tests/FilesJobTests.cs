@@ -53,7 +53,7 @@ namespace Brinora.Telvonex.Tests
 		private static void Job(string name) { Job(typeof(FilesJobScenarios), name); }
 
 		[Fact] public void BrowseDisks() { Job(nameof(FilesJobScenarios.BrowseDisks)); }
-		[Fact] public void BrowseRemoteAndLocalFolders() { Job(nameof(FilesJobScenarios.BrowseRemoteAndLocalFolders)); }
+		[Fact] public void BrowseFoldersAndOpenLocalFile() { Job(nameof(FilesJobScenarios.BrowseFoldersAndOpenLocalFile)); }
 		[Fact] public void PreviewRemoteImageAndText() { Job(nameof(FilesJobScenarios.PreviewRemoteImageAndText)); }
 		[Fact] public void OpenRemoteFileAndDownloadToLocalFolder() { Job(nameof(FilesJobScenarios.OpenRemoteFileAndDownloadToLocalFolder)); }
 		[Fact] public void UploadLocalFileAndCancelOne() { Job(nameof(FilesJobScenarios.UploadLocalFileAndCancelOne)); }
@@ -151,14 +151,10 @@ namespace Brinora.Telvonex.Tests
 			Settle();
 		}
 
-		// The phone's shell gets the downloaded file; without a program for it, it says so in a box.
-		protected static void AfterOpen()
+		// The stand-in phone's shell logs the file it opens.
+		protected static void Opened(string path)
 		{
-			for (int i = 0; i < 2; i++)
-			{
-				Wait(() => Ui(() => Overlay) is SmartMsgBox && ((SmartMsgBox)Ui(() => Overlay)).Text == S("CANNOT_OPEN_FILE"), 3000);
-				CloseOverlays();
-			}
+			Sure(() => InTheHandJobTests.LogLines().Contains("ShellExecuteEx\tOpen " + path + "\n"), "opened " + path);
 		}
 
 		// Waits for the progress boxes of the requests to close.
@@ -187,7 +183,7 @@ namespace Brinora.Telvonex.Tests
 			Assert.Equal(Path.GetFullPath(Environment.GetEnvironmentVariable("DEVICE_DIR") ?? Path.Combine(Environment.GetEnvironmentVariable("HOME"), ".device")), DeviceRoot.TrimEnd('/'));
 		}
 
-		public void BrowseRemoteAndLocalFolders()
+		public void BrowseFoldersAndOpenLocalFile()
 		{
 			Put("docs/note.txt", new byte[] { 65, 66, 67 });
 			FileListView view = OpenMoSpace("docs");
@@ -198,6 +194,8 @@ namespace Brinora.Telvonex.Tests
 			On(view, S("MY_DEVICE"), "OnOpenFired");
 			On(view, "My Documents", "OnOpenFired");
 			Sure(() => Entries(view).OfType<LocalFile>().Any(f => f.Name == "local.txt" && f.Size == 5), "local.txt");
+			On(view, "local.txt", "OnOpenFired");
+			Opened(Path.Combine(DeviceRoot, "My Documents", "local.txt"));
 		}
 
 		public void PreviewRemoteImageAndText()
@@ -215,10 +213,11 @@ namespace Brinora.Telvonex.Tests
 			Sure(() => File.Exists(Path.Combine(temp, "big.png.jpg")) && !(bool)Get(fFiles, "fIsDownloading"), "image preview");
 			using (Image img = Image.FromFile(Path.Combine(temp, "big.png.jpg")))
 				Assert.Equal(new Size(160, 320), img.Size);
-			AfterOpen();
+			Opened(Path.Combine(temp, "big.png.jpg"));
 			On(view, "read.txt", "OnPreviewFired");
 			Sure(() => File.Exists(Path.Combine(temp, "read.txt.txt")) && !(bool)Get(fFiles, "fIsDownloading"), "text preview");
 			Assert.Equal("preview text", File.ReadAllText(Path.Combine(temp, "read.txt.txt")));
+			Opened(Path.Combine(temp, "read.txt.txt"));
 		}
 
 		public void OpenRemoteFileAndDownloadToLocalFolder()
@@ -229,7 +228,7 @@ namespace Brinora.Telvonex.Tests
 			On(view, "data.bin", "OnOpenFired");
 			string temp = Path.Combine(MoApp.INST.TempFolder.FullName, "data.bin");
 			Sure(() => File.Exists(temp) && new FileInfo(temp).Length == data.Length && !(bool)Get(fFiles, "fIsDownloading"), "opened remote file");
-			AfterOpen();
+			Opened(temp);
 			// Download: the local folder picker, then "Save here" in My Documents
 			On(view, "data.bin", "OnDownloadFired");
 			FileListView picker = Top<FileListView>();
@@ -325,7 +324,7 @@ namespace Brinora.Telvonex.Tests
 			On(folder, "att.txt", "OnOpenFired");
 			string temp = Path.Combine(MoApp.INST.TempFolder.FullName, "att.txt");
 			Sure(() => File.Exists(temp) && File.ReadAllText(temp) == "attached" && !(bool)Get(fFiles, "fIsDownloading"), "opened from the virtual folder");
-			AfterOpen();
+			Opened(temp);
 			string picked = null;
 			Ui(() => fFiles.SelectFile((id, name, size, type) => { picked = id + "|" + name + "|" + size + "|" + type; return true; }));
 			FileListView picker = Top<FileListView>();
