@@ -7,6 +7,7 @@ using System.Threading;
 using Brinora.Telvonex.Component;
 using Brinora.Telvonex.Component.Contact;
 using Brinora.Telvonex.Component.MoChat;
+using Brinora.Telvonex.Component.MoTalk;
 using Brinora.Telvonex.Smartui;
 using Xunit;
 using static Brinora.Telvonex.Tests.AppFixture;
@@ -19,7 +20,7 @@ namespace Brinora.Telvonex.Tests
 	{
 		[Fact] public void ContactMainViewWithCounts() { Job(nameof(AppJobScenarios.ContactMainViewWithCounts)); }
 		[Fact] public void ContactLocalViewAddEditDelete() { Job(nameof(AppJobScenarios.ContactLocalViewAddEditDelete)); }
-		[Fact] public void ContactDirectCall() { Job(nameof(AppJobScenarios.ContactDirectCall)); }
+		[Fact] public void ContactCalledDirectOrThroughMoTalk() { Job(nameof(AppJobScenarios.ContactCalledDirectOrThroughMoTalk)); }
 		[Fact] public void ContactPickedForAnotherComponent() { Job(nameof(AppJobScenarios.ContactPickedForAnotherComponent)); }
 		[Fact] public void ContactServices() { Job(nameof(AppJobScenarios.ContactServices)); }
 		[Fact] public void ContactDuplicateOverriddenAlone() { Job(nameof(AppJobScenarios.ContactDuplicateOverriddenAlone)); }
@@ -125,17 +126,23 @@ namespace Brinora.Telvonex.Tests
 			Assert.Equal(before, OnPhone);
 		}
 
-		public void ContactDirectCall()
+		public void ContactCalledDirectOrThroughMoTalk()
 		{
 			ContactOnline();
 			LocalContact cal = NewLocal("Cal", "Caller", "5550200");
 			Ui(() => Contacts.OpenContactDetailView(cal));
-			Tap(Top<ContactDetailView>(), e => e is MobileEntry);
-			SmartMsgBox box = null;
-			Sure(() => (box = Ui(() => Overlay) as SmartMsgBox) != null, "call box");
-			Press(box, "DIRECT_CALL");
+			ContactDetailView detail = Top<ContactDetailView>();
+			foreach (string way in new[] { "DIRECT_CALL", "MOTALK" })
+			{
+				Tap(detail, e => e is MobileEntry);
+				SmartMsgBox box = null;
+				Sure(() => (box = Ui(() => Overlay) as SmartMsgBox) != null, "call box");
+				Press(box, way);
+			}
 			string calls = Path.Combine(InTheHandJobTests.DeviceDir, "calls.txt");
 			Sure(() => File.Exists(calls) && File.ReadAllText(calls).Contains("5550200"), "dialled");
+			MoTalkMainView motalk = Top<MoTalkMainView>();
+			Assert.Equal("Cal Caller 5550200", motalk.CalledName + " " + motalk.CalledNumber);
 		}
 
 		public void ContactPickedForAnotherComponent()
