@@ -292,6 +292,11 @@ namespace InTheHand.Examples
 
         static void MenuExtensionClick()
         {
+            Contact contact = session.Contacts.Items.AddNew();
+            contact.FirstName = "Ann";
+            contact.LastName = "Lee";
+            contact.FileAs = "Lee, Ann";
+            contact.Update();
             using (MenuExtension menu = new MenuExtension("Send with Telvonex", ExtensibleMenu.Contacts))
             {
                 menu.Click += delegate (object sender, MenuExtensionEventArgs e)
@@ -301,9 +306,11 @@ namespace InTheHand.Examples
                         Console.WriteLine("  chosen: " + item);
                     }
                 };
-                Console.WriteLine("  waiting 5 s for the menu item \"" + menu.Text + "\" to be chosen (extension " + menu.ApplicationLaunchId + ")");
+                Console.WriteLine("  waiting 5 s for the menu item \"" + menu.Text + "\" to be chosen on contact " + contact.ItemId
+                    + " (extension " + menu.ApplicationLaunchId + ")");
                 Pump(5000);
             }
+            contact.Delete();
         }
     }
 }
