@@ -31,6 +31,7 @@ namespace Brinora.Telvonex.Tests
 		[Fact] public void ResendAfterGoingOnline() { Job(nameof(EmailJobScenarios.ResendAfterGoingOnline)); }
 		[Fact] public void DeleteMail() { Job(nameof(EmailJobScenarios.DeleteMail)); }
 		[Fact] public void AttachLocalAndStoredFilesThenOpenAttachments() { Job(nameof(EmailJobScenarios.AttachLocalAndStoredFilesThenOpenAttachments)); }
+		[Fact] public void SaveSenderAsContact() { Job(nameof(EmailJobScenarios.SaveSenderAsContact)); }
 		[Fact] public void SendRemoteFileByEmail() { Job(nameof(EmailJobScenarios.SendRemoteFileByEmail)); }
 		[Fact] public void SettingsReadBackAndPurge() { Job(nameof(EmailJobScenarios.SettingsReadBackAndPurge)); }
 	}
@@ -220,7 +221,12 @@ namespace Brinora.Telvonex.Tests
 
 		private EmailEditorView Compose()
 		{
-			Do("OpenComposeNewEmail");
+			// with contacts on the phone, Compose first shows the contact picker; the editor is what follows it
+			Component._Interfaces.IContactComponent contacts = (Component._Interfaces.IContactComponent)Get(fEmail, "fContactComponent");
+			if (contacts == null || contacts.IsEmpty)
+				Do("OpenComposeNewEmail");
+			else
+				Do("OpenEditEmailView", Do("CreateDraft"), true);
 			return Editor();
 		}
 
@@ -346,6 +352,16 @@ namespace Brinora.Telvonex.Tests
 
 		private object Do(string method, params object[] args) { return Call2(fEmail, method, args); }
 		private static Mail ToEdit(EmailEditorView editor) { return (Mail)Get(editor, "EmailToEdit"); }
+
+		public void SaveSenderAsContact()
+		{
+			WithAccount();
+			Mail mail = Received(Drop("From a stranger", "hello"));
+			Do("OpenEmailContentView", mail);
+			Command(Top<EmailContentView>(), "SAVE_SENDER");
+			Component.Contact.LocalContactEditorView editor = Top<Component.Contact.LocalContactEditorView>();
+			Sure(() => Ui(() => ((SmartTextBox)Get(editor, "fEmailBox")).Text) == "erin@other.example", "sender's address in the contact editor");
+		}
 
 		public void SendRemoteFileByEmail()
 		{
