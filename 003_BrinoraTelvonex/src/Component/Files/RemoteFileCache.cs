@@ -23,7 +23,8 @@ namespace Brinora.Telvonex.Component.Files
     }
     
     public FileInfo LocalCache {
-      get { return fLocalCache; }
+      // written since it was looked at: Mono keeps the state it had then (MoveTo would not find it)
+      get { fLocalCache.Refresh(); return fLocalCache; }
     }
     
     public RemoteFile RemoteFile {
