@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Brinora.Telvonex.Component;
+using Brinora.Telvonex.Component.Files;
 using Brinora.Telvonex.Component.Organizer;
 using Brinora.Telvonex.Core;
 using Brinora.Telvonex.Smartui;
@@ -59,6 +60,11 @@ namespace Brinora.Telvonex.Tests
 		[Fact] public void SettingsReadBackAfterRestart() { Job(nameof(OrganizerScenarios.SettingsReadBackAfterRestart)); }
 		[Fact] public void DesktopUnreachable() { Job(nameof(OrganizerScenarios.DesktopUnreachable)); }
 		[Fact] public void BrowseMergesDesktopChanges() { Job(nameof(OrganizerScenarios.BrowseMergesDesktopChanges)); }
+		[Fact] public void AttachmentsFromTheDesktop() { Job(nameof(OrganizerScenarios.AttachmentsFromTheDesktop)); }
+		[Fact] public void DesktopDisksAndFolders() { Job(nameof(OrganizerScenarios.DesktopDisksAndFolders)); }
+		[Fact] public void DesktopFilePreviewAndOpen() { Job(nameof(OrganizerScenarios.DesktopFilePreviewAndOpen)); }
+		[Fact] public void DesktopFileDownloadToLocalFolder() { Job(nameof(OrganizerScenarios.DesktopFileDownloadToLocalFolder)); }
+		[Fact] public void UploadToDesktopNotSupported() { Job(nameof(OrganizerScenarios.UploadToDesktopNotSupported)); }
 	}
 
 	public class OrganizerScenarios
@@ -85,6 +91,8 @@ namespace Brinora.Telvonex.Tests
 				Mail("Sent Items/answer.eml", "Bob <bob@example.com>", "Re: Hello", "2026-12-02 11:00", "0", "Thanks.");
 				for (int i = 1; i <= 12; i++)
 					Mail("Inbox/Budget/b" + i + ".eml", "Finance <fin@example.com>", "Budget " + i, "2025-01-" + (10 + i) + " 08:00", "0", "Numbers.");
+				Directory.CreateDirectory(Path.Combine(gDesk, "Disks/C/docs"));
+				File.WriteAllText(Path.Combine(gDesk, "Disks/C/docs/readme.txt"), "hello from the PC");
 				gAgent = new DesktopAgent(fApp.Server.TcpPort, "bob" + Postfix, "secret", gDesk);
 				gAgent.Start();
 				// the app's store outlives a run: start from an empty Organizer
@@ -241,7 +249,7 @@ namespace Brinora.Telvonex.Tests
 			SetText(editor, "fTextBoxMaxNumOfEmails", "7");
 			Call(editor, "OnConfirmed");
 			Assert.Equal(7, Ui(() => new OrganizerSetting().MaxNumOfEmails));
-			Ui(() => fOrg.Setting.MaxNumOfEmails = Constants.MAX_NUMBER_OF_EMAIL);
+			Ui(() => fOrg.Setting.MaxNumOfEmails = Component.Organizer.Constants.MAX_NUMBER_OF_EMAIL);
 			Ui(() => fOrg.Setting.StoreToRegistry());
 		}
 
@@ -278,6 +286,94 @@ namespace Brinora.Telvonex.Tests
 			Cmd(inbox, "fRefreshCmd");
 			Assert.True(Wait(() => Stored("Mail/Inbox/gone.eml") == null && Stored("Mail/Inbox/new.eml").Subject == "Fresher"));
 			Assert.Contains("Fresher", Lines(inbox, 1));
+		}
+
+		// The temp copy a download leaves (the headless machine may not open it: then CANNOT_OPEN_FILE).
+		private static bool Downloaded(string name, string content)
+		{
+			try { return MoApp.INST.TempFolder.GetFiles(name + "*").Any(f => File.ReadAllText(f.FullName) == content); }
+			catch (IOException) { return false; } // still being written
+		}
+
+		// A downloaded file is then opened; where nothing can open it (a headless machine) that ends in CANNOT_OPEN_FILE.
+		private static void Opened()
+		{
+			Wait(() => { SmartMsgBox box = Ui(() => Overlay) as SmartMsgBox; return box != null && box.Text == S("CANNOT_OPEN_FILE"); }, 3000);
+			CloseOverlays();
+		}
+
+		public void AttachmentsFromTheDesktop()
+		{
+			foreach (FileInfo f in MoApp.INST.TempFolder.GetFiles("report*")) f.Delete();
+			Click(OpenFolder("INBOX"), "Report");
+			EmailContentView mail = Top<EmailContentView>();
+			Cmd(mail, "fCmdAttachments");
+			VirtualFolderListView att = Top<VirtualFolderListView>();
+			Assert.Equal(new[] { "report.txt" }, Lines(att, 0));
+			Click(att, "report.txt");
+			Assert.True(Wait(() => Downloaded("report.txt", "figures")));
+			Opened();
+		}
+
+		private FileListView DesktopDocs()
+		{
+			IComponent files = MoApp.INST.ComponentManager.GetComponent("FILES");
+			Ui(() => files.OpenMainView());
+			FileListView view = Top<FileListView>();
+			Call(view, "GotoRoot");
+			Call(view, "OnRefreshFired");
+			Assert.True(Wait(() => Entries(view).Any(e => e is DesktopDisk && ((DesktopDisk)e).Name == "C")));
+			CloseOverlays();
+			Click(view, "C");
+			Assert.True(Wait(() => Lines(view, 0).Contains("docs")));
+			Click(view, "docs");
+			Assert.True(Wait(() => Lines(view, 0).Contains("readme.txt")));
+			return view;
+		}
+
+		public void DesktopDisksAndFolders()
+		{
+			Assert.IsType<DesktopFile>(Entries(DesktopDocs()).Single(e => e is AbstractFile && ((AbstractFile)e).Name == "readme.txt"));
+		}
+
+		public void DesktopFilePreviewAndOpen()
+		{
+			FileListView docs = DesktopDocs();
+			foreach (FileInfo f in MoApp.INST.TempFolder.GetFiles("readme*")) f.Delete();
+			Select(docs, e => e is DesktopFile && ((DesktopFile)e).Name == "readme.txt");
+			Cmd(docs, "fCmdPreview");
+			Assert.True(Wait(() => Downloaded("readme.txt", "hello from the PC")));
+			Opened();
+			foreach (FileInfo f in MoApp.INST.TempFolder.GetFiles("readme*")) f.Delete();
+			Click(docs, "readme.txt");
+			Assert.True(Wait(() => Downloaded("readme.txt", "hello from the PC")));
+			Opened();
+		}
+
+		public void DesktopFileDownloadToLocalFolder()
+		{
+			FileListView docs = DesktopDocs();
+			string dir = Path.Combine(fApp.Dir, "saved-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			Select(docs, e => e is DesktopFile && ((DesktopFile)e).Name == "readme.txt");
+			Cmd(docs, "fCmdDownload");
+			// the local folder picker: its Save here hands the chosen folder on
+			FileListView picker = null;
+			Assert.True(Wait(() => (picker = Ui(() => Canvas) as FileListView) != docs && picker != null && (bool)Get(picker, "fShown")));
+			Ui(() => ((Component._Interfaces.FolderSelectedHandler)Get(picker, "fFolderSelectedHandler"))(dir, "saved", FolderSelectedType.LOCAL));
+			Assert.True(Wait(() => File.Exists(Path.Combine(dir, "readme.txt"))));
+			Assert.Equal("hello from the PC", File.ReadAllText(Path.Combine(dir, "readme.txt")));
+			Assert.True(Wait(() => { SmartMsgBox box = Ui(() => Overlay) as SmartMsgBox; return box != null && box.Text.Contains(S("SAVED_AS")); }));
+		}
+
+		public void UploadToDesktopNotSupported()
+		{
+			string local = Path.Combine(fApp.Dir, "up.txt");
+			File.WriteAllText(local, "up");
+			Component._Interfaces.IFilesComponent files = (Component._Interfaces.IFilesComponent)MoApp.INST.ComponentManager.GetComponent("FILES");
+			Ui(() => files.DoUploadFile(local, "up.txt", 2, "docs", "Disks/C/docs", FolderSelectedType.DESKTOP));
+			Box("UPLOADING_FILE_FROM_MOBILE_DEVICE_TO_DESKTOP_HAS_NOT_BEEN_SUPPORTED_YET");
+			Assert.False(File.Exists(Path.Combine(gDesk, "Disks/C/docs/up.txt")));
 		}
 	}
 }
