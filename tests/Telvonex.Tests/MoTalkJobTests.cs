@@ -3,9 +3,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Brinora.Telvonex.Component.MoTalk;
-using Brinora.Telvonex.Core;
 using Brinora.Telvonex.Smartui;
 using Brinora.Telvonex.Stubs.Server;
 using Brinora.Telvonex.Util;
@@ -15,46 +13,22 @@ using MoTalkComponent = Brinora.Telvonex.Component.MoTalk.Component;
 
 namespace Brinora.Telvonex.Tests
 {
-	public class MoTalkJobTests
+	public partial class AppJobTests
 	{
-		// The jobs run in AppJobTests' domain, beside its app and server.
-		private static void Job(string name)
-		{
-			FieldInfo domain = typeof(AppJobTests).GetField("gDomain", BindingFlags.NonPublic | BindingFlags.Static);
-			lock (typeof(AppJobTests))
-				if (domain.GetValue(null) == null)
-					domain.SetValue(null, AppDomain.CreateDomain("AppJobTests", null, AppDomain.CurrentDomain.SetupInformation));
-			Runner runner = (Runner)((AppDomain)domain.GetValue(null)).CreateInstanceAndUnwrap(typeof(Runner).Assembly.FullName, typeof(Runner).FullName);
-			string failure = runner.Run(name);
-			Assert.True(failure == null, failure);
-		}
+		[Fact] public void OpenCallScreenShowsBalance() { Job(nameof(AppJobScenarios.OpenCallScreenShowsBalance)); }
+		[Fact] public void CallRefusedForWantOfBalance() { Job(nameof(AppJobScenarios.CallRefusedForWantOfBalance)); }
+		[Fact] public void CallAcceptedWithPayingPolicy() { Job(nameof(AppJobScenarios.CallAcceptedWithPayingPolicy)); }
+		[Fact] public void EmptyNumberAsksForOne() { Job(nameof(AppJobScenarios.EmptyNumberAsksForOne)); }
+		[Fact] public void CallAgainFromRecord() { Job(nameof(AppJobScenarios.CallAgainFromRecord)); }
+		[Fact] public void PickNumberFromLocalContacts() { Job(nameof(AppJobScenarios.PickNumberFromLocalContacts)); }
+		[Fact] public void CallFromContactDetail() { Job(nameof(AppJobScenarios.CallFromContactDetail)); }
+		[Fact] public void SetMyNumberReadBack() { Job(nameof(AppJobScenarios.SetMyNumberReadBack)); }
+		[Fact] public void BalanceThroughBillingStandIn() { Job(nameof(AppJobScenarios.BalanceThroughBillingStandIn)); }
+		[Fact] public void CallRecordsTrimmedToTheNewest() { Job(nameof(AppJobScenarios.CallRecordsTrimmedToTheNewest)); }
+	}
 
-		public class Runner : MarshalByRefObject
-		{
-			public string Run(string name)
-			{
-				try
-				{
-					typeof(MoTalkJobScenarios).GetMethod(name).Invoke(new MoTalkJobScenarios(AppFixture.Instance), null);
-					return null;
-				}
-				catch (Exception e)
-				{
-					return (e is TargetInvocationException ? e.InnerException : e).ToString();
-				}
-			}
-		}
-
-		[Fact] public void OpenCallScreenShowsBalance() { Job(nameof(MoTalkJobScenarios.OpenCallScreenShowsBalance)); }
-		[Fact] public void CallRefusedForWantOfBalance() { Job(nameof(MoTalkJobScenarios.CallRefusedForWantOfBalance)); }
-		[Fact] public void CallAcceptedWithPayingPolicy() { Job(nameof(MoTalkJobScenarios.CallAcceptedWithPayingPolicy)); }
-		[Fact] public void EmptyNumberAsksForOne() { Job(nameof(MoTalkJobScenarios.EmptyNumberAsksForOne)); }
-		[Fact] public void CallAgainFromRecord() { Job(nameof(MoTalkJobScenarios.CallAgainFromRecord)); }
-		[Fact] public void PickedContactFillsCallScreen() { Job(nameof(MoTalkJobScenarios.PickedContactFillsCallScreen)); }
-		[Fact] public void SetMyNumberReadBack() { Job(nameof(MoTalkJobScenarios.SetMyNumberReadBack)); }
-		[Fact] public void BalanceThroughBillingStandIn() { Job(nameof(MoTalkJobScenarios.BalanceThroughBillingStandIn)); }
-		[Fact] public void CallRecordsTrimmedToTheNewest() { Job(nameof(MoTalkJobScenarios.CallRecordsTrimmedToTheNewest)); }
-
+	public class MoTalkRuleTests
+	{
 		[Fact]
 		public void CallbackEstimateAndResults()
 		{
@@ -78,48 +52,23 @@ namespace Brinora.Telvonex.Tests
 		public int GetBalance(Account account) { return fBalance; }
 	}
 
-	public class MoTalkJobScenarios
+	public partial class AppJobScenarios
 	{
-		private readonly AppFixture fApp;
-		private static MoApp App { get { return MoApp.INST; } }
 		private static MoTalkComponent MoTalk { get { return (MoTalkComponent)App.ComponentManager.GetComponent("MOTALK"); } }
 		private static MoTalkDataManager Records { get { return (MoTalkDataManager)Get(MoTalk, "DataManager"); } }
 		private string CallLog { get { return Path.Combine(fApp.Dir, "server", "calls.txt"); } }
-
-		public MoTalkJobScenarios(AppFixture app)
-		{
-			fApp = app;
-			CloseOverlays();
-		}
-
-		private void Online()
-		{
-			typeof(AppJobScenarios).GetMethod("Online", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new AppJobScenarios(fApp), new object[] { "bob" });
-		}
-
-		private static T Top<T>() where T : SmartCanvas
-		{
-			T c = null;
-			Assert.True(Wait(() => (c = Ui(() => Canvas) as T) != null && (bool)Get(c, "fShown")), "shown " + typeof(T).Name);
-			return c;
-		}
 
 		private static string Text(object view, string widget)
 		{
 			return Ui(() => (string)Get(Get(view, widget), "Text"));
 		}
 
-		private static void Command(SmartView view, string cmd)
-		{
-			Ui(() => view.CommandFired((SmartCommand)Get(view, cmd), new SmartCommandEventArgs()));
-		}
-
 		private MoTalkMainView OpenCallScreen(string number)
 		{
-			Online();
+			Online("bob");
 			// from the home view, as its MOTALK tile opens it
-			for (int i = 0; i < 10 && !(Ui(() => Canvas) is Component.ComponentMainView); i++)
-				Ui(() => ((SmartCanvas)Canvas).SwitchBack(SmartCanvasSlidingMode.NONE));
+			Ui(() => SmartRenderer.INST.SwitchToHome());
+			Top<Component.ComponentMainView>();
 			MoTalk.ShowBalance(-1);
 			Ui(() => MoTalk.OpenMainView());
 			MoTalkMainView view = Top<MoTalkMainView>();
@@ -142,7 +91,7 @@ namespace Brinora.Telvonex.Tests
 
 		public void OpenCallScreenShowsBalance()
 		{
-			Online();
+			Online("bob");
 			fApp.Server.Accounts.Update("bob" + Postfix, a => a.Balance = 500);
 			try
 			{
@@ -157,7 +106,7 @@ namespace Brinora.Telvonex.Tests
 
 		public void CallRefusedForWantOfBalance()
 		{
-			Online();
+			Online("bob");
 			MoTalk.Setting.CallerNumber = "+6590000001";
 			int records = Records.CallRecords.Count;
 			PlaceCall("+6561234567", 0);
@@ -171,7 +120,7 @@ namespace Brinora.Telvonex.Tests
 			fApp.Server.BillingPolicy = new PayingPolicy(100);
 			try
 			{
-				Online();
+				Online("bob");
 				MoTalk.Setting.CallerNumber = "+6590000001";
 				MoTalkMainView view = PlaceCall("+8613800000000", 10);
 				Assert.True(Wait(() => Text(view, "fLabelStatus") == S("CALL_ENDED")), Text(view, "fLabelStatus"));
@@ -194,7 +143,7 @@ namespace Brinora.Telvonex.Tests
 
 		public void CallAgainFromRecord()
 		{
-			Online();
+			Online("bob");
 			Ui(() => Records.AddCallRecord(new CallRecordEntry("+6561110000", "Ann", TimeConverter.DateTimeToTimeStamp(DateTime.Now) + 1000)));
 			MoTalkMainView view = OpenCallScreen("+");
 			Command(view, "fCmdShowCallRecord");
@@ -206,15 +155,31 @@ namespace Brinora.Telvonex.Tests
 			Assert.Equal("Ann", view.CalledName);
 		}
 
-		// The handler MoTalk hands to IContactComponent.SelectContact (the Contact component is not in the build yet).
-		public void PickedContactFillsCallScreen()
+		public void PickNumberFromLocalContacts()
 		{
+			ContactOnline();
+			NewLocal("Bea", "Picked", "+6560000002");
 			MoTalkMainView view = OpenCallScreen("+");
-			Func<object[], bool> picked = a => Ui(() => (bool)typeof(MoTalkComponent).GetMethod("OnContactSelected", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(MoTalk, a));
-			Assert.False(picked(new object[] { "Ann", "ann@mail.example", "", "", "" }));
-			Assert.True(picked(new object[] { "Bea", "", "+6560000002", "+6560000003", "" }));
+			Command(view, "fCmdShowLocalContact");
+			Tap(Top<Component.Contact.ContactCategoryListView>(), e => ((Component.Contact.ContactCategory)e).Category == Component.Contact.ContactCategoryType.LOCAL);
+			Tap(Top<Component.Contact.ContactListView>(), e => ((Component.Contact.ContactItem)e).Name == "Bea Picked");
+			Assert.Same(view, Top<MoTalkMainView>());
 			Assert.True(Wait(() => Text(view, "fTextBoxDesNumber") == "+6560000002"), Text(view, "fTextBoxDesNumber"));
-			Assert.Equal("Bea", view.CalledName);
+			Assert.Equal("Bea Picked", view.CalledName);
+		}
+
+		public void CallFromContactDetail()
+		{
+			ContactOnline();
+			Component.Contact.LocalContact cid = NewLocal("Cid", "Detail", "+6560000004");
+			Ui(() => Contacts.OpenContactDetailView(cid));
+			Tap(Top<Component.Contact.ContactDetailView>(), e => e is Component.Contact.MobileEntry);
+			SmartMsgBox box = null;
+			Assert.True(Wait(() => (box = Ui(() => Overlay) as SmartMsgBoxMakeCall) != null), "call box");
+			Press(box, "MOTALK");
+			MoTalkMainView view = Top<MoTalkMainView>();
+			Assert.True(Wait(() => Text(view, "fTextBoxDesNumber") == "+6560000004"), Text(view, "fTextBoxDesNumber"));
+			Assert.Equal("Cid Detail", view.CalledName);
 		}
 
 		public void SetMyNumberReadBack()
@@ -233,7 +198,7 @@ namespace Brinora.Telvonex.Tests
 
 		public void BalanceThroughBillingStandIn()
 		{
-			Online();
+			Online("bob");
 			Net.MoNet.UserStatus status = ((Net.MoNet.Communicator)App.Communicator).UserStatus;
 			fApp.Server.BillingPolicy = new PayingPolicy(70);
 			try
@@ -249,7 +214,7 @@ namespace Brinora.Telvonex.Tests
 
 		public void CallRecordsTrimmedToTheNewest()
 		{
-			Online();
+			Online("bob");
 			MoTalkDataManager records = Records;
 			foreach (CallRecordEntry r in new ArrayList(records.CallRecords)) records.RemoveCallRecord(r);
 			MoTalk.Setting.MaxNumberOfCallRecord = 3;
