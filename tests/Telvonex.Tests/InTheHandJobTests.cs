@@ -3,7 +3,9 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Xml;
 using InTheHand;
+using InTheHand.Configuration;
 using InTheHand.Media;
 using InTheHand.Reflection;
 using InTheHand.Runtime.InteropServices;
@@ -117,11 +119,17 @@ namespace Brinora.Telvonex.Tests
 		}
 
 		[Fact]
-		public void EntryAssemblyIsTheRunningProgram()
+		public void EntryAssemblyIsTheRunningProgramAndItsConfigGivesTheAppSettings()
 		{
 			string[] args = File.ReadAllText("/proc/self/cmdline").Split('\0');
 			string program = Array.Find(args, a => a.EndsWith(".exe"));
 			Assert.Equal(Path.GetFullPath(program), Assembly2.GetEntryAssembly().Location);
+			XmlDocument config = new XmlDocument();
+			config.Load(program + ".config");
+			XmlNodeList settings = config.SelectNodes("/configuration/appSettings/add");
+			Assert.NotEmpty(settings);
+			foreach (XmlElement setting in settings)
+				Assert.Equal(setting.GetAttribute("value"), ConfigurationManager.AppSettings[setting.GetAttribute("key")]);
 		}
 
 		[Fact]
@@ -133,18 +141,21 @@ namespace Brinora.Telvonex.Tests
 		}
 
 		[Fact]
-		public void StartRunsAProgramOfThePhone()
+		public void StartAndEndAProgramOfThePhone()
 		{
 			string windows = Path.Combine(DeviceDir, "Windows");
 			Directory.CreateDirectory(windows);
-			string script = Path.Combine(windows, "touch.sh");
-			File.WriteAllText(script, "#!/bin/sh\necho \"$@\" > \"$(dirname \"$0\")/touched\"\n");
+			string script = Path.Combine(windows, "wait.sh"), started = Path.Combine(windows, "started");
+			File.WriteAllText(script, "#!/bin/sh\necho $$ \"$@\" > \"$(dirname \"$0\")/started\"\nexec sleep 60\n");
 			System.Diagnostics.Process.Start("chmod", "+x " + script).WaitForExit();
-			InTheHand.Diagnostics.Process.Start(@"\Windows\touch.sh", "a b");
-			string touched = Path.Combine(windows, "touched");
-			for (int i = 0; i < 50 && !File.Exists(touched); i++) System.Threading.Thread.Sleep(100);
-			Assert.Equal("a b\n", File.ReadAllText(touched));
-			Assert.Contains("ShellExecuteEx\t\\Windows\\touch.sh\n  arguments\ta b\n", LogLines());
+			InTheHand.Diagnostics.Process process = InTheHand.Diagnostics.Process.Start(@"\Windows\wait.sh", "a b");
+			for (int i = 0; i < 50 && !File.Exists(started); i++) System.Threading.Thread.Sleep(100);
+			string[] line = File.ReadAllText(started).Split(' ');
+			Assert.Equal("a b\n", line[1] + " " + line[2]);
+			Assert.Contains("ShellExecuteEx\t\\Windows\\wait.sh\n  arguments\ta b\n", LogLines());
+			process.Kill();
+			process.Close();
+			Assert.False(File.Exists("/proc/" + line[0] + "/stat") && File.ReadAllText("/proc/" + line[0] + "/stat").Split(' ')[2] != "Z");
 		}
 	}
 }
