@@ -21,6 +21,7 @@ namespace Brinora.Telvonex.Tests
 		[Fact] public void ContactMainViewWithCounts() { Job(nameof(AppJobScenarios.ContactMainViewWithCounts)); }
 		[Fact] public void ContactLocalViewAddEditDelete() { Job(nameof(AppJobScenarios.ContactLocalViewAddEditDelete)); }
 		[Fact] public void ContactCalledDirectOrThroughMoTalk() { Job(nameof(AppJobScenarios.ContactCalledDirectOrThroughMoTalk)); }
+		[Fact] public void ContactUploadAndDownload() { Job(nameof(AppJobScenarios.ContactUploadAndDownload)); }
 		[Fact] public void ContactPickedForAnotherComponent() { Job(nameof(AppJobScenarios.ContactPickedForAnotherComponent)); }
 		[Fact] public void ContactServices() { Job(nameof(AppJobScenarios.ContactServices)); }
 		[Fact] public void ContactDuplicateOverriddenAlone() { Job(nameof(AppJobScenarios.ContactDuplicateOverriddenAlone)); }
@@ -32,10 +33,18 @@ namespace Brinora.Telvonex.Tests
 		private static ContactComponent Contacts { get { return (ContactComponent)App.ComponentManager.GetComponent("CONTACT"); } }
 		private static int OnPhone { get { return Ui(() => Contacts.OlContacts.Count); } }
 
-		private void ContactOnline()
+		// Online with contacts loaded; the local contacts are taken off the phone after the job, as other components'
+		// jobs start with none (Email's compose first offers to pick one).
+		private void ContactJob(System.Action job)
 		{
 			Online("bob");
 			Sure(() => Contacts.CanOpen, "contacts loaded");
+			try { job(); }
+			finally
+			{
+				CloseOverlays();
+				Ui(() => Contacts.RemoveContacts(Contacts.LocalContacts.Cast<ContactItem>().ToArray()));
+			}
 		}
 
 		private static ISmartListEntry[] Rows(SmartListView view)
@@ -80,99 +89,134 @@ namespace Brinora.Telvonex.Tests
 
 		public void ContactMainViewWithCounts()
 		{
-			ContactOnline();
-			Ui(() => Contacts.OpenMainView());
-			ContactCategoryListView main = Top<ContactCategoryListView>();
-			ContactCategory[] categories = Ui(() => (ContactCategory[])main.Input);
-			Assert.Equal(4, Rows(main).Length);
-			Tap(main, e => e == categories[0]);
-			Call(Top<ContactListView>(), "OnRefreshFired");
-			int friends = MoChatComponent.INST.MoChatContactColl.Count;
-			Assert.Equal("(" + OnPhone + ")", categories[0].AddInfo);
-			Assert.Equal("(" + friends + ")", categories[1].AddInfo);
-			ComponentPreviewEntryList preview = new ComponentPreviewEntryList(4);
-			Ui(() => Contacts.PopulatePreview(preview));
-			Assert.Equal(OnPhone + " " + S("LOCAL_CONTC"), preview[0].LineTextAt(0));
-			Assert.Equal(friends + " " + S("MO_FRIEND"), preview[1].LineTextAt(0));
+			ContactJob(() =>
+			{
+				Ui(() => Contacts.OpenMainView());
+				ContactCategoryListView main = Top<ContactCategoryListView>();
+				ContactCategory[] categories = Ui(() => (ContactCategory[])main.Input);
+				Assert.Equal(4, Rows(main).Length);
+				Tap(main, e => e == categories[0]);
+				Call(Top<ContactListView>(), "OnRefreshFired");
+				int friends = MoChatComponent.INST.MoChatContactColl.Count;
+				Assert.Equal("(" + OnPhone + ")", categories[0].AddInfo);
+				Assert.Equal("(" + friends + ")", categories[1].AddInfo);
+				ComponentPreviewEntryList preview = new ComponentPreviewEntryList(4);
+				Ui(() => Contacts.PopulatePreview(preview));
+				Assert.Equal(OnPhone + " " + S("LOCAL_CONTC"), preview[0].LineTextAt(0));
+				Assert.Equal(friends + " " + S("MO_FRIEND"), preview[1].LineTextAt(0));
+			});
 		}
 
 		public void ContactLocalViewAddEditDelete()
 		{
-			ContactOnline();
-			Ui(() => Contacts.OpenLocalContactListView());
-			ContactListView list = Top<ContactListView>();
-			int before = OnPhone;
-			Call(list, "OnNewFired");
-			Call(Top<LocalContactEditorView>(), "OnConfirmed");
-			Box("CONTACT_NAME_REQUIRED");
-			CloseOverlays();
-			LocalContact ann = NewLocal("Ann", "Local", "5550101");
-			Assert.Equal(before + 1, OnPhone);
-			Assert.Equal("Ann", Ui(() => new OlContact(ann.ItemID).FirstName));
+			ContactJob(() =>
+			{
+				Ui(() => Contacts.OpenLocalContactListView());
+				ContactListView list = Top<ContactListView>();
+				int before = OnPhone;
+				Call(list, "OnNewFired");
+				Call(Top<LocalContactEditorView>(), "OnConfirmed");
+				Box("CONTACT_NAME_REQUIRED");
+				CloseOverlays();
+				LocalContact ann = NewLocal("Ann", "Local", "5550101");
+				Assert.Equal(before + 1, OnPhone);
+				Assert.Equal("Ann", Ui(() => new OlContact(ann.ItemID).FirstName));
 
-			Tap(Top<ContactListView>(), e => e == ann);
-			ContactDetailView detail = Top<ContactDetailView>();
-			Assert.Contains(Rows(detail), e => e is MobileEntry && e.LineTextAt(1) == "5550101");
-			Command(detail, "fCmdEdit");
-			LocalContactEditorView editor = Top<LocalContactEditorView>();
-			SetText(editor, "fMobileBox", "5550102");
-			Call(editor, "OnConfirmed");
-			Top<ContactDetailView>();
-			Assert.Equal("5550102", Ui(() => new OlContact(ann.ItemID).MobileTelephoneNumber));
+				Tap(Top<ContactListView>(), e => e == ann);
+				ContactDetailView detail = Top<ContactDetailView>();
+				Assert.Contains(Rows(detail), e => e is MobileEntry && e.LineTextAt(1) == "5550101");
+				Command(detail, "fCmdEdit");
+				LocalContactEditorView editor = Top<LocalContactEditorView>();
+				SetText(editor, "fMobileBox", "5550102");
+				Call(editor, "OnConfirmed");
+				Top<ContactDetailView>();
+				Assert.Equal("5550102", Ui(() => new OlContact(ann.ItemID).MobileTelephoneNumber));
 
-			Command(detail, "fCmdDelete");
-			Top<ContactListView>();
-			Assert.Null(Local("Ann Local"));
-			Assert.Equal(before, OnPhone);
+				Command(detail, "fCmdDelete");
+				Top<ContactListView>();
+				Assert.Null(Local("Ann Local"));
+				Assert.Equal(before, OnPhone);
+			});
 		}
 
 		public void ContactCalledDirectOrThroughMoTalk()
 		{
-			ContactOnline();
-			LocalContact cal = NewLocal("Cal", "Caller", "5550200");
-			Ui(() => Contacts.OpenContactDetailView(cal));
-			ContactDetailView detail = Top<ContactDetailView>();
-			foreach (string way in new[] { "DIRECT_CALL", "MOTALK" })
+			ContactJob(() =>
 			{
-				Tap(detail, e => e is MobileEntry);
-				SmartMsgBox box = null;
-				Sure(() => (box = Ui(() => Overlay) as SmartMsgBox) != null, "call box");
-				Press(box, way);
-			}
-			string calls = Path.Combine(InTheHandJobTests.DeviceDir, "calls.txt");
-			Sure(() => File.Exists(calls) && File.ReadAllText(calls).Contains("5550200"), "dialled");
-			MoTalkMainView motalk = Top<MoTalkMainView>();
-			Assert.Equal("Cal Caller 5550200", motalk.CalledName + " " + motalk.CalledNumber);
+				LocalContact cal = NewLocal("Cal", "Caller", "5550200");
+				Ui(() => Contacts.OpenContactDetailView(cal));
+				ContactDetailView detail = Top<ContactDetailView>();
+				foreach (string way in new[] { "DIRECT_CALL", "MOTALK" })
+				{
+					Tap(detail, e => e is MobileEntry);
+					SmartMsgBox box = null;
+					Sure(() => (box = Ui(() => Overlay) as SmartMsgBox) != null, "call box");
+					Press(box, way);
+				}
+				string calls = Path.Combine(InTheHandJobTests.DeviceDir, "calls.txt");
+				Sure(() => File.Exists(calls) && File.ReadAllText(calls).Contains("5550200"), "dialled");
+				MoTalkMainView motalk = Top<MoTalkMainView>();
+				Assert.Equal("Cal Caller 5550200", motalk.CalledName + " " + motalk.CalledNumber);
+			});
+		}
+
+		public void ContactUploadAndDownload()
+		{
+			ContactJob(() =>
+			{
+				Ui(() => Contacts.OpenLocalContactListView());
+				Top<ContactListView>();
+				NewLocal("Uma", "Uploaded", "5550500");
+				ContactListView list = Top<ContactListView>();
+				Assert.Contains(Get(list, "fCmdDownloadContact"), Ui(() => ((ISmartMenuCommandProvider)list).MenuCmds));
+				Command(list, "fCmdUploadContact");
+				Box("UPLOAD_CONTACT_SUCCEEDED");
+				CloseOverlays();
+				Ui(() => Contacts.RemoveContacts(new ContactItem[] { Local("Uma Uploaded") }));
+				Command(list, "fCmdDownloadContact");
+				// the others are on the phone still: none of them is replaced
+				Sure(() =>
+				{
+					SmartMsgBox box = Ui(() => Overlay) as SmartMsgBox;
+					if (box != null && box.Text.Contains(S("OVERRIDE"))) Press(box, "NOTOALL");
+					return Local("Uma Uploaded") != null && box == null;
+				}, "downloaded");
+				Assert.Equal("5550500", MobileOnPhone("Uma Uploaded"));
+			});
 		}
 
 		public void ContactPickedForAnotherComponent()
 		{
-			ContactOnline();
-			NewLocal("Pia", "Picked", "5550300", "pia@mail.example");
-			Ui(() => SmartRenderer.INST.SwitchToHome());
-			SmartCanvas caller = Top<ComponentMainView>();
-			string picked = null;
-			Ui(() => Contacts.SelectContact((name, email, office, home, mobile) => { picked = name + "|" + email + "|" + mobile; return true; },
-				caller, SmartCanvasSlidingMode.BACK));
-			Tap(Top<ContactCategoryListView>(), e => ((ContactCategory)e).Category == ContactCategoryType.LOCAL);
-			Tap(Top<ContactListView>(), e => ((ContactItem)e).Name == "Pia Picked");
-			Assert.Equal("Pia Picked|pia@mail.example|5550300", picked);
-			Top<ComponentMainView>();
+			ContactJob(() =>
+			{
+				NewLocal("Pia", "Picked", "5550300", "pia@mail.example");
+				Ui(() => SmartRenderer.INST.SwitchToHome());
+				SmartCanvas caller = Top<ComponentMainView>();
+				string picked = null;
+				Ui(() => Contacts.SelectContact((name, email, office, home, mobile) => { picked = name + "|" + email + "|" + mobile; return true; },
+					caller, SmartCanvasSlidingMode.BACK));
+				Tap(Top<ContactCategoryListView>(), e => ((ContactCategory)e).Category == ContactCategoryType.LOCAL);
+				Tap(Top<ContactListView>(), e => ((ContactItem)e).Name == "Pia Picked");
+				Assert.Equal("Pia Picked|pia@mail.example|5550300", picked);
+				Top<ComponentMainView>();
+			});
 		}
 
 		public void ContactServices()
 		{
-			ContactOnline();
-			NewLocal("Sam", "Served", "5550400", "sam@mail.example");
-			Assert.True(Contacts.HasContact("Sam Served", "SAM@mail.example"));
-			Assert.False(Contacts.HasContact("Sam Served", "other@mail.example"));
-			Assert.Equal("Sam Served", Contacts.LookupName("5550400"));
-			Assert.Equal("", Contacts.LookupName("5550499"));
-			Ui(() => Contacts.AddContact("Ada Added", "ada@mail.example"));
-			LocalContactEditorView editor = Top<LocalContactEditorView>();
-			Assert.Equal("Added", Ui(() => (string)Get(Get(editor, "fLastNameBox"), "Text")));
-			Call(editor, "OnConfirmed");
-			Sure(() => Contacts.HasContact("Ada Added", "ada@mail.example"), "added through the service");
+			ContactJob(() =>
+			{
+				NewLocal("Sam", "Served", "5550400", "sam@mail.example");
+				Assert.True(Contacts.HasContact("Sam Served", "SAM@mail.example"));
+				Assert.False(Contacts.HasContact("Sam Served", "other@mail.example"));
+				Assert.Equal("Sam Served", Contacts.LookupName("5550400"));
+				Assert.Equal("", Contacts.LookupName("5550499"));
+				Ui(() => Contacts.AddContact("Ada Added", "ada@mail.example"));
+				LocalContactEditorView editor = Top<LocalContactEditorView>();
+				Assert.Equal("Added", Ui(() => (string)Get(Get(editor, "fLastNameBox"), "Text")));
+				Call(editor, "OnConfirmed");
+				Sure(() => Contacts.HasContact("Ada Added", "ada@mail.example"), "added through the service");
+			});
 		}
 
 		// Downloaded contacts, handed to Contact one by one as the MOCHAT reader thread does; returns the questions asked.
@@ -206,31 +250,35 @@ namespace Brinora.Telvonex.Tests
 
 		public void ContactDuplicateOverriddenAlone()
 		{
-			ContactOnline();
-			NewLocal("Dan", "Dupe", "1");
-			NewLocal("Eva", "Dupe", "1");
-			string[] asked = Download("YES", Downloaded("dan", "DUPE", "2"), Downloaded("Fin", "Dupe", "2"));
-			Assert.Single(asked);
-			Assert.Contains("dan DUPE", asked[0]);
-			Assert.Equal("2", MobileOnPhone("dan DUPE"));
-			Assert.Equal("1", MobileOnPhone("Eva Dupe"));
-			Assert.Equal("2", MobileOnPhone("Fin Dupe"));
-			Assert.Null(Local("Dan Dupe"));
+			ContactJob(() =>
+			{
+				NewLocal("Dan", "Dupe", "1");
+				NewLocal("Eva", "Dupe", "1");
+				string[] asked = Download("YES", Downloaded("dan", "DUPE", "2"), Downloaded("Fin", "Dupe", "2"));
+				Assert.Single(asked);
+				Assert.Contains("dan DUPE", asked[0]);
+				Assert.Equal("2", MobileOnPhone("dan DUPE"));
+				Assert.Equal("1", MobileOnPhone("Eva Dupe"));
+				Assert.Equal("2", MobileOnPhone("Fin Dupe"));
+				Assert.Null(Local("Dan Dupe"));
+			});
 		}
 
 		public void ContactDuplicateAnswersToAll()
 		{
-			ContactOnline();
-			NewLocal("Gil", "Twice", "1");
-			NewLocal("Hal", "Twice", "1");
-			Assert.Single(Download("NOTOALL", Downloaded("Gil", "Twice", "2"), Downloaded("Hal", "Twice", "2")));
-			Assert.Equal("1", MobileOnPhone("Gil Twice"));
-			Assert.Equal("1", MobileOnPhone("Hal Twice"));
-			Assert.Single(Download("YESTOALL", Downloaded("Gil", "Twice", "3"), Downloaded("Hal", "Twice", "3")));
-			Assert.Equal("3", MobileOnPhone("Gil Twice"));
-			Assert.Equal("3", MobileOnPhone("Hal Twice"));
-			Assert.Equal(2, Download("NO", Downloaded("Gil", "Twice", "4"), Downloaded("Hal", "Twice", "4")).Length);
-			Assert.Equal("3", MobileOnPhone("Gil Twice"));
+			ContactJob(() =>
+			{
+				NewLocal("Gil", "Twice", "1");
+				NewLocal("Hal", "Twice", "1");
+				Assert.Single(Download("NOTOALL", Downloaded("Gil", "Twice", "2"), Downloaded("Hal", "Twice", "2")));
+				Assert.Equal("1", MobileOnPhone("Gil Twice"));
+				Assert.Equal("1", MobileOnPhone("Hal Twice"));
+				Assert.Single(Download("YESTOALL", Downloaded("Gil", "Twice", "3"), Downloaded("Hal", "Twice", "3")));
+				Assert.Equal("3", MobileOnPhone("Gil Twice"));
+				Assert.Equal("3", MobileOnPhone("Hal Twice"));
+				Assert.Equal(2, Download("NO", Downloaded("Gil", "Twice", "4"), Downloaded("Hal", "Twice", "4")).Length);
+				Assert.Equal("3", MobileOnPhone("Gil Twice"));
+			});
 		}
 	}
 }
