@@ -85,6 +85,8 @@ namespace Brinora.Telvonex.Tests
 
 		public static object Overlay { get { return Get(SmartRenderer.INST, "TopOverlay"); } }
 		public static object Canvas { get { return Get(SmartRenderer.INST, "TopCanvas"); } }
+		// The text of the message box on top, else null; read in one call, as a box may close between two.
+		public static string OverlayText { get { return Ui(() => Overlay is SmartMsgBox ? ((SmartMsgBox)Overlay).Text : null); } }
 
 		public static string S(string key) { return Strings.Get(key); }
 

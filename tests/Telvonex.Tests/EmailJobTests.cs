@@ -90,7 +90,7 @@ namespace Brinora.Telvonex.Tests
 
 		private static void BoxKey(string key)
 		{
-			Sure(() => Ui(() => Overlay) is SmartMsgBox && ((SmartMsgBox)Ui(() => Overlay)).Text.StartsWith(S(key)), "box " + key);
+			Sure(() => (OverlayText ?? "").StartsWith(S(key)), "box " + key);
 			CloseOverlays();
 		}
 

@@ -313,7 +313,7 @@ namespace Brinora.Telvonex.Tests
 			Sure(() => Entries(view).Any(e => e.LineTextAt(0) == "public"), "dave's shared disk");
 			CloseOverlays();
 			On(view, "public", "PopPropertiesDlg");
-			Sure(() => Ui(() => Overlay) is SmartMsgBox && ((SmartMsgBox)Ui(() => Overlay)).Text.Contains(S("OWNER") + ": dave"), "owner dave");
+			Sure(() => (OverlayText ?? "").Contains(S("OWNER") + ": dave"), "owner dave");
 		}
 
 		public void VirtualFolderAndFilePicker()

@@ -100,12 +100,14 @@ namespace Brinora.Telvonex.Tests
 
 		private static void Sure(Func<bool> cond, string what)
 		{
-			Assert.True(Wait(cond), what + ": " + (Ui(() => Overlay) is SmartMsgBox ? ((SmartMsgBox)Ui(() => Overlay)).Text : "" + Ui(() => Overlay)));
+			if (Wait(cond)) return;
+			object o = Ui(() => Overlay);
+			Assert.True(false, what + ": " + (o is SmartMsgBox ? ((SmartMsgBox)o).Text : "" + o));
 		}
 
 		private static void BoxText(string text)
 		{
-			Sure(() => Ui(() => Overlay) is SmartMsgBox && ((SmartMsgBox)Ui(() => Overlay)).Text == text, "box " + text);
+			Sure(() => OverlayText == text, "box " + text);
 			CloseOverlays();
 		}
 
