@@ -5,6 +5,7 @@ using System.Collections;
 using System.IO;
 using System.Linq;
 using Brinora.Telvonex.Component;
+using Brinora.Telvonex.Component.Contact;
 using Brinora.Telvonex.Component.Email;
 using Brinora.Telvonex.Core;
 using Brinora.Telvonex.Smartui;
@@ -47,6 +48,11 @@ namespace Brinora.Telvonex.Tests
 			fMail = Path.Combine(app.Dir, "server", "mail");
 			Mailbox(BOB, "mailpw", "pop.mail.example");
 			Mailbox(DAVE, "davepw", "imap.mail.example");
+			// no contacts on the phone (other jobs add some): a new mail opens in the editor, not at the contact picker first
+			Component.Contact.Component contacts = (Component.Contact.Component)MoApp.INST.ComponentManager.GetComponent("CONTACT");
+			ContactItem[] all;
+			lock (contacts.LocalContacts.SyncRoot) all = contacts.LocalContacts.Cast<ContactItem>().ToArray();
+			Ui(() => contacts.RemoveContacts(all));
 		}
 
 		private void Mailbox(string address, string password, string host)
