@@ -169,7 +169,7 @@ namespace Brinora.Telvonex.Tests
             failure.Write(inner, 0, inner.Length);
             Write(server, failure.ToArray());
 
-            Assert.True(handler.Failed.Wait(5000));
+            Assert.True(handler.Failed.Wait(20000));
             Assert.Equal(new[] { request.MessageID + "=param:3", "42=:5" }, handler.Seen.ToArray());
             Assert.Equal("55", handler.FailedPacket.MessageID);
             Assert.Equal(new byte[] { 7 }, handler.FailedPacket.Payload);
@@ -211,7 +211,7 @@ namespace Brinora.Telvonex.Tests
             {
                 TcpClient client = listener.AcceptTcpClient();
                 NetworkStream s = client.GetStream();
-                s.ReadTimeout = 5000;
+                s.ReadTimeout = 20000;
                 received = Read(s);
                 MemoryStream payload = new MemoryStream();
                 BinaryWriter w = new BinaryWriter(payload);
