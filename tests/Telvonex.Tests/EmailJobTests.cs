@@ -32,6 +32,7 @@ namespace Brinora.Telvonex.Tests
 		[Fact] public void DeleteMail() { Job(nameof(EmailJobScenarios.DeleteMail)); }
 		[Fact] public void AttachLocalAndStoredFilesThenOpenAttachments() { Job(nameof(EmailJobScenarios.AttachLocalAndStoredFilesThenOpenAttachments)); }
 		[Fact] public void SaveSenderAsContact() { Job(nameof(EmailJobScenarios.SaveSenderAsContact)); }
+		[Fact] public void ComposeForAContactOfAnotherComponent() { Job(nameof(EmailJobScenarios.ComposeForAContactOfAnotherComponent)); }
 		[Fact] public void SendRemoteFileByEmail() { Job(nameof(EmailJobScenarios.SendRemoteFileByEmail)); }
 		[Fact] public void SettingsReadBackAndPurge() { Job(nameof(EmailJobScenarios.SettingsReadBackAndPurge)); }
 	}
@@ -363,13 +364,24 @@ namespace Brinora.Telvonex.Tests
 			Sure(() => Ui(() => ((SmartTextBox)Get(editor, "fEmailBox")).Text) == "erin@other.example", "sender's address in the contact editor");
 		}
 
+		public void ComposeForAContactOfAnotherComponent()
+		{
+			WithAccount();
+			Ui(() => ((Component._Interfaces.IEmailComponent)fEmail).ComposeForContact("Dave", DAVE, "Hello", "Dear Dave"));
+			Mail mail = ToEdit(Editor());
+			Assert.Equal(new object[] { DAVE, "Hello", "Dear Dave", BOB }, new object[] { mail.GetTO(0).Address, mail.Subject, mail.Body.Content, mail.MailBox });
+		}
+
 		public void SendRemoteFileByEmail()
 		{
 			WithAccount();
 			Put("mailme/report.txt", new byte[] { 1, 2, 3 });
 			Component.Files.FileListView view = OpenMoSpace("mailme");
 			On(view, "report.txt", "OnSendByEmailFired");
-			EmailAttachment attachment = ToEdit(Editor()).GetAttachment(0);
+			// the draft goes to the editor, shown at once or after the contact picker when the phone has contacts
+			EmailAttachment attachment = null;
+			Sure(() => Get(fEmail, "fEmailEditorView") != null && ToEdit((EmailEditorView)Get(fEmail, "fEmailEditorView")).Attachments.Count == 1
+				&& (attachment = ToEdit((EmailEditorView)Get(fEmail, "fEmailEditorView")).GetAttachment(0)).FileName == "report.txt", "draft with the file");
 			Assert.Equal(new object[] { "bob" + Postfix + "/mailme/report.txt", "report.txt", 3 }, new object[] { attachment.FileID, attachment.FileName, attachment.FileSize });
 		}
 

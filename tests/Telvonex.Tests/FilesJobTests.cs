@@ -6,6 +6,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Brinora.Telvonex.Component._Interfaces;
 using Brinora.Telvonex.Component.Files;
 using Brinora.Telvonex.Core;
 using Brinora.Telvonex.Smartui;
@@ -59,6 +60,7 @@ namespace Brinora.Telvonex.Tests
 		[Fact] public void UploadLocalFileAndCancelOne() { Job(nameof(FilesJobScenarios.UploadLocalFileAndCancelOne)); }
 		[Fact] public void DeleteRemoteAndLocal() { Job(nameof(FilesJobScenarios.DeleteRemoteAndLocal)); }
 		[Fact] public void SharedDiskPropertiesShowOwner() { Job(nameof(FilesJobScenarios.SharedDiskPropertiesShowOwner)); }
+		[Fact] public void UploadForAnotherComponent() { Job(nameof(FilesJobScenarios.UploadForAnotherComponent)); }
 		[Fact] public void VirtualFolderAndFilePicker() { Job(nameof(FilesJobScenarios.VirtualFolderAndFilePicker)); }
 	}
 
@@ -266,6 +268,9 @@ namespace Brinora.Telvonex.Tests
 			Sure(() => ((LocalFileCache)Get(fFiles, "fLocalFileCache")).RemoteFileID != "", "second upload started");
 			Press(box, "CANCEL");
 			Sure(() => !File.Exists(Path.Combine(Store, "up", "up (1).bin")), "cancelled upload removed");
+			// a chunk still on its way finds no file any more: the upload error that follows is closed too
+			Wait(() => Ui(() => Overlay) is SmartMsgBox && ((SmartMsgBox)Ui(() => Overlay)).Text == S("UPLOAD_ERROR"), 2000);
+			CloseOverlays();
 		}
 
 		public void DeleteRemoteAndLocal()
@@ -314,6 +319,29 @@ namespace Brinora.Telvonex.Tests
 			CloseOverlays();
 			On(view, "public", "PopPropertiesDlg");
 			Sure(() => Ui(() => Overlay) is SmartMsgBox && ((SmartMsgBox)Ui(() => Overlay)).Text.Contains(S("OWNER") + ": dave"), "owner dave");
+		}
+
+		// As Chat sends a file: uploaded into the ".chat" folder, the ID handed on by UploadFinishedEvent.
+		public void UploadForAnotherComponent()
+		{
+			string local = Path.Combine(DeviceRoot, "My Documents", "forchat.txt");
+			File.WriteAllText(local, "for a chat");
+			string done = null;
+			UploadFinishedHandler handler = (fileID, name, size, parent) => done = fileID + "|" + name + "|" + size;
+			fFiles.UploadFinishedEvent += handler;
+			try
+			{
+				Ui(() => fFiles.DoUploadFile(local, "forchat.txt", 10, ".chat", "", FolderSelectedType.MOSPACE));
+				Sure(() => done != null, "upload finished");
+			}
+			finally
+			{
+				fFiles.UploadFinishedEvent -= handler;
+			}
+			string id = done.Split('|')[0];
+			Assert.Equal(id + "|forchat.txt|10", done);
+			Assert.Equal("for a chat", File.ReadAllText(Path.Combine(fApp.Dir, "server", "mospace", id)));
+			Assert.StartsWith("bob" + Postfix + "/.chat/", id);
 		}
 
 		public void VirtualFolderAndFilePicker()
