@@ -1,5 +1,6 @@
-// The Contact jobs from the start: the local contacts on the stand-in phone's Pocket Outlook, calls, picking a
-// contact, the services other components call, and the answers to downloaded duplicates.
+// The Contact jobs from the start: the local contacts on the stand-in phone's Pocket Outlook, a direct call, upload
+// and download, the services other components call, and the answers to downloaded duplicates. A contact picked for
+// another component and a MoTalk call from a contact are MoTalk's jobs (MoTalkJobTests).
 using System;
 using System.IO;
 using System.Linq;
@@ -7,7 +8,6 @@ using System.Threading;
 using Brinora.Telvonex.Component;
 using Brinora.Telvonex.Component.Contact;
 using Brinora.Telvonex.Component.MoChat;
-using Brinora.Telvonex.Component.MoTalk;
 using Brinora.Telvonex.Smartui;
 using Xunit;
 using static Brinora.Telvonex.Tests.AppFixture;
@@ -20,9 +20,8 @@ namespace Brinora.Telvonex.Tests
 	{
 		[Fact] public void ContactMainViewWithCounts() { Job(nameof(AppJobScenarios.ContactMainViewWithCounts)); }
 		[Fact] public void ContactLocalViewAddEditDelete() { Job(nameof(AppJobScenarios.ContactLocalViewAddEditDelete)); }
-		[Fact] public void ContactCalledDirectOrThroughMoTalk() { Job(nameof(AppJobScenarios.ContactCalledDirectOrThroughMoTalk)); }
+		[Fact] public void ContactDirectCall() { Job(nameof(AppJobScenarios.ContactDirectCall)); }
 		[Fact] public void ContactUploadAndDownload() { Job(nameof(AppJobScenarios.ContactUploadAndDownload)); }
-		[Fact] public void ContactPickedForAnotherComponent() { Job(nameof(AppJobScenarios.ContactPickedForAnotherComponent)); }
 		[Fact] public void ContactServices() { Job(nameof(AppJobScenarios.ContactServices)); }
 		[Fact] public void ContactDuplicateOverriddenAlone() { Job(nameof(AppJobScenarios.ContactDuplicateOverriddenAlone)); }
 		[Fact] public void ContactDuplicateAnswersToAll() { Job(nameof(AppJobScenarios.ContactDuplicateAnswersToAll)); }
@@ -35,10 +34,15 @@ namespace Brinora.Telvonex.Tests
 
 		// Online with contacts loaded; the local contacts are taken off the phone after the job, as other components'
 		// jobs start with none (Email's compose first offers to pick one).
-		private void ContactJob(System.Action job)
+		private void ContactOnline()
 		{
 			Online("bob");
 			Sure(() => Contacts.CanOpen, "contacts loaded");
+		}
+
+		private void ContactJob(System.Action job)
+		{
+			ContactOnline();
 			try { job(); }
 			finally
 			{
@@ -139,24 +143,19 @@ namespace Brinora.Telvonex.Tests
 			});
 		}
 
-		public void ContactCalledDirectOrThroughMoTalk()
+		// (the MoTalk call-back from the same box: MoTalkJobTests.CallFromContactDetail)
+		public void ContactDirectCall()
 		{
 			ContactJob(() =>
 			{
 				LocalContact cal = NewLocal("Cal", "Caller", "5550200");
 				Ui(() => Contacts.OpenContactDetailView(cal));
-				ContactDetailView detail = Top<ContactDetailView>();
-				foreach (string way in new[] { "DIRECT_CALL", "MOTALK" })
-				{
-					Tap(detail, e => e is MobileEntry);
-					SmartMsgBox box = null;
-					Sure(() => (box = Ui(() => Overlay) as SmartMsgBox) != null, "call box");
-					Press(box, way);
-				}
+				Tap(Top<ContactDetailView>(), e => e is MobileEntry);
+				SmartMsgBox box = null;
+				Sure(() => (box = Ui(() => Overlay) as SmartMsgBox) != null, "call box");
+				Press(box, "DIRECT_CALL");
 				string calls = Path.Combine(InTheHandJobTests.DeviceDir, "calls.txt");
 				Sure(() => File.Exists(calls) && File.ReadAllText(calls).Contains("5550200"), "dialled");
-				MoTalkMainView motalk = Top<MoTalkMainView>();
-				Assert.Equal("Cal Caller 5550200", motalk.CalledName + " " + motalk.CalledNumber);
 			});
 		}
 
@@ -182,23 +181,6 @@ namespace Brinora.Telvonex.Tests
 					return Local("Uma Uploaded") != null && box == null;
 				}, "downloaded");
 				Assert.Equal("5550500", MobileOnPhone("Uma Uploaded"));
-			});
-		}
-
-		public void ContactPickedForAnotherComponent()
-		{
-			ContactJob(() =>
-			{
-				NewLocal("Pia", "Picked", "5550300", "pia@mail.example");
-				Ui(() => SmartRenderer.INST.SwitchToHome());
-				SmartCanvas caller = Top<ComponentMainView>();
-				string picked = null;
-				Ui(() => Contacts.SelectContact((name, email, office, home, mobile) => { picked = name + "|" + email + "|" + mobile; return true; },
-					caller, SmartCanvasSlidingMode.BACK));
-				Tap(Top<ContactCategoryListView>(), e => ((ContactCategory)e).Category == ContactCategoryType.LOCAL);
-				Tap(Top<ContactListView>(), e => ((ContactItem)e).Name == "Pia Picked");
-				Assert.Equal("Pia Picked|pia@mail.example|5550300", picked);
-				Top<ComponentMainView>();
 			});
 		}
 
