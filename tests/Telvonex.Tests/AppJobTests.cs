@@ -224,7 +224,8 @@ namespace Brinora.Telvonex.Tests
 				Sure(() => App.Communicator.IsLoginingToServer, "6");
 				Fire("fCmdStayOffline");
 				Sure(() => App.Communicator.IsOffline, "7", 45000);
-				Assert.Null(Ui(() => Overlay as Smartui.SmartMsgBox));
+				// the login closes its progress box just after it goes offline; no other box comes
+				Sure(() => Ui(() => Overlay as Smartui.SmartMsgBox) == null, "login box closed");
 			}
 			finally
 			{
