@@ -187,7 +187,8 @@ namespace Brinora.Telvonex.Tests
 			Assert.True(mail.IsUnread);
 			Assert.Equal("Erin", mail.From.Name);
 			Assert.Equal(new[] { "frank@other.example" }, mail.CCs.Cast<EmailContact>().Select(c => c.Address));
-			Assert.Equal(ComponentStatus.ATTENTION, fEmail.Status);
+			// the status changes just after the mail is listed
+			Sure(() => fEmail.Status == ComponentStatus.ATTENTION, "attention");
 			Assert.True(fEmail.ShowIndicator);
 			ComponentPreviewEntryList entries = new ComponentPreviewEntryList(5);
 			Ui(() => fEmail.PopulatePreview(entries));
