@@ -1157,7 +1157,7 @@ namespace Brinora.Telvonex.Net
 				{
 					if(fPackets.Count == 0 || ! IsOnline)
 						fPendingPacketSignal.WaitOne();
-					if(bStopWriteThread || fWriteThread != Thread.CurrentThread) return;
+					if(bStopWriteThread || fWriteThread != Thread.CurrentThread) { fPendingPacketSignal.Set(); return; } // a writer left from an earlier connection hands on the signal it took
 					if(fDisposed)return;
 					if(fPackets.Count == 0 || ! IsOnline)
 					{
@@ -1192,7 +1192,7 @@ namespace Brinora.Telvonex.Net
 				{
 					if(fPackets.Count == 0 || ! IsOnline)
 						fPendingPacketSignal.WaitOne();
-					if(bStopWriteThread || fWriteThread != Thread.CurrentThread) return;
+					if(bStopWriteThread || fWriteThread != Thread.CurrentThread) { fPendingPacketSignal.Set(); return; }
 					if(fDisposed)return;
 					MemoryStream requestInBytes = new MemoryStream(4);
 					BinaryWriter dataInBytes = new BinaryWriter(requestInBytes);
