@@ -87,7 +87,7 @@ namespace Brinora.Telvonex.Tests
 
 		private void Login(string user, string pwd)
 		{
-			if (App.Communicator.IsOnline && App.Setting.UserID == user + Postfix && fApp.IsOnlineAtServer(user)) return;
+			if (LoggedIn(user) && App.Setting.UserID == user + Postfix) return;
 			if (!App.Communicator.IsOffline) Logout();
 			LoginSettingEditor editor = Ui(() => new LoginSettingEditor(App));
 			Ui(() => editor.Show());
@@ -100,8 +100,16 @@ namespace Brinora.Telvonex.Tests
 		private void Online(string user)
 		{
 			Login(user, "secret");
-			Sure(() => App.Communicator.IsOnline && fApp.IsOnlineAtServer(user), "online " + user);
+			Sure(() => LoggedIn(user), "online " + user);
 			CloseOverlays();
+		}
+
+		// Online at both ends, and the login done: the app watches for a drop (PostLoginSucceeded) just after it goes online.
+		private bool LoggedIn(string user)
+		{
+			System.Collections.ArrayList listeners = (System.Collections.ArrayList)Get(App.Communicator, "fStatusListeners");
+			lock (listeners.SyncRoot)
+				return App.Communicator.IsOnline && fApp.IsOnlineAtServer(user) && listeners.Contains(App);
 		}
 
 		private void Sure(Func<bool> cond, string what, int ms = 20000)
