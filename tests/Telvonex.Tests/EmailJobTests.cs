@@ -339,7 +339,7 @@ namespace Brinora.Telvonex.Tests
 			Component.Files.VirtualFolderListView folder = Top<Component.Files.VirtualFolderListView>();
 			On(folder, "notes.txt", "OnOpenFired");
 			string temp = Path.Combine(MoApp.INST.TempFolder.FullName, "notes.txt");
-			Sure(() => File.Exists(temp) && File.ReadAllText(temp) == "data of notes.txt", "attachment opened");
+			Sure(() => (Written(temp) ?? new byte[0]).SequenceEqual(System.Text.Encoding.ASCII.GetBytes("data of notes.txt")), "attachment opened");
 			Opened(temp);
 		}
 

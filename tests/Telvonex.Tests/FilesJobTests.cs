@@ -157,6 +157,12 @@ namespace Brinora.Telvonex.Tests
 			Sure(() => InTheHandJobTests.LogLines().Contains("ShellExecuteEx\tOpen " + path + "\n"), "opened " + path);
 		}
 
+		// The file's bytes once written; null while it is missing or still open for writing (in this process too).
+		protected static byte[] Written(string path)
+		{
+			try { return File.ReadAllBytes(path); } catch (IOException) { return null; }
+		}
+
 		// Waits for the progress boxes of the requests to close.
 		protected static void Settle()
 		{
@@ -237,7 +243,7 @@ namespace Brinora.Telvonex.Tests
 			On(picker, "My Documents", "OnOpenFired");
 			Command(picker, "SAVE_HERE");
 			string saved = Path.Combine(DeviceRoot, "My Documents", "data.bin");
-			Sure(() => File.Exists(saved) && File.ReadAllBytes(saved).SequenceEqual(data), "downloaded");
+			Sure(() => (Written(saved) ?? new byte[0]).SequenceEqual(data), "downloaded");
 		}
 
 		public void UploadLocalFileAndCancelOne()
@@ -257,7 +263,7 @@ namespace Brinora.Telvonex.Tests
 			Open(remote, "up");
 			Command(remote, "SAVE_HERE");
 			string uploaded = Path.Combine(Store, "up", "up.bin");
-			Sure(() => File.Exists(uploaded) && File.ReadAllBytes(uploaded).SequenceEqual(data), "uploaded in two chunks");
+			Sure(() => (Written(uploaded) ?? new byte[0]).SequenceEqual(data), "uploaded in two chunks");
 			Sure(() => ((RemoteFile)Ui(() => remote.Input)).Files.ToArray().Any(f => f.Name == "up.bin"), "remote view refreshed");
 			// a second upload of the same file, cancelled at once: the server removes what it received
 			CloseOverlays();
@@ -323,7 +329,7 @@ namespace Brinora.Telvonex.Tests
 			VirtualFolderListView folder = Top<VirtualFolderListView>();
 			On(folder, "att.txt", "OnOpenFired");
 			string temp = Path.Combine(MoApp.INST.TempFolder.FullName, "att.txt");
-			Sure(() => File.Exists(temp) && File.ReadAllText(temp) == "attached" && !(bool)Get(fFiles, "fIsDownloading"), "opened from the virtual folder");
+			Sure(() => (Written(temp) ?? new byte[0]).SequenceEqual(System.Text.Encoding.ASCII.GetBytes("attached")) && !(bool)Get(fFiles, "fIsDownloading"), "opened from the virtual folder");
 			Opened(temp);
 			string picked = null;
 			Ui(() => fFiles.SelectFile((id, name, size, type) => { picked = id + "|" + name + "|" + size + "|" + type; return true; }));
