@@ -189,7 +189,8 @@ namespace Brinora.Telvonex.Tests
 			Assert.True(mail.IsUnread);
 			Assert.Equal("Erin", mail.From.Name);
 			Assert.Equal(new[] { "frank@other.example" }, mail.CCs.Cast<EmailContact>().Select(c => c.Address));
-			Assert.Equal(ComponentStatus.ATTENTION, fEmail.Status);
+			// the status changes just after the mail is listed
+			Sure(() => fEmail.Status == ComponentStatus.ATTENTION, "attention");
 			Assert.True(fEmail.ShowIndicator);
 			ComponentPreviewEntryList entries = new ComponentPreviewEntryList(5);
 			Ui(() => fEmail.PopulatePreview(entries));
@@ -345,7 +346,7 @@ namespace Brinora.Telvonex.Tests
 			Component.Files.VirtualFolderListView folder = Top<Component.Files.VirtualFolderListView>();
 			On(folder, "notes.txt", "OnOpenFired");
 			string temp = Path.Combine(MoApp.INST.TempFolder.FullName, "notes.txt");
-			Sure(() => File.Exists(temp) && File.ReadAllText(temp) == "data of notes.txt", "attachment opened");
+			Sure(() => (Written(temp) ?? new byte[0]).SequenceEqual(System.Text.Encoding.ASCII.GetBytes("data of notes.txt")), "attachment opened");
 			Opened(temp);
 		}
 
