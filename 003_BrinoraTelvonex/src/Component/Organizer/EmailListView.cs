@@ -138,7 +138,7 @@ namespace Brinora.Telvonex.Component.Organizer
 
         public void RequestItemsIfEmpty()
         {
-            if ((NumOfItems == 0 || (NumOfItems == 1 && this.fCurrentFolder != null)) && fCategory != null && MoApp.INST.Communicator.IsOnline)
+            if ((NumOfItems == 0 || (NumOfItems == 1 && !AbstractStringResources.IsEmptyString(fCurrentFolder.FolderEntryID))) && fCategory != null && MoApp.INST.Communicator.IsOnline)
             {
                 SmartProgressMsgBox progBox = SmartProgressMsgBox.Progress(StringResources.INST.Get("LOADING"));
                 fComponent.RequestBrowseAllEmails(this.Category.FolderIndex, fCurrentFolder.FolderEntryID, progBox);
