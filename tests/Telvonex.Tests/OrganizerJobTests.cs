@@ -60,6 +60,7 @@ namespace Brinora.Telvonex.Tests
 		[Fact] public void SettingsReadBackAfterRestart() { Job(nameof(OrganizerScenarios.SettingsReadBackAfterRestart)); }
 		[Fact] public void DesktopUnreachable() { Job(nameof(OrganizerScenarios.DesktopUnreachable)); }
 		[Fact] public void BrowseMergesDesktopChanges() { Job(nameof(OrganizerScenarios.BrowseMergesDesktopChanges)); }
+		[Fact] public void SaveSenderAsContact() { Job(nameof(OrganizerScenarios.SaveSenderAsContact)); }
 		[Fact] public void AttachmentsFromTheDesktop() { Job(nameof(OrganizerScenarios.AttachmentsFromTheDesktop)); }
 		[Fact] public void DesktopDisksAndFolders() { Job(nameof(OrganizerScenarios.DesktopDisksAndFolders)); }
 		[Fact] public void DesktopFilePreviewAndOpen() { Job(nameof(OrganizerScenarios.DesktopFilePreviewAndOpen)); }
@@ -112,7 +113,7 @@ namespace Brinora.Telvonex.Tests
 		private static T Top<T>(bool settled = true) where T : SmartCanvas
 		{
 			T c = null;
-			Assert.True(Wait(() => (c = Ui(() => Canvas) as T) != null && (bool)Get(c, "fShown") && (!settled || Ui(() => Overlay) == null)), "shown " + typeof(T).Name + ": " + Ui(() => Canvas) + " " + Ui(() => Overlay));
+			Assert.True(Wait(() => (c = Ui(() => Canvas) as T) != null && (bool)Get(c, "fShown") && (!settled || Ui(() => Overlay) == null)), "shown " + typeof(T).Name + ": " + Ui(() => Canvas) + " " + Ui(() => Overlay is SmartMsgBox ? ((SmartMsgBox)Overlay).Text : ""));
 			return c;
 		}
 
@@ -286,6 +287,22 @@ namespace Brinora.Telvonex.Tests
 			Cmd(inbox, "fRefreshCmd");
 			Assert.True(Wait(() => Stored("Mail/Inbox/gone.eml") == null && Stored("Mail/Inbox/new.eml").Subject == "Fresher"));
 			Assert.Contains("Fresher", Lines(inbox, 1));
+		}
+
+		public void SaveSenderAsContact()
+		{
+			Click(OpenFolder("SENT_ITEMS"), "Re: Hello");
+			Assert.DoesNotContain(Get(Top<EmailContentView>(), "fCmdSaveSender"), MenuCmds(Top<EmailContentView>()));
+			Click(OpenFolder("INBOX"), "Hello Bob");
+			EmailContentView mail = Top<EmailContentView>();
+			Cmd(mail, "fCmdSaveSender");
+			Brinora.Telvonex.Component.Contact.LocalContactEditorView editor = Top<Brinora.Telvonex.Component.Contact.LocalContactEditorView>();
+			Assert.Equal(new[] { "Alice", "Smith", "alice@example.com" }, new[] { "fFirstNameBox", "fLastNameBox", "fEmailBox" }.Select(f => Ui(() => (string)Get(Get(editor, f), "Text"))).ToArray());
+		}
+
+		private static object[] MenuCmds(SmartCanvas view)
+		{
+			return Ui(() => ((ISmartMenuCommandProvider)view).MenuCmds.Cast<object>().ToArray());
 		}
 
 		// The temp copy a download leaves (the headless machine may not open it: then CANNOT_OPEN_FILE).
