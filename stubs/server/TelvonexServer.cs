@@ -134,7 +134,7 @@ namespace Brinora.Telvonex.Stubs.Server {
 				old.Send(Packet.Sys(SysMsgType.CLOSECONNECTION, Wire.Ints(1)));
 				old.Close();
 			}
-			s.Send(Packet.Sys(SysMsgType.LOGINRESULT, Wire.Ints(result, a.Level, a.Flag, a.Balance, 0, 0)));
+			s.Send(Packet.Sys(SysMsgType.LOGINRESULT, Wire.Ints(result, a.Level, a.Flag, BillingPolicy.GetBalance(a), 0, 0)));
 		}
 
 		private void Drop(Session s) {

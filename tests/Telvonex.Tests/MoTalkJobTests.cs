@@ -157,29 +157,33 @@ namespace Brinora.Telvonex.Tests
 
 		public void PickNumberFromLocalContacts()
 		{
-			ContactOnline();
-			NewLocal("Bea", "Picked", "+6560000002");
-			MoTalkMainView view = OpenCallScreen("+");
-			Command(view, "fCmdShowLocalContact");
-			Tap(Top<Component.Contact.ContactCategoryListView>(), e => ((Component.Contact.ContactCategory)e).Category == Component.Contact.ContactCategoryType.LOCAL);
-			Tap(Top<Component.Contact.ContactListView>(), e => ((Component.Contact.ContactItem)e).Name == "Bea Picked");
-			Assert.Same(view, Top<MoTalkMainView>());
-			Assert.True(Wait(() => Text(view, "fTextBoxDesNumber") == "+6560000002"), Text(view, "fTextBoxDesNumber"));
-			Assert.Equal("Bea Picked", view.CalledName);
+			ContactJob(() =>
+			{
+				NewLocal("Bea", "Picked", "+6560000002");
+				MoTalkMainView view = OpenCallScreen("+");
+				Command(view, "fCmdShowLocalContact");
+				Tap(Top<Component.Contact.ContactCategoryListView>(), e => ((Component.Contact.ContactCategory)e).Category == Component.Contact.ContactCategoryType.LOCAL);
+				Tap(Top<Component.Contact.ContactListView>(), e => ((Component.Contact.ContactItem)e).Name == "Bea Picked");
+				Assert.Same(view, Top<MoTalkMainView>());
+				Assert.True(Wait(() => Text(view, "fTextBoxDesNumber") == "+6560000002"), Text(view, "fTextBoxDesNumber"));
+				Assert.Equal("Bea Picked", view.CalledName);
+			});
 		}
 
 		public void CallFromContactDetail()
 		{
-			ContactOnline();
-			Component.Contact.LocalContact cid = NewLocal("Cid", "Detail", "+6560000004");
-			Ui(() => Contacts.OpenContactDetailView(cid));
-			Tap(Top<Component.Contact.ContactDetailView>(), e => e is Component.Contact.MobileEntry);
-			SmartMsgBox box = null;
-			Assert.True(Wait(() => (box = Ui(() => Overlay) as SmartMsgBoxMakeCall) != null), "call box");
-			Press(box, "MOTALK");
-			MoTalkMainView view = Top<MoTalkMainView>();
-			Assert.True(Wait(() => Text(view, "fTextBoxDesNumber") == "+6560000004"), Text(view, "fTextBoxDesNumber"));
-			Assert.Equal("Cid Detail", view.CalledName);
+			ContactJob(() =>
+			{
+				Component.Contact.LocalContact cid = NewLocal("Cid", "Detail", "+6560000004");
+				Ui(() => Contacts.OpenContactDetailView(cid));
+				Tap(Top<Component.Contact.ContactDetailView>(), e => e is Component.Contact.MobileEntry);
+				SmartMsgBox box = null;
+				Assert.True(Wait(() => (box = Ui(() => Overlay) as SmartMsgBoxMakeCall) != null), "call box");
+				Press(box, "MOTALK");
+				MoTalkMainView view = Top<MoTalkMainView>();
+				Assert.True(Wait(() => Text(view, "fTextBoxDesNumber") == "+6560000004"), Text(view, "fTextBoxDesNumber"));
+				Assert.Equal("Cid Detail", view.CalledName);
+			});
 		}
 
 		public void SetMyNumberReadBack()

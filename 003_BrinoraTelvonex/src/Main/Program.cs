@@ -28,14 +28,9 @@ namespace Brinora.Telvonex.Main {
             Component.Chat.Component chat = new Component.Chat.Component();
             MoApp.INST.ComponentManager.AddComponent(chat);
             home.AddComponent(chat);
-            try {
-                // its constructor opens the phone's Pocket Outlook store: without one the app starts without contacts
-                Component.Contact.Component contact = new Component.Contact.Component();
-                MoApp.INST.ComponentManager.AddComponent(contact);
-                home.AddComponent(contact);
-            } catch (Exception e) {
-                Console.Error.WriteLine("Contacts unavailable: " + e.Message);
-            }
+            Component.Contact.Component contact = new Component.Contact.Component();
+            MoApp.INST.ComponentManager.AddComponent(contact);
+            home.AddComponent(contact);
             Component.Rss2.Component rss = new Component.Rss2.Component();
             MoApp.INST.ComponentManager.AddComponent(rss);
             home.AddComponent(rss);
