@@ -83,7 +83,7 @@ namespace Brinora.Telvonex.Stubs.Server {
 						w.Write(IsOwn(user, id) ? NOT_FOUND : DENIED);
 						break;
 					}
-					using (FileStream fs = new FileStream(PathOf(id), FileMode.Append)) fs.Write(chunk, 0, chunk.Length);
+					using (FileStream fs = new FileStream(PathOf(id), FileMode.Append, FileAccess.Write, FileShare.ReadWrite)) fs.Write(chunk, 0, chunk.Length);
 					w.Write(OK);
 					break;
 				}
