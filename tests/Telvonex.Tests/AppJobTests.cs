@@ -104,12 +104,14 @@ namespace Brinora.Telvonex.Tests
 			CloseOverlays();
 		}
 
-		// Online at both ends, and the login done: the app watches for a drop (PostLoginSucceeded) just after it goes online.
+		// Online at both ends, and the login done: just after it goes online the app watches for a drop
+		// (PostLoginSucceeded), then loads the user's data, Billing last (it takes its packets from then on).
 		private bool LoggedIn(string user)
 		{
 			System.Collections.ArrayList listeners = (System.Collections.ArrayList)Get(App.Communicator, "fStatusListeners");
-			lock (listeners.SyncRoot)
-				return App.Communicator.IsOnline && fApp.IsOnlineAtServer(user) && listeners.Contains(App);
+			System.Collections.Hashtable processors = (System.Collections.Hashtable)Get(App.Communicator, "fP2PProcessors");
+			lock (listeners.SyncRoot) lock (processors.SyncRoot)
+				return App.Communicator.IsOnline && fApp.IsOnlineAtServer(user) && listeners.Contains(App) && processors.ContainsValue(App.BillingComponent);
 		}
 
 		private void Sure(Func<bool> cond, string what, int ms = 20000)
