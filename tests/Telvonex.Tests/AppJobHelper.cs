@@ -110,6 +110,18 @@ namespace Brinora.Telvonex.Tests
 			for (SmartOverlay o; (o = Ui(() => Overlay as SmartOverlay)) != null; ) Ui(() => o.Close());
 		}
 
+		// The message IDs of a component's requests (it is a packet handler) that wait for their answer.
+		public static ArrayList Pending(object handler)
+		{
+			ArrayList ids = new ArrayList();
+			foreach (string table in new[] { "fMsgBoxTable", "fReplyParamTable" })
+			{
+				Hashtable t = (Hashtable)Get(handler, table);
+				lock (t.SyncRoot) ids.AddRange(t.Keys);
+			}
+			return ids;
+		}
+
 		public static object Get(object o, string name)
 		{
 			for (Type t = o.GetType(); t != null; t = t.BaseType)

@@ -230,8 +230,10 @@ namespace Brinora.Telvonex.Tests
 			Assert.True(Wait(() => result.NumOfItems == 10 && result.Title.Contains("1-10/12")), result.Title);
 			Cmd(result, "fCmdNextResult");
 			Assert.True(Wait(() => result.NumOfItems == 2 && result.Title.Contains("11-12/12")), result.Title);
+			ArrayList before = Pending(fOrg);
 			Cmd(result, "fCmdPreviousResult");
-			Assert.True(Wait(() => result.NumOfItems == 10 && Lines(result, 1).Contains("Budget 12")), result.Title);
+			// the answer, once listed, shows the result list again; the search view comes after that
+			Assert.True(Wait(() => result.NumOfItems == 10 && Lines(result, 1).Contains("Budget 12") && Pending(fOrg).Cast<object>().All(before.Contains)), result.Title);
 			// dates: only January 20 to 31, 2025
 			Ui(() => search.Show());
 			Top<SearchView>();
