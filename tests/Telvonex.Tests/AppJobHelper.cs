@@ -40,11 +40,12 @@ namespace Brinora.Telvonex.Tests
 			Server.Accounts.Add(new Account { Id = "bob" + Postfix, Password = "secret" });
 			Server.Accounts.Add(new Account { Id = "dave" + Postfix, Password = "secret" });
 			Server.Accounts.Add(new Account { Id = "erin" + Postfix, Password = "secret" });
-			// the registry as the first start leaves it, plus the server address for the empty user ID
+			// the registry as the first start leaves it, plus the server address for the empty user ID; no screen saver
+			// (ii -1), which would stop the screen's timer mid-run, as the jobs give the app no input
 			Registry.CurrentUser.DeleteSubKeyTree(@"Software\Telvonex", false);
 			using (RegistryKey k = Registry.CurrentUser.CreateSubKey(@"Software\Telvonex"))
 				foreach (DictionaryEntry v in Values("", new byte[128], false, Server.TcpPort))
-					k.SetValue((string)v.Key, v.Value);
+					k.SetValue((string)v.Key, "ii".Equals(v.Key) ? -1 : v.Value);
 			// the app's phone is the tests' stand-in phone (one device folder for the run), with Pocket Outlook
 			PocketOutlookJobTests.PhoneFiles();
 			Thread ui = new Thread(() => Brinora.Telvonex.Main.Program.Main(new string[0]));

@@ -302,6 +302,8 @@ namespace Brinora.Telvonex.Tests
 			Ui(() => App.Setting.LoadFromRegistry());
 			Assert.False(App.Setting.UseSoundNotify);
 			Assert.Equal(3, App.Setting.IdleInterval);
+			// no screen saver again for the jobs that follow, which give the app no input
+			Ui(() => { App.Setting.IdleInterval = -1; App.Setting.SaveToRegistry(); App.Renderer.IdleInterval = -1; });
 		}
 
 		public void LoginSettingsSavedAndReadBack()
