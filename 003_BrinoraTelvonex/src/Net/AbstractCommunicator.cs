@@ -523,6 +523,7 @@ namespace Brinora.Telvonex.Net
 		/// </summary>
 		public void Disconnect()
 		{
+			fReadThread = null; // the reader leaves: the server's close after the notice is no error for it to report
 			Thread logout = new Thread(new ThreadStart(SendLogoutPacketThread));
 			logout.Start();
 			logout.Join(3000); // let the notice go out before OFFLINE closes the stream
@@ -721,7 +722,8 @@ namespace Brinora.Telvonex.Net
 					{
 						Logger.Error("Error reading network stream: ", e);
 					}
-					ChangeStatus(CommunicatorStatus.OFFLINE);
+					if(fReadThread == Thread.CurrentThread) // not a reader that Disconnect or a newer connection took over from
+						ChangeStatus(CommunicatorStatus.OFFLINE);
 					return;
 				}
 			}
