@@ -163,6 +163,7 @@ namespace Brinora.Telvonex.Net {
 					messageID = NetUtils.GenMessageID();
 				}
 				try {
+					if (cancallableDlg != null) cancallableDlg.Show(); // before the lock: showing waits for the UI thread, which may be sending too
 					MoApp.INST.Communicator.Send(CreatePacket(deviceType, routeInfo, messageID, packet.ToByte()));
                     if (MoApp.INST.Setting.MoConnectionType=="WAP") if (!AbstractStringResources.IsEmptyString(messageID))
                             MoApp.INST.Communicator.ChangeWapTimerInterval(0, 4000);
@@ -173,7 +174,6 @@ namespace Brinora.Telvonex.Net {
 							}
 							if (cancallableDlg != null) {
 								cancallableDlg.GotResult += fCancelMsgBoxResultHandler;
-								cancallableDlg.Show();
 								cancallableDlg.CustomObj = messageID;
 								fMsgBoxTable.Add(messageID, cancallableDlg);
 							}
