@@ -4,6 +4,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Brinora.Telvonex.Component._Interfaces;
 using Brinora.Telvonex.Component.Chat;
@@ -44,9 +45,12 @@ namespace Brinora.Telvonex.Tests
 				rows.RemoveAll(x => x[0] == "bob" + Postfix || x[1] == "bob" + Postfix);
 				foreach (string f in friends) rows.Add(new[] { "bob" + Postfix, f + Postfix, "1" });
 			});
+			System.Collections.ArrayList before = Pending(MoChat);
 			Ui(() => ((IChatRequestProcessor)MoChat).RefreshContact(MoChat.MoChatAccnt));
-			Sure(() => MoChat.MyContact != null && MoChat.MoChatContactColl.Count == friends.Length
-				&& Array.TrueForAll(friends, f => MoChat.MoChatDataManager.HasContact(f + Postfix)), "friends synced");
+			// the refresh answered (its box shown, closed below), for bob: "me" may still be the user logged in before
+			Sure(() => MoChat.MyContact != null && MoChat.MyContact.AccntName == "bob" + Postfix && MoChat.MoChatContactColl.Count == friends.Length
+				&& Array.TrueForAll(friends, f => MoChat.MoChatDataManager.HasContact(f + Postfix))
+				&& Pending(MoChat).Cast<object>().All(before.Contains), "friends synced");
 			CloseOverlays();
 		}
 
