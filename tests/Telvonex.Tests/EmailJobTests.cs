@@ -346,8 +346,8 @@ namespace Brinora.Telvonex.Tests
 			Component.Files.VirtualFolderListView folder = Top<Component.Files.VirtualFolderListView>();
 			On(folder, "notes.txt", "OnOpenFired");
 			string temp = Path.Combine(MoApp.INST.TempFolder.FullName, "notes.txt");
-			Sure(() => (Written(temp) ?? new byte[0]).SequenceEqual(System.Text.Encoding.ASCII.GetBytes("data of notes.txt")), "attachment opened");
 			Opened(temp);
+			Sure(() => (Written(temp) ?? new byte[0]).SequenceEqual(System.Text.Encoding.ASCII.GetBytes("data of notes.txt")), "attachment opened");
 		}
 
 		// Calls a method of the object with these arguments, internal and private ones included.

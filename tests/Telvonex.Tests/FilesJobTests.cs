@@ -159,10 +159,20 @@ namespace Brinora.Telvonex.Tests
 			Sure(() => InTheHandJobTests.LogLines().Contains("ShellExecuteEx\tOpen " + path + "\n"), "opened " + path);
 		}
 
-		// The file's bytes once written; null while it is missing or still open for writing (in this process too).
+		// The file's bytes; null while it is missing or the app holds it for itself. Read letting others write and
+		// delete it (the in-process server's appends), as a read that kept them out failed their requests.
 		protected static byte[] Written(string path)
 		{
-			try { return File.ReadAllBytes(path); } catch (IOException) { return null; }
+			try
+			{
+				using (FileStream f = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+				{
+					MemoryStream m = new MemoryStream();
+					f.CopyTo(m);
+					return m.ToArray();
+				}
+			}
+			catch (IOException) { return null; }
 		}
 
 		// Waits for the progress boxes of the requests to close.
@@ -357,8 +367,8 @@ namespace Brinora.Telvonex.Tests
 			VirtualFolderListView folder = Top<VirtualFolderListView>();
 			On(folder, "att.txt", "OnOpenFired");
 			string temp = Path.Combine(MoApp.INST.TempFolder.FullName, "att.txt");
-			Sure(() => (Written(temp) ?? new byte[0]).SequenceEqual(System.Text.Encoding.ASCII.GetBytes("attached")) && !(bool)Get(fFiles, "fIsDownloading"), "opened from the virtual folder");
 			Opened(temp);
+			Sure(() => (Written(temp) ?? new byte[0]).SequenceEqual(System.Text.Encoding.ASCII.GetBytes("attached")) && !(bool)Get(fFiles, "fIsDownloading"), "opened from the virtual folder");
 			string picked = null;
 			Ui(() => fFiles.SelectFile((id, name, size, type) => { picked = id + "|" + name + "|" + size + "|" + type; return true; }));
 			FileListView picker = Top<FileListView>();
