@@ -24,7 +24,7 @@ using Brinora.Telvonex.Net;
 namespace Brinora.Telvonex.Component.Contact
 {
 	
-	public class Component: IComponent, IContactComponent, ICommunicatorStatusListener, IContactReqProcessor
+	public class Component: AbstractPacketProcessor, IComponent, IContactComponent, ICommunicatorStatusListener, IContactReqProcessor
 	{
 		private static readonly ILog Logger = LogManager.GetLogger(typeof(Component));
 		
@@ -428,6 +428,7 @@ namespace Brinora.Telvonex.Component.Contact
 			fLocalContactListView.Refresh();
 
 			MoApp.INST.Communicator.RegisterStatusListener(this);
+			MoApp.INST.Communicator.RegisterProcessor(this);
 		
 			ChangeStatus(ComponentStatus.NORMAL);
 		}
@@ -541,6 +542,22 @@ namespace Brinora.Telvonex.Component.Contact
 			bool bOnline = ((int)status & 1) != 0;
 			if (fDesktopClientStatusChangedHandlers != null)
 				fDesktopClientStatusChangedHandlers(bOnline);			
+		}
+
+		public override RouteInfo[] GetPacketsRouteInfo()
+		{
+			return Constants.PACKETS_ROUTE_INFO;
+		}
+
+		protected override ILog ChildLogger
+		{
+			get { return Logger; }
+		}
+
+		// [byte ContactOnlineStatus] pushed when the user's desktop client comes or goes
+		protected override void DoProcessPacket(IPacket packet, string messageID)
+		{
+			OnDesktopStatusChanged((ContactOnlineStatus)packet.Payload[0]);
 		}
 		public string LookupName(string contactNumber)
 		{
