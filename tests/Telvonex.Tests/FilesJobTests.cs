@@ -159,10 +159,20 @@ namespace Brinora.Telvonex.Tests
 			Sure(() => InTheHandJobTests.LogLines().Contains("ShellExecuteEx\tOpen " + path + "\n"), "opened " + path);
 		}
 
-		// The file's bytes once written; null while it is missing or still open for writing (in this process too).
+		// The file's bytes as they stand, or null while it is missing or can't be read; read sharing every access, so
+		// the app or the server writing, moving or deleting the file meanwhile is never refused because of the test.
 		protected static byte[] Written(string path)
 		{
-			try { return File.ReadAllBytes(path); } catch (IOException) { return null; }
+			try
+			{
+				using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+				{
+					MemoryStream m = new MemoryStream();
+					fs.CopyTo(m);
+					return m.ToArray();
+				}
+			}
+			catch (IOException) { return null; }
 		}
 
 		// Waits for the progress boxes of the requests to close.
