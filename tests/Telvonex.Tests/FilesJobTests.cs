@@ -159,16 +159,16 @@ namespace Brinora.Telvonex.Tests
 			Sure(() => InTheHandJobTests.LogLines().Contains("ShellExecuteEx\tOpen " + path + "\n"), "opened " + path);
 		}
 
-		// The file's bytes; null while it is missing or the app holds it for itself. Read letting others write and
-		// delete it (the in-process server's appends), as a read that kept them out failed their requests.
+		// The file's bytes as they stand, or null while it is missing or can't be read; read sharing every access, so
+		// the app or the server writing, moving or deleting the file meanwhile is never refused because of the test.
 		protected static byte[] Written(string path)
 		{
 			try
 			{
-				using (FileStream f = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+				using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
 				{
 					MemoryStream m = new MemoryStream();
-					f.CopyTo(m);
+					fs.CopyTo(m);
 					return m.ToArray();
 				}
 			}
@@ -367,8 +367,8 @@ namespace Brinora.Telvonex.Tests
 			VirtualFolderListView folder = Top<VirtualFolderListView>();
 			On(folder, "att.txt", "OnOpenFired");
 			string temp = Path.Combine(MoApp.INST.TempFolder.FullName, "att.txt");
-			Opened(temp);
 			Sure(() => (Written(temp) ?? new byte[0]).SequenceEqual(System.Text.Encoding.ASCII.GetBytes("attached")) && !(bool)Get(fFiles, "fIsDownloading"), "opened from the virtual folder");
+			Opened(temp);
 			string picked = null;
 			Ui(() => fFiles.SelectFile((id, name, size, type) => { picked = id + "|" + name + "|" + size + "|" + type; return true; }));
 			FileListView picker = Top<FileListView>();
