@@ -367,8 +367,8 @@ namespace Brinora.Telvonex.Tests
 			VirtualFolderListView folder = Top<VirtualFolderListView>();
 			On(folder, "att.txt", "OnOpenFired");
 			string temp = Path.Combine(MoApp.INST.TempFolder.FullName, "att.txt");
-			Sure(() => (Written(temp) ?? new byte[0]).SequenceEqual(System.Text.Encoding.ASCII.GetBytes("attached")) && !(bool)Get(fFiles, "fIsDownloading"), "opened from the virtual folder");
 			Opened(temp);
+			Sure(() => (Written(temp) ?? new byte[0]).SequenceEqual(System.Text.Encoding.ASCII.GetBytes("attached")) && !(bool)Get(fFiles, "fIsDownloading"), "opened from the virtual folder");
 			string picked = null;
 			Ui(() => fFiles.SelectFile((id, name, size, type) => { picked = id + "|" + name + "|" + size + "|" + type; return true; }));
 			FileListView picker = Top<FileListView>();
