@@ -25,27 +25,13 @@ namespace Brinora.Telvonex.Main {
             MoApp.InitSingleton();
             // components are created after MoApp: their constructors use MoApp.INST
             ComponentMainView home = new ComponentMainView();
-            Component.Chat.Component chat = new Component.Chat.Component();
-            MoApp.INST.ComponentManager.AddComponent(chat);
-            home.AddComponent(chat);
-            Component.Contact.Component contact = new Component.Contact.Component();
-            MoApp.INST.ComponentManager.AddComponent(contact);
-            home.AddComponent(contact);
-            Component.Rss2.Component rss = new Component.Rss2.Component();
-            MoApp.INST.ComponentManager.AddComponent(rss);
-            home.AddComponent(rss);
-            Component.Email.Component email = new Component.Email.Component();
-            MoApp.INST.ComponentManager.AddComponent(email);
-            home.AddComponent(email);
-            Component.Files.Component files = new Component.Files.Component();
-            MoApp.INST.ComponentManager.AddComponent(files);
-            home.AddComponent(files);
-            Component.Organizer.Component organizer = new Component.Organizer.Component();
-            MoApp.INST.ComponentManager.AddComponent(organizer);
-            home.AddComponent(organizer);
-            Component.MoTalk.Component moTalk = new Component.MoTalk.Component();
-            MoApp.INST.ComponentManager.AddComponent(moTalk);
-            home.AddComponent(moTalk);
+            AddComponent(home, new Component.Chat.Component());
+            AddComponent(home, new Component.Contact.Component());
+            AddComponent(home, new Component.Rss2.Component());
+            AddComponent(home, new Component.Email.Component());
+            AddComponent(home, new Component.Files.Component());
+            AddComponent(home, new Component.Organizer.Component());
+            AddComponent(home, new Component.MoTalk.Component());
             SmartRenderer.INST.ShowCanvas(home);
 
             // the login threads show their boxes through the form's window: it must exist first
@@ -54,6 +40,12 @@ namespace Brinora.Telvonex.Main {
             SmartRenderer.INST.StartIdlePoller();
             form.Closing += new CancelEventHandler(OnFormClosing);
             Application.Run(form);
+        }
+
+        // registers the component with the app and puts it on the home carousel
+        private static void AddComponent(ComponentMainView home, Component.IComponent component) {
+            MoApp.INST.ComponentManager.AddComponent(component);
+            home.AddComponent(component);
         }
 
         private static void OnFormClosing(object sender, CancelEventArgs e) {
