@@ -222,9 +222,22 @@ namespace Brinora.Telvonex.Tests
 			Do("OpenEmailContentView", mail);
 			EmailContentView view = Top<EmailContentView>();
 			Assert.False(mail.IsUnread);
+			// the header's lines run to their newlines, and the mail opened again is laid out the same
+			string[] shown = DocLines(view);
+			Assert.Equal(S("TO") + ":  <" + BOB + ">", shown[1]);
+			Do("OpenEmailContentView", mail);
+			Assert.Equal(shown, DocLines(view));
 			Command(view, "SHOW_MORE");
 			Sure(() => mail.Completed, "whole body");
 			Assert.Equal(body, mail.Body.Content.TrimEnd());
+		}
+
+		// The text lines the view shows, as laid out at its last paint.
+		private static string[] DocLines(SmartDocView view)
+		{
+			Filled(view);
+			IList lines = (IList)Get(Get(view, "fDocCtrl"), "fDocViewLines");
+			return Ui(() => lines.Cast<object>().Select(l => new string((char[])Get(l, "fText"), (int)Get(l, "fStart"), (int)Get(l, "fLen"))).ToArray());
 		}
 
 		private EmailEditorView Compose()

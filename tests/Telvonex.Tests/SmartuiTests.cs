@@ -227,6 +227,24 @@ namespace Brinora.Telvonex.Tests
 			fUi.WaitFor(() => canvas.Visible);
 		}
 
+		private static string[] Lines(string text, int width)
+		{
+			ArrayList idx = StringUtils2.SplitTextToLineIdx(SystemFonts.DefaultFont, null, text.ToCharArray(), width);
+			string[] lines = new string[idx.Count / 2];
+			for (int i = 0; i < lines.Length; i++) lines[i] = text.Substring((int)idx[2 * i], (int)idx[2 * i + 1]);
+			return lines;
+		}
+
+		[Fact]
+		public void LinesRunToTheirNewlineAndKeepTheMarkTheyBreakAfter()
+		{
+			Assert.Equal(new[] { "Dear customer,", "Regards, Zetaworks billing", "" }, Lines("Dear customer,\nRegards, Zetaworks billing\n", 1000));
+			// "20,00" fits, "20,000" does not: the comma stays on the first line
+			int width = Brinora.Telvonex.Util.StringUtils.MeasureString("20,00", SystemFonts.DefaultFont).Width;
+			Assert.Equal(new[] { "20,", "000." }, Lines("20,000.", width));
+			Assert.Equal(new[] { "20,00", "000" }, Lines("20,00 000", width));
+		}
+
 		[Fact]
 		public void ListSelectionFollowsKeysAndTapsAndScrollsIntoView()
 		{

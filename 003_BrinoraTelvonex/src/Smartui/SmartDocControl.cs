@@ -331,6 +331,7 @@ namespace Brinora.Telvonex.Smartui {
             set {
                 if (fDocument == value) return;
                 fDocument = value;
+                fLastUpdatedDocPartIdx = -1;
                 this.fLineUpdateRequested = false;
                 Update();
             }
@@ -605,9 +606,9 @@ namespace Brinora.Telvonex.Smartui {
                             StringUtils2.SplitTextToLineIdx(Font, fDocTagDetector, content, width);
                     }
                     if (lines.Count > 0) {
-                        for (int i = 0; i < lines.Count - 1; i+= 2) RemoveDocLine(0);
+                        for (int i = 0; i < lines.Count - 1; i+= 2) RemoveDocLine(fDocViewLines.Count - 1);
                     }
-                } else if(section.Type  == DocSectionType.IMAGE) RemoveDocLine(0);
+                } else if(section.Type  == DocSectionType.IMAGE) RemoveDocLine(fDocViewLines.Count - 1);
                 
                 fLastUpdatedDocPartIdx--;
             }

@@ -2,8 +2,8 @@
  * Wraps a character array into display lines that fit a pixel width for a given font. Inline tags
  * found by an optional detector count as images of their own width. The result is a flat list of
  * start and length pairs, two entries per line. Lines break at a newline, before a wide Chinese
- * character, at the last space or punctuation mark, or before any character when no break point
- * has been seen. The shorter overload passes -1, so the line count is not limited.
+ * character, at the last space or after the last punctuation mark, or before any character when no
+ * break point has been seen. The shorter overload passes -1, so the line count is not limited.
  */
 using System.Collections;
 using Brinora.Telvonex.Util;
@@ -110,12 +110,8 @@ namespace Brinora.Telvonex.Smartui {
 					case '\n':
 						// return immediately
 						list.Add(curLineFirstCharIdx);
-						// When no break point was seen, the line ends at the newline, and the
-						// newline is not counted in the length.
-						if (lastReturnIdx < 0) {
-							lastReturnIdx = i;
-						}
-						list.Add(lastReturnIdx - curLineFirstCharIdx);
+						// The line ends at the newline, which is not counted in the length.
+						list.Add(i - curLineFirstCharIdx);
 						if (maxNumOfLines > 0 && list.Count >= maxNumOfLines << 1) {
 							return list;
 						}
@@ -148,8 +144,9 @@ namespace Brinora.Telvonex.Smartui {
 						lastBreakIdx = i;
 						i--;
 					} else {
-						// break at space
-						i = lastBreakIdx = lastReturnIdx;
+						// break at space, or after a mark, which stays on the line
+						i = lastReturnIdx;
+						lastBreakIdx = char.IsWhiteSpace(text[i]) ? i : i + 1;
 					}
 					list.Add(curLineFirstCharIdx);
 					list.Add(lastBreakIdx - curLineFirstCharIdx);
