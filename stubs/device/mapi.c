@@ -777,7 +777,15 @@ static int condition_passes(const char *key, const char *body, const char *sende
 	}
 }
 
-/* Hands data to the window titled prefix+id (WM_COPYDATA), else starts the key's Command. */
+static void *send_copydata(void *arg)
+{
+	void **a = arg;
+	SendMessage(a[0], WM_COPYDATA, 0, (intptr_t)a[1]);
+	return NULL;
+}
+
+/* Hands data to the window titled prefix+id (WM_COPYDATA, from a thread of its own that ends with
+   the message, as the radio's thread never ends), else starts the key's Command. */
 static void deliver(const char *key, const char *prefix, const char *id, int data_type, const void *data, int size)
 {
 	char title[300], command[1024], params[1024];
@@ -791,7 +799,10 @@ static void deliver(const char *key, const char *prefix, const char *id, int dat
 		memcpy(cds + 4, &size, 4);
 		memcpy(cds + 8, &p, 4);
 		memcpy(cds + 16, data, (size_t)size);
-		SendMessage(hwnd, WM_COPYDATA, 0, (intptr_t)cds);
+		void *args[2] = { hwnd, cds };
+		pthread_t t;
+		if (pthread_create(&t, NULL, send_copydata, args) == 0)
+			pthread_join(t, NULL);
 		arena_free(cds);
 		append_line("log.txt", "  delivered to", title);
 		return;

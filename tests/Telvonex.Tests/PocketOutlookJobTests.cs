@@ -1,6 +1,8 @@
 // 002's jobs on the stand-in phone (stubs/device), called as examples/PocketOutlook calls them.
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using InTheHand.WindowsMobile.PocketOutlook;
@@ -316,6 +318,37 @@ namespace Brinora.Telvonex.Tests
 				Assert.Equal("Menu", ((Contact)chosen).LastName);
 			}
 			ann.Delete();
+		}
+
+		[Fact]
+		public void TheExampleEndsByItselfAfterAnSmsAndAMenuChoiceReachedIt()
+		{
+			// on a phone of its own, the example gets an SMS and a menu choice while it waits for them
+			ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PocketOutlookExample.exe") + "\"");
+			psi.UseShellExecute = false;
+			psi.RedirectStandardOutput = true;
+			psi.EnvironmentVariables["DEVICE_DIR"] = Path.Combine(InTheHandJobTests.DeviceDir, "example");
+			string output = "";
+			using (Process example = Process.Start(psi))
+			{
+				example.OutputDataReceived += delegate (object sender, DataReceivedEventArgs e)
+				{
+					output += e.Data + "\n";
+					if (e.Data != null && e.Data.Contains("waiting 5 s for an incoming SMS"))
+						Drop("example/incoming", "+15550100\nTelvonex code 7");
+					else if (e.Data != null && e.Data.Contains("waiting 5 s for the menu item"))
+						Drop("example/menu", "Send with Telvonex\n" + Regex.Match(e.Data, @"on contact (\d+)").Groups[1].Value + "\n");
+				};
+				example.BeginOutputReadLine();
+				bool ended = example.WaitForExit(60000);
+				if (ended)
+					example.WaitForExit();	// and its output's end
+				else
+					example.Kill();
+				Assert.True(ended, output);
+			}
+			Assert.Contains("intercepted \"Telvonex code 7\"", output);
+			Assert.Contains("chosen: Lee, Ann", output);
 		}
 	}
 }
