@@ -308,8 +308,8 @@ static int weekday(double oa)	/* 0 = Sunday */
 	return (((int)floor(oa) - 1) % 7 + 7) % 7;
 }
 
-/* Whether the recurring item has an occurrence on the day of oa. */
-static int occurs_on(const item *it, double oa)
+/* Whether the recurring item's pattern falls on the day of oa. */
+static int pattern_on(const item *it, double oa)
 {
 	double day = floor(oa), start = get_num(it, "PatternStartDate");
 	int interval = (int)get_num(it, "Interval"), y, m, d, sy, sm, sd;
@@ -340,6 +340,17 @@ static int occurs_on(const item *it, double oa)
 		return nth_ok && m == (int)get_num(it, "MonthOfYear");
 	}
 	return 0;
+}
+
+/* Whether the recurring item has an occurrence on the day of oa: one of its first Occurrences, if counted. */
+static int occurs_on(const item *it, double oa)
+{
+	int count = get_num(it, "NoEndDate") ? 0 : (int)get_num(it, "Occurrences"), n = 0;
+	if (!pattern_on(it, oa))
+		return 0;
+	for (double day = get_num(it, "PatternStartDate"); count && n < count && day < floor(oa); day++)
+		n += pattern_on(it, day);
+	return !count || n < count;
 }
 
 /* ---- COM objects ---- */
@@ -492,6 +503,8 @@ static void skip_occurrence(item *it)
 	if (day >= start + 3700)
 		return;
 	double due = get_num(it, "DueDate") - get_num(it, "StartDate");
+	if (!get_num(it, "NoEndDate") && get_num(it, "Occurrences") > 0)
+		set_num(it, prop_index("Occurrences"), get_num(it, "Occurrences") - 1);	/* one fewer to come */
 	set_num(it, prop_index("PatternStartDate"), day);
 	set_num(it, prop_index("StartDate"), day);
 	set_num(it, prop_index("DueDate"), day + due);
@@ -620,6 +633,8 @@ static int recurrence_call(com_object *o, int slot, variant **a, int n)
 			out_prop(a[0], owner->it, f);
 		else
 			put_prop(owner->it, f, a[0]);
+		if (i == 17 || i == 19)	/* PatternEndDate, Occurrences: the pattern ends */
+			set_num(owner->it, prop_index("NoEndDate"), 0);
 	} else if (slot == 33)
 		out_ptr(a[0], part_new(&exceptions_class, owner, 0));
 	else if (slot == 35 && n >= 2) {

@@ -75,6 +75,9 @@ namespace Brinora.Telvonex.Tests
 			Assert.True(read.IsRecurring);
 			Assert.Equal(DaysOfWeek.Monday | DaysOfWeek.Thursday, read.RecurrencePattern.DaysOfWeekMask);
 			Assert.Equal(4, read.RecurrencePattern.Occurrences);
+			for (int i = 0; i < 5; i++)
+				read.RecurrencePattern.Skip();
+			Assert.Equal(new DateTime(2026, 12, 31), read.StartDate);	// the fourth and last occurrence
 			read.Complete = true;
 			read.Update();
 			Assert.True(new Task(task.ItemId).Complete);
@@ -99,6 +102,8 @@ namespace Brinora.Telvonex.Tests
 			meeting.Recipients.Add(new Recipient("Ann", "ann@example.com"));
 			meeting.Update();
 			Assert.Equal(start.AddMinutes(15), new Appointment(meeting.ItemId).End);
+			Assert.NotNull(meeting.RecurrencePattern.GetOccurrence(start.AddDays(4)));
+			Assert.Null(meeting.RecurrencePattern.GetOccurrence(start.AddDays(5)));
 
 			Appointment second = meeting.RecurrencePattern.GetOccurrence(start.AddDays(1));
 			second.Subject = "Stand-up (moved)";

@@ -239,7 +239,8 @@ namespace InTheHand.PimStore
 				object[] parameters = new object[] { DateTime, pe };
 				Invoke(tmp, parameters);
 				IntPtr result = (IntPtr)pe.Target;
-				ppAppt = (IAppointment)Marshal2.GetTypedObjectForIUnknown(
+				// no occurrence that day: no appointment
+				ppAppt = result == IntPtr.Zero ? null : (IAppointment)Marshal2.GetTypedObjectForIUnknown(
 					result, typeof(InTheHand.PimStore.IAppointment));
 			}
 			finally
