@@ -1,6 +1,8 @@
 // 002's jobs on the stand-in phone (stubs/device), called as examples/PocketOutlook calls them.
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using InTheHand.WindowsMobile.PocketOutlook;
@@ -73,6 +75,9 @@ namespace Brinora.Telvonex.Tests
 			Assert.True(read.IsRecurring);
 			Assert.Equal(DaysOfWeek.Monday | DaysOfWeek.Thursday, read.RecurrencePattern.DaysOfWeekMask);
 			Assert.Equal(4, read.RecurrencePattern.Occurrences);
+			for (int i = 0; i < 5; i++)
+				read.RecurrencePattern.Skip();
+			Assert.Equal(new DateTime(2026, 12, 31), read.StartDate);	// the fourth and last occurrence
 			read.Complete = true;
 			read.Update();
 			Assert.True(new Task(task.ItemId).Complete);
@@ -97,6 +102,8 @@ namespace Brinora.Telvonex.Tests
 			meeting.Recipients.Add(new Recipient("Ann", "ann@example.com"));
 			meeting.Update();
 			Assert.Equal(start.AddMinutes(15), new Appointment(meeting.ItemId).End);
+			Assert.NotNull(meeting.RecurrencePattern.GetOccurrence(start.AddDays(4)));
+			Assert.Null(meeting.RecurrencePattern.GetOccurrence(start.AddDays(5)));
 
 			Appointment second = meeting.RecurrencePattern.GetOccurrence(start.AddDays(1));
 			second.Subject = "Stand-up (moved)";
@@ -316,6 +323,37 @@ namespace Brinora.Telvonex.Tests
 				Assert.Equal("Menu", ((Contact)chosen).LastName);
 			}
 			ann.Delete();
+		}
+
+		[Fact]
+		public void TheExampleEndsByItselfAfterAnSmsAndAMenuChoiceReachedIt()
+		{
+			// on a phone of its own, the example gets an SMS and a menu choice while it waits for them
+			ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PocketOutlookExample.exe") + "\"");
+			psi.UseShellExecute = false;
+			psi.RedirectStandardOutput = true;
+			psi.EnvironmentVariables["DEVICE_DIR"] = Path.Combine(InTheHandJobTests.DeviceDir, "example");
+			string output = "";
+			using (Process example = Process.Start(psi))
+			{
+				example.OutputDataReceived += delegate (object sender, DataReceivedEventArgs e)
+				{
+					output += e.Data + "\n";
+					if (e.Data != null && e.Data.Contains("waiting 5 s for an incoming SMS"))
+						Drop("example/incoming", "+15550100\nTelvonex code 7");
+					else if (e.Data != null && e.Data.Contains("waiting 5 s for the menu item"))
+						Drop("example/menu", "Send with Telvonex\n" + Regex.Match(e.Data, @"on contact (\d+)").Groups[1].Value + "\n");
+				};
+				example.BeginOutputReadLine();
+				bool ended = example.WaitForExit(60000);
+				if (ended)
+					example.WaitForExit();	// and its output's end
+				else
+					example.Kill();
+				Assert.True(ended, output);
+			}
+			Assert.Contains("intercepted \"Telvonex code 7\"", output);
+			Assert.Contains("chosen: Lee, Ann", output);
 		}
 	}
 }
