@@ -131,7 +131,8 @@ namespace Brinora.Telvonex.Stubs.Server {
 					}
 					break;
 				case LIST_CATE_FEED:
-					string[] cat = Categories().FirstOrDefault(c => c[0] == Wire.ReadInt(r).ToString());
+					string catId = Wire.ReadInt(r).ToString();
+					string[] cat = Categories().FirstOrDefault(c => c[0] == catId);
 					int offset = Wire.ReadInt(r), count = Wire.ReadInt(r);
 					List<Feed> feeds = new List<Feed>();
 					foreach (string[] entry in cat == null ? new List<string[]>() : Lines("directory.txt").Where(e => e[0] == cat[1] && e[1] == cat[2]))

@@ -98,6 +98,12 @@ namespace Brinora.Telvonex.Tests
 			return Ui(() => (ICollection)((SmartListView)list).Input);
 		}
 
+		// the entries the list shows, past its filters
+		private static ICollection Shown(SmartListView list)
+		{
+			return Ui(() => ((SmartListControl)Get(list, "fListCtrl")).Entries);
+		}
+
 		private static void Sure(Func<bool> cond, string what)
 		{
 			if (Wait(cond)) return;
@@ -180,6 +186,10 @@ namespace Brinora.Telvonex.Tests
 			Ui(() => fRss.OpenCategoryView(Language.CHN));
 			CategoryListView list = Top<CategoryListView>();
 			Sure(() => Input(list).Cast<RssCategory>().Select(c => c.Name).SequenceEqual(new[] { "科技" }), "CN categories");
+			// the directory's second category lists its feeds too
+			Ui(() => fRss.OpenCategoryFeedView(Input(list).Cast<RssCategory>().Single()));
+			CategoryFeedListView feeds = Top<CategoryFeedListView>();
+			Sure(() => Shown(feeds).Cast<RssFeed>().Select(f => f.Title).SequenceEqual(new[] { "Empty" }) && Ui(() => Overlay) == null, "CN category feeds");
 			Ui(() => fRss.OpenCategoryLangView());
 			Top<CategoryLangListView>();
 			Ui(() => fRss.OpenCategoryView(Language.ENG));
@@ -194,8 +204,8 @@ namespace Brinora.Telvonex.Tests
 			Sure(() => Input(list).Count == 1, "categories");
 			Ui(() => fRss.OpenCategoryFeedView(Input(list).Cast<RssCategory>().Single()));
 			CategoryFeedListView feeds = Top<CategoryFeedListView>();
-			Sure(() => Input(feeds).Count == 2 && Ui(() => Overlay) == null, "category feeds");
-			return Input(feeds).Cast<RssFeed>().Single(f => f.Title == title);
+			Sure(() => Shown(feeds).Count == 2 && Ui(() => Overlay) == null, "category feeds");
+			return Shown(feeds).Cast<RssFeed>().Single(f => f.Title == title);
 		}
 
 		public void CategoryFeedsAndAFeedPreview()

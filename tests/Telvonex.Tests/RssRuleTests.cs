@@ -45,7 +45,7 @@ namespace Brinora.Telvonex.Tests
 			File.WriteAllText(Path.Combine(feeds, "page.html"), "<html><body><p>Not a feed</p></body></html>");
 			using (Bitmap b = new Bitmap(480, 320)) b.Save(Path.Combine(feeds, "pic.png"), ImageFormat.Png);
 			File.WriteAllText(Path.Combine(feeds, "..", "directory.txt"), "# language, category, feed URL\nEN\tNews\t" + root + "/harbour.xml\nEN\tNews\t"
-				+ root + "/tech.xml\nCN\t科技\t" + root + "/tech.xml\n");
+				+ root + "/tech.xml\nCN\t科技\t" + root + "/empty.xml\n");
 		}
 
 		public static string Url(TelvonexServer server, string file)
