@@ -299,6 +299,8 @@ namespace Brinora.Telvonex.Tests
 			Sure(() => item.Content != null && item.Content.Content == "Ships & boats" && !item.Content.IsFullText, "original");
 			Ui(() => view.CommandFired((SmartCommand)Get(view, "fViewFullTextBodyCmd"), new SmartCommandEventArgs()));
 			Sure(() => item.Content.Content == "The full story." && item.Content.IsFullText, "full text");
+			// the item counts once as read, however often its body comes
+			Assert.Equal("(" + ItemsOf(feed).Count(i => !i.Viewed) + ")", feed.AdditionalInfoText);
 		}
 
 		public void ViewImages()

@@ -931,7 +931,7 @@ namespace Brinora.Telvonex.Component.Rss2
              fCategoryDataManager.AddContent(content);
           }
           
-				  SetViewed(curItem);
+				  if (!curItem.Viewed) SetViewed(curItem);
 				}
 
 				fItemContentView.Update();
