@@ -87,6 +87,7 @@ namespace Brinora.Telvonex.Stubs.Server {
 					Friends.Change(rows => rows.RemoveAll(x => Pair(x, s.User, target[1])));
 					fVersion++;
 					Push(target[1], Body(action, new MemoryStream(Wire.Ints(int.Parse(me[0])))));
+					Push(s.User, Body(action, new MemoryStream(Wire.Ints(int.Parse(target[0])))));
 					break;
 				case CHANGE_UIR:
 					Dictionary<byte, string> fields = ReadContact(r);

@@ -112,7 +112,7 @@ namespace Brinora.Telvonex.Tests
 
 		public void MoChatDeleteFriend()
 		{
-			Friends("erin");
+			Friends("erin", "dave");
 			using (Peer erin = new Peer(fApp, "erin"))
 			{
 				// erin's client coming online is pushed to her friends
@@ -122,6 +122,11 @@ namespace Brinora.Telvonex.Tests
 				Assert.Null(Friend("erin"));
 				Assert.Equal(MoChat.MyContact.UirID, MoChatOf(erin, MoAction.DEL_FRIEND).Content[0]);
 				Assert.Null(MoChatServer.Status("bob" + Postfix, "erin" + Postfix));
+				// deleted in Contact's Friends: he goes from the list once the server has dropped him
+				Ui(() => Contacts.OpenMoChatContactListView());
+				Tap(Top<ContactListView>(), e => e == Friend("dave").CnctItemAdapter);
+				Command(Top<ContactDetailView>(), "fCmdDelete");
+				Sure(() => Friend("dave") == null, "dave deleted");
 			}
 		}
 
