@@ -194,17 +194,19 @@ namespace Brinora.Telvonex.Tests
 		{
 			using (Peer dave = new Peer(fApp, "dave"))
 			{
-				MoContact self = (MoContact)PeerFriends(dave).Content[1];
-				dave.Send(WireType.MOCHAT, new MoChatPacket(MoAction.UPLOAD_PICTURE, self, Jpeg(480, 360)));
-				Assert.Equal((byte)UploadPictureStatus.SUCCESS, MoChatOf(dave, MoAction.UPLOAD_PICTURE).Content[0]);
 				Friends("dave");
-				MoContact d = Friend("dave");
-				Assert.True(d.HasPicture);
-				Ui(() => MoChat.OpenContactDetailViewForMoComp(d.CnctItemAdapter));
-				Top<ContactDetailView>();
-				Ui(() => MoChat.RequestGetPicture(d, SmartProgressMsgBox.Progress(S("LOADING"))));
-				Sure(() => d.Portrait != null, "portrait");
-				Assert.Equal(new Size(240, 180), d.Portrait.Size);
+				MoContact self = (MoContact)PeerFriends(dave).Content[1], d = Friend("dave");
+				// a friend's picture, and his next one, are pushed to the list and fetched from the portrait
+				foreach (Size size in new[] { new Size(480, 360), new Size(480, 240) })
+				{
+					dave.Send(WireType.MOCHAT, new MoChatPacket(MoAction.UPLOAD_PICTURE, self, Jpeg(size.Width, size.Height)));
+					Assert.Equal((byte)UploadPictureStatus.SUCCESS, MoChatOf(dave, MoAction.UPLOAD_PICTURE).Content[0]);
+					Sure(() => d.HasPicture && d.Portrait == null, "picture pushed");
+					Ui(() => MoChat.OpenContactDetailViewForMoComp(d.CnctItemAdapter));
+					Tap(Top<ContactDetailView>(), e => e is PortraitEntry);
+					Sure(() => d.Portrait != null, "portrait");
+				}
+				Assert.Equal(new Size(240, 120), d.Portrait.Size);
 			}
 		}
 

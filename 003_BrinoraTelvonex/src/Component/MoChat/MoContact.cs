@@ -371,6 +371,11 @@ namespace Brinora.Telvonex.Component.MoChat
                     fHomepage = contact.fHomepage;
                 if (contact.GetFieldRecved(UIRFieldType.PHONE))
                     fPhone = contact.fPhone;
+                if (contact.GetFieldRecved(UIRFieldType.HAS_PICTURE))
+                {
+                    fHasPicture = contact.fHasPicture;
+                    fPortrait = null;
+                }
                 fCntcItemAdapter.FireContactChanged();
                 fSearchCntcItemAdapter.FireContactChanged();
             }
