@@ -231,6 +231,14 @@ namespace Brinora.Telvonex.Tests
 				view.GetType().GetMethod("OnInputBoxKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(view, new object[] { box, new KeyEventArgs(Keys.Return) });
 			});
 		}
+
+		// Presses a key on a control (a widget: its native one) as the window system delivers it to the focused one.
+		private static void Key(object control, Keys key)
+		{
+			Control c = control as Control ?? (Control)Get(control, "NativeControl");
+			MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic);
+			Ui(() => { foreach (int msg in new[] { 0x0100, 0x0101 }) wndProc.Invoke(c, new object[] { Message.Create(c.Handle, msg, (IntPtr)(int)key, IntPtr.Zero) }); });
+		}
 	}
 
 	// The second user: a client connection of its own, speaking CHAT and MOCHAT through the app's packet classes.

@@ -5,7 +5,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using System.Reflection;
+using System.Windows.Forms;
 using Brinora.Telvonex.Component._Interfaces;
 using Brinora.Telvonex.Component.Chat;
 using Brinora.Telvonex.Component.Files;
@@ -148,12 +148,13 @@ namespace Brinora.Telvonex.Tests
 				byte[] snapshot = Jpeg(160, 120);
 				Ui(() => Chat.RequestSendSnapshot(session, snapshot));
 				Assert.Equal(snapshot, MoChatOf(dave, MoAction.SEND_MSG).Content[3]);
-				// Send file is in the menu and opens the Files picker, whose pick of a file on the server is sent
-				SmartCommand sendFile = (SmartCommand)Get(view, "fCmdSendFile");
-				System.Collections.ArrayList cmds = new System.Collections.ArrayList();
-				Ui(() => view.GetType().GetMethod("ContributeMenuCmd", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(view, new object[] { cmds }));
-				Assert.Contains(sendFile, cmds.ToArray());
-				Ui(() => view.CommandFired(sendFile, new SmartCommandEventArgs()));
+				// F1 in the input opens the menu, whose Send file opens the Files picker; its pick of a file on the server is sent
+				Key(Get(view, "InputBox"), Keys.F1);
+				object menu = Get(SmartRenderer.INST, "Menu");
+				Assert.True(((ISmartMenu)menu).MenuItemVisible);
+				int sendFile = ((System.Collections.ArrayList)Get(menu, "fMenuCmds")).IndexOf(Get(view, "fCmdSendFile"));
+				Assert.InRange(sendFile, 0, 8);
+				Key(SmartRenderer.INST, Keys.D1 + sendFile);
 				BaseFileListView picker = Top<BaseFileListView>();
 				FileSelectedHandler picked = (FileSelectedHandler)Get(picker, "fFileSelectedHandler");
 				Ui(() => picked("f7", "notes.txt", 12, FileSelectedType.REMOTE));

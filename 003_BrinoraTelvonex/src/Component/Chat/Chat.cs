@@ -692,7 +692,7 @@ namespace Brinora.Telvonex.Component.Chat
 
     private void OnInputBoxKeyUp(Object sender, KeyEventArgs args)
     {
-      if (InputBox.Text.Length == 0 || args.KeyCode == Keys.F1 || args.KeyCode == Keys.F2)
+      if (!args.Handled && (InputBox.Text.Length == 0 || args.KeyCode == Keys.F1 || args.KeyCode == Keys.F2))
       {
         Renderer.OnKeyUpFired(sender, args);
       }
