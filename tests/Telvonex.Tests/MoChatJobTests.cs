@@ -5,7 +5,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using System.Reflection;
+using System.Windows.Forms;
 using Brinora.Telvonex.Component._Interfaces;
 using Brinora.Telvonex.Component.Chat;
 using Brinora.Telvonex.Component.Files;
@@ -112,7 +112,7 @@ namespace Brinora.Telvonex.Tests
 
 		public void MoChatDeleteFriend()
 		{
-			Friends("erin");
+			Friends("erin", "dave");
 			using (Peer erin = new Peer(fApp, "erin"))
 			{
 				// erin's client coming online is pushed to her friends
@@ -122,6 +122,11 @@ namespace Brinora.Telvonex.Tests
 				Assert.Null(Friend("erin"));
 				Assert.Equal(MoChat.MyContact.UirID, MoChatOf(erin, MoAction.DEL_FRIEND).Content[0]);
 				Assert.Null(MoChatServer.Status("bob" + Postfix, "erin" + Postfix));
+				// deleted in Contact's Friends: he goes from the list once the server has dropped him
+				Ui(() => Contacts.OpenMoChatContactListView());
+				Tap(Top<ContactListView>(), e => e == Friend("dave").CnctItemAdapter);
+				Command(Top<ContactDetailView>(), "fCmdDelete");
+				Sure(() => Friend("dave") == null, "dave deleted");
 			}
 		}
 
@@ -143,12 +148,13 @@ namespace Brinora.Telvonex.Tests
 				byte[] snapshot = Jpeg(160, 120);
 				Ui(() => Chat.RequestSendSnapshot(session, snapshot));
 				Assert.Equal(snapshot, MoChatOf(dave, MoAction.SEND_MSG).Content[3]);
-				// Send file is in the menu and opens the Files picker, whose pick of a file on the server is sent
-				SmartCommand sendFile = (SmartCommand)Get(view, "fCmdSendFile");
-				System.Collections.ArrayList cmds = new System.Collections.ArrayList();
-				Ui(() => view.GetType().GetMethod("ContributeMenuCmd", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(view, new object[] { cmds }));
-				Assert.Contains(sendFile, cmds.ToArray());
-				Ui(() => view.CommandFired(sendFile, new SmartCommandEventArgs()));
+				// F1 in the input opens the menu, whose Send file opens the Files picker; its pick of a file on the server is sent
+				Key(Get(view, "InputBox"), Keys.F1);
+				object menu = Get(SmartRenderer.INST, "Menu");
+				Assert.True(((ISmartMenu)menu).MenuItemVisible);
+				int sendFile = ((System.Collections.ArrayList)Get(menu, "fMenuCmds")).IndexOf(Get(view, "fCmdSendFile"));
+				Assert.InRange(sendFile, 0, 8);
+				Key(SmartRenderer.INST, Keys.D1 + sendFile);
 				BaseFileListView picker = Top<BaseFileListView>();
 				FileSelectedHandler picked = (FileSelectedHandler)Get(picker, "fFileSelectedHandler");
 				Ui(() => picked("f7", "notes.txt", 12, FileSelectedType.REMOTE));
@@ -189,17 +195,19 @@ namespace Brinora.Telvonex.Tests
 		{
 			using (Peer dave = new Peer(fApp, "dave"))
 			{
-				MoContact self = (MoContact)PeerFriends(dave).Content[1];
-				dave.Send(WireType.MOCHAT, new MoChatPacket(MoAction.UPLOAD_PICTURE, self, Jpeg(480, 360)));
-				Assert.Equal((byte)UploadPictureStatus.SUCCESS, MoChatOf(dave, MoAction.UPLOAD_PICTURE).Content[0]);
 				Friends("dave");
-				MoContact d = Friend("dave");
-				Assert.True(d.HasPicture);
-				Ui(() => MoChat.OpenContactDetailViewForMoComp(d.CnctItemAdapter));
-				Top<ContactDetailView>();
-				Ui(() => MoChat.RequestGetPicture(d, SmartProgressMsgBox.Progress(S("LOADING"))));
-				Sure(() => d.Portrait != null, "portrait");
-				Assert.Equal(new Size(240, 180), d.Portrait.Size);
+				MoContact self = (MoContact)PeerFriends(dave).Content[1], d = Friend("dave");
+				// a friend's picture, and his next one, are pushed to the list and fetched from the portrait
+				foreach (Size size in new[] { new Size(480, 360), new Size(480, 240) })
+				{
+					dave.Send(WireType.MOCHAT, new MoChatPacket(MoAction.UPLOAD_PICTURE, self, Jpeg(size.Width, size.Height)));
+					Assert.Equal((byte)UploadPictureStatus.SUCCESS, MoChatOf(dave, MoAction.UPLOAD_PICTURE).Content[0]);
+					Sure(() => d.HasPicture && d.Portrait == null, "picture pushed");
+					Ui(() => MoChat.OpenContactDetailViewForMoComp(d.CnctItemAdapter));
+					Tap(Top<ContactDetailView>(), e => e is PortraitEntry);
+					Sure(() => d.Portrait != null, "portrait");
+				}
+				Assert.Equal(new Size(240, 120), d.Portrait.Size);
 			}
 		}
 
