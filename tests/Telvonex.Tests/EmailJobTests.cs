@@ -227,9 +227,19 @@ namespace Brinora.Telvonex.Tests
 			Assert.Equal(S("TO") + ":  <" + BOB + ">", shown[1]);
 			Do("OpenEmailContentView", mail);
 			Assert.Equal(shown, DocLines(view));
+			// read to its end, then another mail opens at its top
+			SmartDocControl doc = (SmartDocControl)Get(view, "fDocCtrl");
+			Ui(() => { doc.ScrollToBottom(); view.Invalidate(); });
+			Sure(() => Ui(() => doc.TopUnitIdx) > 0, "read to its end");
+			Do("OpenEmailContentView", Received(Drop("Short", "short body")));
+			Assert.Equal(0, Ui(() => doc.TopUnitIdx));
+			Do("OpenEmailContentView", mail);
+			// after "more" the header lines stay, above the whole body shown once
+			int header = Array.FindIndex(shown, l => l.Length > 0 && body.StartsWith(l));
 			Command(view, "SHOW_MORE");
 			Sure(() => mail.Completed, "whole body");
 			Assert.Equal(body, mail.Body.Content.TrimEnd());
+			Sure(() => { string[] now = DocLines(view); return now.Take(header).SequenceEqual(shown.Take(header)) && string.Concat(now.Skip(header)).TrimEnd() == body; }, "header and whole body");
 		}
 
 		// The text lines the view shows, as laid out at its last paint.

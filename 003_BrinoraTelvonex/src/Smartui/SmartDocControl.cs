@@ -121,6 +121,7 @@ namespace Brinora.Telvonex.Smartui {
                     }
                     SmartDocSection section = sections[secIdx];
                     secIdx++;
+                    docCtrl.fLastSectionFirstLine = docCtrl.fDocViewLines.Count;
 
                     if (section.Type == DocSectionType.TEXT) {
                         char[] content = section.Content.ToCharArray();
@@ -195,6 +196,11 @@ namespace Brinora.Telvonex.Smartui {
         }
 
         private bool fPreserveViewPort = false;
+
+        /// <summary>
+        /// Index of the first doc line of the last section laid out
+        /// </summary>
+        private int fLastSectionFirstLine;
 
         private object fLineLock = new object();
 
@@ -332,6 +338,7 @@ namespace Brinora.Telvonex.Smartui {
                 if (fDocument == value) return;
                 fDocument = value;
                 fLastUpdatedDocPartIdx = -1;
+                fViewPort.Y = 0;
                 this.fLineUpdateRequested = false;
                 Update();
             }
@@ -595,20 +602,8 @@ namespace Brinora.Telvonex.Smartui {
             /// If we are array, we will not do recalculation. Because we canot assume that the array content are the same!
             if (fDocument.SectionImmutable && fLastUpdatedDocPartIdx == sections.Length - 1 && sections.Length != 0) {
                 /// last section may be partially computed -> please be compute again
-                SmartDocSection section = sections[fLastUpdatedDocPartIdx];
-
-                if (section.Type == DocSectionType.TEXT) {
-                    char[] content = section.Content.ToCharArray();
-                    if (fDocTagDetector == null) {
-                        lines = StringUtils.SplitTextToLineIdx(Font, content, width);
-                    } else {                        
-                        lines =
-                            StringUtils2.SplitTextToLineIdx(Font, fDocTagDetector, content, width);
-                    }
-                    if (lines.Count > 0) {
-                        for (int i = 0; i < lines.Count - 1; i+= 2) RemoveDocLine(fDocViewLines.Count - 1);
-                    }
-                } else if(section.Type  == DocSectionType.IMAGE) RemoveDocLine(fDocViewLines.Count - 1);
+                /// remove the lines it was laid out with, not a count from its current content
+                while (fDocViewLines.Count > fLastSectionFirstLine) RemoveDocLine(fDocViewLines.Count - 1);
                 
                 fLastUpdatedDocPartIdx--;
             }
@@ -627,6 +622,7 @@ namespace Brinora.Telvonex.Smartui {
             while (secIdx <= lightWeightIdx) {
                 SmartDocSection section = sections[secIdx];
                 secIdx++;
+                fLastSectionFirstLine = fDocViewLines.Count;
 
                 if (section.Type == DocSectionType.TEXT) {
                     char[] content = section.Content.ToCharArray();
