@@ -608,7 +608,7 @@ static item_obj *occurrence(item *master, double day)
 {
 	for (item *it = store; it; it = it->next)
 		if (it->parent == master->oid && floor(get_num(it, "OriginalDate")) == floor(day))
-			return item_obj_new(item_copy(it));
+			return get_num(it, "Deleted") ? NULL : item_obj_new(item_copy(it));
 	if (!master->oid || !occurs_on(master, day))
 		return NULL;
 	item *it = item_copy(master);

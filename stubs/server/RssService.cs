@@ -262,6 +262,7 @@ namespace Brinora.Telvonex.Stubs.Server {
 		// The item's full content; without one, the text of the page it links to; failing that, its summary.
 		private static string FullText(Feed feed, ParsedItem item) {
 			if (item.Content != null) return item.Content;
+			if (item.Link == "") return item.Summary;
 			try {
 				return Encoding.UTF8.GetString(FeedParser.Fetch(new Uri(new Uri(feed.Url), item.Link).ToString(), MAX_DATA));
 			} catch (Exception) {

@@ -120,6 +120,10 @@ namespace Brinora.Telvonex.Tests
 			Assert.Equal(start.AddDays(1).AddHours(1), exception.AppointmentItem.Start);
 			Assert.Equal("ann@example.com", read.Recipients[0].Address);
 			Assert.Equal("Ann", read.Recipients[0].Name);
+			// a deleted occurrence is none; the days around it keep theirs
+			meeting.RecurrencePattern.GetOccurrence(start.AddDays(2)).Delete();
+			Assert.Null(meeting.RecurrencePattern.GetOccurrence(start.AddDays(2)));
+			Assert.NotNull(meeting.RecurrencePattern.GetOccurrence(start.AddDays(3)));
 			read.Delete();
 		}
 

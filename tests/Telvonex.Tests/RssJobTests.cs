@@ -299,6 +299,11 @@ namespace Brinora.Telvonex.Tests
 			Sure(() => item.Content != null && item.Content.Content == "Ships & boats" && !item.Content.IsFullText, "original");
 			Ui(() => view.CommandFired((SmartCommand)Get(view, "fViewFullTextBodyCmd"), new SmartCommandEventArgs()));
 			Sure(() => item.Content.Content == "The full story." && item.Content.IsFullText, "full text");
+			// an item with no content and no link: its summary
+			RssItem quiet = ItemsOf(feed).Single(i => i.Title == "Quiet day");
+			Ui(() => fRss.OpenItemContentView(quiet));
+			Ui(() => view.CommandFired((SmartCommand)Get(view, "fViewFullTextBodyCmd"), new SmartCommandEventArgs()));
+			Sure(() => quiet.Content != null && quiet.Content.Content == "Nothing new." && quiet.Content.IsFullText, "summary as full text");
 			// the item counts once as read, however often its body comes
 			Assert.Equal("(" + ItemsOf(feed).Count(i => !i.Viewed) + ")", feed.AdditionalInfoText);
 		}
