@@ -152,6 +152,7 @@ namespace InTheHand
                     VarEnum.VT_I4, 0, null, null, pvargResult);
 
                 // Check the return value
+                if (hr < 0) Marshal2.FreeHGlobal(pvargResult);
                 Marshal2.ThrowExceptionForHR(hr);
 
                 // Read the method's return value from *(int*)(pvargResult+8)
@@ -193,6 +194,7 @@ namespace InTheHand
                     VarEnum.VT_I4, 0, null, null, pvargResult);
 
                 // Check the return value
+                if (hr < 0) Marshal2.FreeHGlobal(pvargResult);
                 Marshal2.ThrowExceptionForHR(hr);
 
                 // Read the method's return value from *(int*)(pvargResult+8)
@@ -246,6 +248,7 @@ namespace InTheHand
 					new short[] { (short)VarEnum.VT_I4 }, ppvarg, pvargResult);
 
 				// Check for error
+				if (hr < 0) Marshal2.FreeHGlobal(ppvarg[0]);
 				Marshal2.ThrowExceptionForHR(hr);
 
 				// Get return value
@@ -273,7 +276,7 @@ namespace InTheHand
 							value = System.Runtime.InteropServices.Marshal.ReadInt32(ppvarg[0], 16);
 							break;
 						case VarEnum.VT_BOOL:
-							int retBool = System.Runtime.InteropServices.Marshal.ReadInt32(ppvarg[0], 16);
+							int retBool = System.Runtime.InteropServices.Marshal.ReadInt16(ppvarg[0], 16);
 							value = (retBool == 0 ? false : true);
 							break;
 						case VarEnum.VT_VARIANT:
@@ -378,12 +381,12 @@ namespace InTheHand
 		/// <param name="disposing"></param>
 		protected virtual void Dispose(bool disposing)
 		{
-			if (this.pointer != IntPtr.Zero)
+			lock (this)
 			{
 				// Offset 8 is the third 4-byte v-table slot, IUnknown::Release. Its result is a
 				// reference count rather than an HRESULT and is ignored. InvokePreserveSig
 				// re-enters this lock, which Monitor allows.
-				lock (this)
+				if (this.pointer != IntPtr.Zero)
 				{
 					// Release ref to com object
 					this.InvokePreserveSig(8);
