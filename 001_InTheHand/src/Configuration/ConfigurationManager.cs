@@ -19,7 +19,7 @@ namespace InTheHand.Configuration
 	public class ConfigurationManager
 	{
 		private ConfigurationManager() { }
-		private static ReadOnlyNameValueCollection appSettings;
+		private static volatile ReadOnlyNameValueCollection appSettings;
 
 		/// <summary>
 		/// Types added for compatibility with the full .NET Framework
@@ -33,7 +33,9 @@ namespace InTheHand.Configuration
 				{
 					lock (typeof(ConfigurationManager))
 					{
-						appSettings = new ReadOnlyNameValueCollection();
+						if (appSettings != null)
+							return appSettings;
+						ReadOnlyNameValueCollection settings = new ReadOnlyNameValueCollection();
 						string codeBase = InTheHand.Reflection.Assembly2.GetEntryAssembly().GetName().CodeBase;
 						// The device gives the code base as a path, the desktop as a file URI.
 						if (codeBase.StartsWith("file:"))
@@ -58,14 +60,15 @@ namespace InTheHand.Configuration
 
 										// Add appends to an existing key, so entries a=1 and a=2
 										// read back as "1,2".
-										appSettings.Add(key, value);
+										settings.Add(key, value);
 									}
 									catch { }
 								}
 							}
 
 						}
-						appSettings.IsReadOnly = true;
+						settings.IsReadOnly = true;
+						appSettings = settings;
 					}
 				}
 				return appSettings;
