@@ -35,6 +35,8 @@ namespace InTheHand
 			// For example 1 January 1900 at 12:00 is 2 days and 12 hours after the base date,
 			// giving 2.5.
 			result = (dt - baseDate).TotalDays;
+			if (result < 0)
+				result = (dt.Date - baseDate).TotalDays - dt.TimeOfDay.TotalDays;
 
 			return result;
 		}
@@ -49,6 +51,8 @@ namespace InTheHand
 			// Reverses ToOADate, so 2.5 gives 1 January 1900 12:00; AddDays rounds to the nearest
 			// millisecond and throws ArgumentOutOfRangeException when the result falls outside
 			// DateTime's range.
+			if (d < 0)
+				d = Math.Truncate(d) - (d - Math.Truncate(d));
 			return baseDate.AddDays(d);
 		}
 
