@@ -29,7 +29,7 @@ namespace InTheHand.Runtime.InteropServices.ComTypes
 
 			STATSTG stats;
 			stream.Stat(out stats, 1);
-			// Length reports this captured size; Write and SetLength do not update it.
+			// Length reports this captured size; SetLength updates it, Write does not.
 			size = stats.cbSize;
 		}
 
@@ -114,6 +114,7 @@ namespace InTheHand.Runtime.InteropServices.ComTypes
 		public override void SetLength(long value)
 		{
 			stream.SetSize(value);
+			size = value;
 		}
 
 		public override void Write(byte[] buffer, int offset, int count)
