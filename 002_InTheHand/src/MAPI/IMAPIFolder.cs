@@ -29,7 +29,7 @@ namespace InTheHand.MAPI {
 			Int32 lpProgress, UInt32 ulFlags ) {
 			GCHandle hndlpMessage = GCHandleHelper.Alloc( lpMsgList );
 			try {
-				base.Invoke( 84, hndlpMessage, 0, 0, 0 );
+				base.Invoke( 84, hndlpMessage, ulUIParam, lpProgress, ulFlags );
 			} finally {
 				hndlpMessage.Free();
 			}
