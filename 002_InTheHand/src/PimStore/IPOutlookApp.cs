@@ -108,6 +108,7 @@ namespace InTheHand.PimStore
                     return;
                 }
 
+                Marshal2.Release(unknown);
                 ppPOutlookItem = null;
             }
             finally
