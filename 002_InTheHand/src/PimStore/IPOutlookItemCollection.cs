@@ -50,12 +50,13 @@ namespace InTheHand.PimStore
 				return task;
 			}
 
+			Marshal2.Release(pItem);
 			return null;
 		}
 
 		public void Add(out object ppolItem)
 		{
-			IntPtr pItem = (IntPtr)PropertyGet(28, InTheHand.Runtime.InteropServices.VarEnum.VT_I4);
+			IntPtr pItem = new IntPtr((int)PropertyGet(28, InTheHand.Runtime.InteropServices.VarEnum.VT_I4));
 			ppolItem = GetClass(pItem);
 		}
 
