@@ -64,7 +64,7 @@ namespace InTheHand.PimStore
 			{
 				byte[] notification = new byte[20];
 				
-				BitConverter.GetBytes(24).CopyTo(notification, 0);
+				BitConverter.GetBytes(notification.Length).CopyTo(notification, 0);
 				// The same notification block, with this window's handle at offset 4, is passed to
 				// all three opens.
 				BitConverter.GetBytes((int)Hwnd).CopyTo(notification, 4);
