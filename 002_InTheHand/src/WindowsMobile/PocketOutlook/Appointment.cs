@@ -601,7 +601,7 @@ namespace InTheHand.WindowsMobile.PocketOutlook
                 }
                 else
                 {
-                    throw new ArgumentOutOfRangeException("Duration property must be less than 31 days.");
+                    throw new ArgumentOutOfRangeException("value", "Duration property must be less than 31 days.");
                 }
                 if (DurationChanged != null)
                 {
