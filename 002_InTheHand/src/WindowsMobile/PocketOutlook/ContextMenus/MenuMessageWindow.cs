@@ -114,9 +114,10 @@ namespace InTheHand.WindowsMobile.PocketOutlook.ContextMenus
 
 		static void MessagePump()
 		{
-			newWindow = new MenuMessageWindow();
-			windows.Add(newWindow.Hwnd);
+			MenuMessageWindow firstWindow = new MenuMessageWindow();
+			windows.Add(firstWindow.Hwnd);
 			pumping = true;
+			newWindow = firstWindow;
 			
 			InTheHand.WindowsCE.NativeMethods.MSG msg;
 			// GetMessage returns false on WM_QUIT, which ends the loop. WM_NEWWINDOW is handled
@@ -126,16 +127,23 @@ namespace InTheHand.WindowsMobile.PocketOutlook.ContextMenus
 			{
 				if (msg.message == WM_NEWWINDOW)
 				{
-					newWindow = new MenuMessageWindow();
-					windows.Add(newWindow.Hwnd);
+					MenuMessageWindow addedWindow = new MenuMessageWindow();
+					windows.Add(addedWindow.Hwnd);
+					newWindow = addedWindow;
 				}			
 				else
 					InTheHand.WindowsCE.NativeMethods.DispatchMessage(ref msg);
 
+				// A handler that stopped the pump leaves the loop here, because its WM_QUIT went
+				// to the window it disposed and is discarded with it.
+				if (pumpThread != Thread.CurrentThread)
+					break;
+
 				Thread.Sleep(500);
 			}
 
-			pumping = false;
+			if (pumpThread == Thread.CurrentThread)
+				pumping = false;
 		}
 
 
@@ -148,9 +156,13 @@ namespace InTheHand.WindowsMobile.PocketOutlook.ContextMenus
 				message.Msg = WM_QUIT;
 				Microsoft.WindowsCE.Forms.MessageWindow.PostMessage(ref message);
 
-				// Blocks, polling every 100 ms, until the pump loop has exited.
-				while (pumping == true)
-					Thread.Sleep(100);
+				// Blocks, polling every 100 ms, until the pump loop has exited, unless called on
+				// the pump thread itself, whose loop exits once the current message returns.
+				if (Thread.CurrentThread == pumpThread)
+					pumping = false;
+				else
+					while (pumping == true)
+						Thread.Sleep(100);
 			
 				pumpThread = null;
 			}		
