@@ -34,6 +34,7 @@ namespace InTheHand.WindowsMobile.PocketOutlook
                         System.Runtime.InteropServices.Marshal.WriteInt32(value, 2 * 4, 3);
                         item.SetProps(0, 1, value);
                         Marshal2.ReleaseComObject(item);
+                        Marshal2.FreeHGlobal(value);
                     }
                 }
             }
