@@ -1442,7 +1442,7 @@ namespace InTheHand.WindowsMobile.PocketOutlook.MessageInterception
             }
         }
 
-        internal void Register(RegistryKey key)
+        internal override void Register(RegistryKey key)
         {
             // The base writes match values only when comparisonValue is non-null, but the field
             // name below is always written.
