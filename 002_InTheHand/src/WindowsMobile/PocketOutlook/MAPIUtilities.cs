@@ -102,6 +102,7 @@ namespace InTheHand.WindowsMobile.PocketOutlook {
 			for( int i = 0; i < valCount; i++ ) {
 				retVal[i] = PropertyValue.FromHGlobal( (IntPtr)( valPtrs.ToInt32() + ( 16 * i ) ) );
 			}
+			NativeMethods.FreeProws( ptr );
 			return retVal;
 		}
 
@@ -115,8 +116,12 @@ namespace InTheHand.WindowsMobile.PocketOutlook {
 		internal static void SetSingleProperty( IMAPIProp o, UInt32 property, object value ) {
 			IntPtr mem = NativeMethods.AllocMapi( 16 );
 			PropertyValue pv = new PropertyValue( property, value );
-			pv.ToHGlobal( mem );
-			o.SetProps( 1, mem, 0 );
+			try {
+				pv.ToHGlobal( mem );
+				o.SetProps( 1, mem, 0 );
+			} finally {
+				NativeMethods.MAPIFreeBuffer( mem );
+			}
 		}
 
 		internal static string GetMessageBody( IMessage message ) {
