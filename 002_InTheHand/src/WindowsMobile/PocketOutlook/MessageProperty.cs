@@ -9,6 +9,8 @@ namespace InTheHand.WindowsMobile.PocketOutlook
         Body = 0,
         /// <summary>The sender's address.</summary>
         Sender = 1,
+        /// <summary>The message's subject.</summary>
+        Subject = 2,
         /// <summary>A recipient's display name (PR_DISPLAY_NAME).</summary>
         DisplayName = 0x3001001F,
         /// <summary>A recipient's address (PR_EMAIL_ADDRESS).</summary>

@@ -41,7 +41,7 @@ namespace InTheHand.WindowsMobile.PocketOutlook.MessageInterception
                         this.property = MessageProperty.Body;
                         return;
                     case "Subject":
-                        this.property = MessageProperty.Body;
+                        this.property = MessageProperty.Subject;
                         return;
                     case "Sender":
                         this.property = MessageProperty.Sender;
