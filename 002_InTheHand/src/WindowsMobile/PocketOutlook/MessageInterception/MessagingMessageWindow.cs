@@ -96,12 +96,15 @@ namespace InTheHand.WindowsMobile.PocketOutlook.MessageInterception
 		{
 			// Only pumped windows are listed. Disposing the last one posts WM_QUIT and waits for
 			// the pump to end before its handle is removed.
-			if (windows.Contains(Hwnd))
+			lock (windows)
 			{
-				if (windows.Count == 1)
-					StopMessagePump();
+				if (windows.Contains(Hwnd))
+				{
+					if (windows.Count == 1)
+						StopMessagePump();
 	
-				windows.Remove(Hwnd);
+					windows.Remove(Hwnd);
+				}
 			}
 			
 			base.Dispose();
@@ -111,9 +114,11 @@ namespace InTheHand.WindowsMobile.PocketOutlook.MessageInterception
 
 		static void MessagePump()
 		{
-			newWindow = new MessagingMessageWindow();
-			windows.Add(newWindow.Hwnd);
+			MessagingMessageWindow first = new MessagingMessageWindow();
+			lock (windows)
+				windows.Add(first.Hwnd);
 			pumping = true;
+			newWindow = first;
 			
 			InTheHand.WindowsCE.NativeMethods.MSG msg;
 			while (InTheHand.WindowsCE.NativeMethods.GetMessage(out msg, IntPtr.Zero, 0, 0))
@@ -122,16 +127,24 @@ namespace InTheHand.WindowsMobile.PocketOutlook.MessageInterception
 				// procedure.
 				if (msg.message == WM_NEWWINDOW)
 				{
-					newWindow = new MessagingMessageWindow();
-					windows.Add(newWindow.Hwnd);
+					MessagingMessageWindow created = new MessagingMessageWindow();
+					lock (windows)
+						windows.Add(created.Hwnd);
+					newWindow = created;
 				}			
 				else
 					InTheHand.WindowsCE.NativeMethods.DispatchMessage(ref msg);
 
+				// A handler that stopped the pump leaves the loop here, because its WM_QUIT went
+				// to the window it disposed and is discarded with it.
+				if (pumpThread != Thread.CurrentThread)
+					break;
+
 				Thread.Sleep(500);
 			}
 
-			pumping = false;
+			if (pumpThread == Thread.CurrentThread)
+				pumping = false;
 		}
 
 
@@ -144,8 +157,13 @@ namespace InTheHand.WindowsMobile.PocketOutlook.MessageInterception
 				message.Msg = WM_QUIT;
 				Microsoft.WindowsCE.Forms.MessageWindow.PostMessage(ref message);
 
-				while (pumping == true)
-					Thread.Sleep(100);
+				// Blocks, polling every 100 ms, until the pump loop has exited, unless called on
+				// the pump thread itself, whose loop exits once the current message returns.
+				if (Thread.CurrentThread == pumpThread)
+					pumping = false;
+				else
+					while (pumping == true)
+						Thread.Sleep(100);
 			
 				pumpThread = null;
 			}		
