@@ -18,6 +18,16 @@ namespace InTheHand.WindowsMobile.PocketOutlook
             return value == null ? value : value.Replace("\"", "");
         }
 
+        private static string AttachArguments(string[] attachments)
+        {
+            string result = "";
+            foreach (string attachment in attachments)
+            {
+                result += " -attach \"" + RemoveQuotes(attachment) + "\"";
+            }
+            return result;
+        }
+
         public static void SwitchToAccount(Account account)
         {
             SwitchToAccount(account.Name);
@@ -67,12 +77,12 @@ namespace InTheHand.WindowsMobile.PocketOutlook
 
         public static void DisplayComposeForm(string accountName, string toAddresses, string subject, string body, string[] attachments)
         {
-            Process.Start(appName, "-service \"" + RemoveQuotes(accountName) + "\" -to \"" + RemoveQuotes(toAddresses) + "\" -subject \"" + RemoveQuotes(subject) + "\" -body \"" + RemoveQuotes(body) + "\" -attach \"" + RemoveQuotes(attachments[0]) + "\"");
+            Process.Start(appName, "-service \"" + RemoveQuotes(accountName) + "\" -to \"" + RemoveQuotes(toAddresses) + "\" -subject \"" + RemoveQuotes(subject) + "\" -body \"" + RemoveQuotes(body) + "\"" + AttachArguments(attachments));
         }
 
         public static void DisplayComposeForm(string accountName, string toAddresses, string ccAddresses, string bccAddresses, string subject, string body, string[] attachments)
         {
-            Process.Start(appName, "-service \"" + RemoveQuotes(accountName) + "\" -to \"" + RemoveQuotes(toAddresses) + "\" -cc \"" + RemoveQuotes(ccAddresses) + "\" -bcc \"" + RemoveQuotes(bccAddresses) + "\" -subject \"" + RemoveQuotes(subject) + "\" -body \"" + RemoveQuotes(body) + "\" -attach \"" + RemoveQuotes(attachments[0]) + "\"");
+            Process.Start(appName, "-service \"" + RemoveQuotes(accountName) + "\" -to \"" + RemoveQuotes(toAddresses) + "\" -cc \"" + RemoveQuotes(ccAddresses) + "\" -bcc \"" + RemoveQuotes(bccAddresses) + "\" -subject \"" + RemoveQuotes(subject) + "\" -body \"" + RemoveQuotes(body) + "\"" + AttachArguments(attachments));
         }
 
         [DllImport("cemapi.dll", SetLastError = true)]
