@@ -184,8 +184,9 @@ namespace InTheHand.WindowsMobile.PocketOutlook
 
                 // Check to see if Dispose has already been called. 
                 if (disposed == true)
-                    throw new ObjectDisposedException("OutlookSession", "OutlookSession was already disposed");
+                    return;
 
+                disposed = true;
                 MAPIUtilities.DecrementStaticMailStoreRefCount();
                 Utilities.DecrementStaticPoomStoreRefCount();
             }
