@@ -298,7 +298,9 @@ namespace InTheHand.WindowsMobile.PocketOutlook
             if (this.SupportsDst)
             {
                 DaylightTime daylightTime = GetDaylightChanges(time.Year);
-                if (time >= daylightTime.Start && time < daylightTime.End)
+                if (daylightTime.Start <= daylightTime.End
+                    ? (time >= daylightTime.Start && time < daylightTime.End)
+                    : (time >= daylightTime.Start || time < daylightTime.End))
                 {
                     return TimeSpan.FromMinutes(-(this.Bias + this.DaylightBias));
                 }
