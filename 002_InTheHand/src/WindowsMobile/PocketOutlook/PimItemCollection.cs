@@ -64,7 +64,7 @@ namespace InTheHand.WindowsMobile.PocketOutlook
         protected internal virtual void Dispose(bool disposing)
         {
             if (disposed == true)
-                throw new ObjectDisposedException("PimItemCollection", "PimItemCollection is already disposed");
+                return;
 
             disposed = true;
             if (collection != null)
@@ -228,8 +228,6 @@ namespace InTheHand.WindowsMobile.PocketOutlook
                 colName = "[" + propertyName + "]";
             }
             collection.Sort(colName, descending);
-            if (listChanged != null)
-                listChanged(this, new ListChangedEventArgs(ListChangedType.Reset, null));
             isSorted = true;
             sortDirection = descending == true ? ListSortDirection.Descending : ListSortDirection.Ascending;
             switch (folder.folderType)
@@ -250,10 +248,12 @@ namespace InTheHand.WindowsMobile.PocketOutlook
                     break;
 
                 default:
+                    OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, null));
                     return false;
 
             }
 
+            OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, null));
             return true;
         }
 
@@ -347,8 +347,8 @@ namespace InTheHand.WindowsMobile.PocketOutlook
             int index;
             if (Utilities.IsMagneto == true)
             {
-                GetItemIndexFromOid(GetHashCode(), id.poomId, out index);
-                return index;
+                int hr = GetItemIndexFromOid(Marshal2.GetIUnknownForObject(collection).ToInt32(), id.poomId, out index);
+                return (hr == 0) ? index : -1;
             }
             else
             {
@@ -605,7 +605,7 @@ namespace InTheHand.WindowsMobile.PocketOutlook
         {
             // Validate the arguments.
             if (array == null)
-                throw new ArgumentNullException("Null array reference", "array");
+                throw new ArgumentNullException("array", "Null array reference");
             if (index < 0)
                 throw new ArgumentOutOfRangeException("Index is out of range");
             if (array.Rank > 1)
@@ -784,7 +784,9 @@ namespace InTheHand.WindowsMobile.PocketOutlook
                 return -1;
             }
             PimItem item = this.CreateItem(obj);
-            return this.IndexOf(item);
+            int index = this.IndexOf(item);
+            item.Dispose();
+            return index;
         }
 
 
