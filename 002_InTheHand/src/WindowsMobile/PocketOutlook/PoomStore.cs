@@ -117,7 +117,7 @@ namespace InTheHand.WindowsMobile.PocketOutlook
 		{
 			if (disposed)
 			{
-				throw new ObjectDisposedException("PoomStore", "PoomStore is already disposed");
+				return;
 			}
 
 			if (disposing)
