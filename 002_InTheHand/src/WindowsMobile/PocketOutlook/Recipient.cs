@@ -69,6 +69,10 @@ namespace InTheHand.WindowsMobile.PocketOutlook
                 {
                     this.address = addr.Substring(start + 1, end - start - 1);
                 }
+                else
+                {
+                    this.address = addr.Trim();
+                }
             }
             else
             {
