@@ -194,7 +194,7 @@ namespace InTheHand.WindowsMobile.PocketOutlook
 		{
 			get
 			{
-				return false;
+				return true;
 			}
 		}
 
@@ -222,7 +222,7 @@ namespace InTheHand.WindowsMobile.PocketOutlook
 		{
 			get
 			{
-				return null;
+				return this;
 			}
 		}
 
