@@ -146,15 +146,21 @@ namespace InTheHand.WindowsMobile.PocketOutlook
                 int MessageId;
                 int hr;
 
-                foreach (Recipient R in To)
+                try
                 {
-                    hr = smsService.SendMessage(R.Address, Body, requestDeliveryReport, out MessageId);
-                    if (hr != 0)
+                    foreach (Recipient R in To)
                     {
-                        MAPIUtilities.ThrowCorrectSmsException(hr);
+                        hr = smsService.SendMessage(R.Address, Body, requestDeliveryReport, out MessageId);
+                        if (hr != 0)
+                        {
+                            MAPIUtilities.ThrowCorrectSmsException(hr);
+                        }
                     }
                 }
-                smsService.Close();
+                finally
+                {
+                    smsService.Close();
+                }
             }
         }
 
