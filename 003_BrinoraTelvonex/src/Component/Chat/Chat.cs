@@ -182,10 +182,11 @@ namespace Brinora.Telvonex.Component.Chat
     {
       try
       {
-        CameraCaptureDialog dialog = new CameraCaptureDialog();
+        using (CameraCaptureDialog dialog = new CameraCaptureDialog())
+        {
         dialog.Owner = null;
         dialog.InitialDirectory = @"\My Documents\Telvonex images";
-        dialog.DefaultFileName = DateTime.Now.ToString() + ".jpg";
+        dialog.DefaultFileName = DateTime.Now.ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture) + ".jpg";
         dialog.Title = "Captured by Telvonex";
         dialog.Resolution = new Size(160, 120);
         dialog.Mode = CameraCaptureMode.Still;
@@ -196,6 +197,7 @@ namespace Brinora.Telvonex.Component.Chat
           imageData = IOUtils.ReadImageData(dialog.FileName);
           if (imageData != null)
             fComponent.RequestSendSnapshot(fSession, imageData);
+        }
         }
       }
       catch (System.Exception)
