@@ -207,7 +207,7 @@ namespace Brinora.Telvonex.Component.Chat
 
 			protected override void OnPaint(PaintEventArgs e)
 			{
-				using(Graphics g = e.Graphics)
+				Graphics g = e.Graphics;
 				{
 					g.Clear(ColorScheme.CanvasBack);
 					DrawBtn(g);
@@ -244,7 +244,7 @@ namespace Brinora.Telvonex.Component.Chat
 			protected override void OnMouseUp(MouseEventArgs e)
 			{
 				base.OnMouseUp (e);								
-				if (fSendBtnRgn.Contains(e.X,e.Y))
+				if (fPressedOnBtn && fSendBtnRgn.Contains(e.X,e.Y))
 				{					
 					OnKeyDown(new KeyEventArgs(Keys.Return));
 				}
