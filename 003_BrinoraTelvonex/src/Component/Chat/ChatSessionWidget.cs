@@ -123,7 +123,7 @@ namespace Brinora.Telvonex.Component.Chat
 								}
 							}
 							else {
-								if ((x <= e.X) && (e.X <= (x + dx)))
+								if ((x <= e.X) && (e.X < (x + dx)))
 								{
 									fComponent.OpenSessionAt(i);
 								}
