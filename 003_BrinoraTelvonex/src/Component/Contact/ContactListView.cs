@@ -151,7 +151,7 @@ namespace Brinora.Telvonex.Component.Contact
 
         protected override bool CanEditEntry
         {
-            get { return fOnSelectedCallback==null && ((ContactItem) SelectedEntry).CanEdit; }
+            get { ContactItem item = SelectedEntry as ContactItem; return fOnSelectedCallback==null && item != null && item.CanEdit; }
         }
 
         protected override bool CanDeleteEntry
