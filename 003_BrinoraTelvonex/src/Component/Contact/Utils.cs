@@ -29,12 +29,12 @@ namespace Brinora.Telvonex.Component.Contact
             } 
             else if (name.IndexOf(' ')!=-1) 
             {
-                string[] parts = name.Split(' ');
+                string[] parts = name.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
                 if (parts.Length>1) 
                 {
-                    lastName = parts[1].Trim();
-                    firstName = parts[0].Trim();
+                    lastName = parts[parts.Length-1].Trim();
+                    firstName = String.Join(" ", parts, 0, parts.Length-1).Trim();
                 } 
                 else if (parts.Length==1) 
                 {
