@@ -266,7 +266,7 @@ namespace Brinora.Telvonex.Component.Email
 				
 				if (!MoApp.INST.Communicator.IsOnline)
 					MoApp.INST.PopOnlineOnlyFeatureDlg();
-				if (ValiateField())
+				else if (ValiateField())
 				{
 					IsDirty = false;
                     if (IsSimpleNewAccount)
@@ -280,7 +280,7 @@ namespace Brinora.Telvonex.Component.Email
 			{				
 				if (!MoApp.INST.Communicator.IsOnline)
 					MoApp.INST.PopOnlineOnlyFeatureDlg();
-				if (ValiateField())
+				else if (ValiateField())
 				{
 					IsDirty = false;
 					fAccount.EmailAddr = fTextBoxMailAddr.Text;
