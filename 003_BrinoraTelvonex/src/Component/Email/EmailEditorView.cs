@@ -157,7 +157,7 @@ namespace Brinora.Telvonex.Component.Email
 			fTextBoxBody = SmartTextBox.CreateWordWrapTextBox();
 			fTextBoxBody.Font = SmartCanvas.Font;
 			fTextBoxBody.Height = Renderer.VisibleRgnHeight >> 1;			
-            fTextBoxAttachment.InputMode = InputMode.T9;
+            fTextBoxBody.InputMode = InputMode.T9;
 			Add(fTextBoxBody);
 
 			LayoutWidget();
