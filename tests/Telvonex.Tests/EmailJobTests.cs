@@ -331,6 +331,21 @@ namespace Brinora.Telvonex.Tests
 			Assert.True(mail.ToBeDelivered);
 			Fire("fCmdGoOnline");
 			Sure(() => mail.Status == EmailStatus.DELIVERED, "resent when online");
+			// a mail the server could not send is sent again by the list's Resend
+			EmailEditorView editor = Compose();
+			SetText(editor, "fTextBoxTO", DAVE);
+			Call2(editor, "OnAttachmentSelected", "bob" + Postfix + "/docs/later.txt", "later.txt", 5, Component.Files.FileSelectedType.REMOTE);
+			Mail failed = ToEdit(editor);
+			Command(editor, "SEND");
+			BoxKey("EMAIL_SEND_RETRIEVE_ATTACHMENT_ERR");
+			Assert.True(failed.IsErroneous);
+			Put("docs/later.txt", System.Text.Encoding.ASCII.GetBytes("later"));
+			Ui(() => fEmail.OpenMainView());
+			EmailListView list = Top<EmailListView>();
+			int at = Array.IndexOf(Entries(list), failed);
+			Ui(() => ((SmartListControl)Get(list, "fListCtrl")).SelectedItemIdx = at);
+			Command(list, "RESEND");
+			Sure(() => failed.Status == EmailStatus.DELIVERED, "resent after the error");
 		}
 
 		public void DeleteMail()

@@ -127,7 +127,7 @@ namespace Brinora.Telvonex.Component.Email
             if (email != null)
             {
                 
-                if (email.IsDraft || email.ToBeDelivered)
+                if (email.IsDraft || email.ToBeDelivered || email.IsErroneous)
                 {
                     fComponent.SendEmail(email);
                 }
@@ -163,7 +163,9 @@ namespace Brinora.Telvonex.Component.Email
 
             if (prevEmail == null || curEmail == null ||
                 prevEmail.IsIncoming != curEmail.IsIncoming ||
-                prevEmail.IsDraft != curEmail.IsDraft)
+                prevEmail.IsDraft != curEmail.IsDraft ||
+                (prevEmail.ToBeDelivered || prevEmail.IsErroneous) !=
+                (curEmail.ToBeDelivered || curEmail.IsErroneous))
                 UpdateMenu();
         }
 
