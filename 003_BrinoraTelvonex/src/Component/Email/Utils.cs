@@ -12,7 +12,7 @@ namespace Brinora.Telvonex.Component.Email {
   public class Utils {
     public static readonly char[] DELIM_ARR = DELIM.ToCharArray();
 
-    private static readonly Regex REGEX_EMAIL_ADDR = new Regex(@"\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*");
+    private static readonly Regex REGEX_EMAIL_ADDR = new Regex(@"^\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*$");
 
     public const string DELIM = ", ";
 
@@ -32,8 +32,8 @@ namespace Brinora.Telvonex.Component.Email {
       string[] contacts = str.Split(DELIM_ARR);
       if ( contacts.Length == 0 )
         throw new ArgumentNullException("null contact");
-      foreach ( string contact in contacts ) {
-        contact.Trim();
+      foreach ( string rawContact in contacts ) {
+        string contact = rawContact.Trim();
         if ( !AbstractStringResources.IsEmptyString(contact) ) {
           if ( !REGEX_EMAIL_ADDR.IsMatch(contact, 0) )
             throw new EmailException("The given email address is invalid");
