@@ -22,12 +22,16 @@ namespace Brinora.Telvonex.Tests
 			new OrganizerScenarios(); // bob online, his agent started
 			FieldInfo agent = typeof(OrganizerScenarios).GetField("gAgent", BindingFlags.NonPublic | BindingFlags.Static);
 			DiskList disks = (DiskList)Get(MoApp.INST.ComponentManager.GetComponent("FILES"), "fAllDisks");
+			DiskList remote = (DiskList)Get(MoApp.INST.ComponentManager.GetComponent("FILES"), "fRemoteDisks");
 			System.Func<bool> listed = () => { lock (disks.SyncRoot) return Enumerable.Range(0, disks.Count).Any(i => disks[i] is DesktopDisk); };
+			System.Func<bool> moSpace = () => { lock (disks.SyncRoot) return Enumerable.Range(0, remote.Count).Any(i => remote[i].IsMospace); };
 			Assert.True(Wait(listed));
+			Assert.True(moSpace());
 			((DesktopAgent)agent.GetValue(null)).Stop();
 			try
 			{
 				Assert.True(Wait(() => !listed()), "desktop disks kept after the agent stopped");
+				Assert.True(moSpace(), "MoSpace disks dropped with the desktop's");
 			}
 			finally
 			{

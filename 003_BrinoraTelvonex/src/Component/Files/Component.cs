@@ -285,7 +285,14 @@ namespace Brinora.Telvonex.Component.Files
                         i--;
                     }
                 }
-                this.fRemoteDisks.Clear();
+                for (int i = 0; i < this.fRemoteDisks.Count; i++)
+                {
+                    if (this.fRemoteDisks[i].IsDesktop == true)
+                    {
+                        this.fRemoteDisks.RemoveAt(i);
+                        i--;
+                    }
+                }
             }
         }
 
@@ -455,6 +462,7 @@ namespace Brinora.Telvonex.Component.Files
             {
                 if (Logger.IsErrorEnabled)
                     Logger.Error("Download file error", e);
+                fIsDownloading = false;
                 return null;
             }
         }
