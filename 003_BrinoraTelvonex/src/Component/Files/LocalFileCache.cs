@@ -100,6 +100,8 @@ namespace Brinora.Telvonex.Component.Files
             }
             catch(Exception except)
             {
+                if ( fileStream != null )
+                    fileStream.Close();
                 throw except;
             }
         }
