@@ -58,6 +58,7 @@ namespace Brinora.Telvonex.Component.MoChat
             else
                 DataStore.LoadTable(Constants.MOCHAT_UIR_TABLE, typeof(MoContact));
 
+            lock(SyncRoot)
             try
             {
                 fIDContactMap.Clear();
