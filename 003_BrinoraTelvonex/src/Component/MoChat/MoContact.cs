@@ -332,7 +332,7 @@ namespace Brinora.Telvonex.Component.MoChat
         public String ID
         {
             get { return fAccntName; }
-            set { fAccntName = value; }
+            set { fAccntName = value; fShortAccnt = null; }
         }
 
         public String ShortID
@@ -440,7 +440,8 @@ namespace Brinora.Telvonex.Component.MoChat
         }
         public override bool Equals(object obj)
         {
-            return CompareTo(obj) == 0;
+            MoContact contact = obj as MoContact;
+            return (contact != null) && String.Equals(fAccntName, contact.fAccntName);
         }
 
         public override int GetHashCode()
