@@ -14,7 +14,7 @@ namespace Microsoft.WindowsMobile.Forms
 		Still,
 	}
 
-	public class CameraCaptureDialog
+	public class CameraCaptureDialog : System.ComponentModel.Component
 	{
 		private string fileName;
 

@@ -129,7 +129,8 @@ namespace Brinora.Telvonex.Component.MoChat
     {
       try
       {
-        CameraCaptureDialog dlg = new CameraCaptureDialog();
+        using ( CameraCaptureDialog dlg = new CameraCaptureDialog() )
+        {
         dlg.Owner = null;
         dlg.InitialDirectory = "\\Program Files\\telvonex\\";
         dlg.DefaultFileName = "Telvonex_myPict.jpg";
@@ -147,6 +148,7 @@ namespace Brinora.Telvonex.Component.MoChat
             fImgButtonMyPict.Image = new Bitmap(ms);
             LayoutWidget();
           }
+        }
         }
         UpdateMenu();
       }
@@ -215,6 +217,8 @@ namespace Brinora.Telvonex.Component.MoChat
 			else 
 			{
 				MoContact contact = fComponent.MyContact;
+				if ( contact == null )
+					return;
 				contact.Nick = fTxtBoxNick.Text;
 				contact.FullName = fTxtBoxName.Text;
 				contact.Phone = fTxtBoxPhone.Text;
@@ -242,8 +246,12 @@ namespace Brinora.Telvonex.Component.MoChat
     protected override void ContributeMenuCmd(ArrayList cmds)
     {
       cmds.Add(fCmdChangeMyPicture);
-      if ( IOUtils.ReadImage(fComponent.Setting.MyPictFilename) != null )
+      Image pict = IOUtils.ReadImage(fComponent.Setting.MyPictFilename);
+      if ( pict != null )
+      {
+        pict.Dispose();
         cmds.Add(fCmdRemovePicture);
+      }
       base.ContributeMenuCmd(cmds);
     }
 
