@@ -191,6 +191,7 @@ namespace Brinora.Telvonex.Component.MoTalk
       catch ( Exception e )
       {
         if ( Logger.IsErrorEnabled ) Logger.Error( "Read email in Organizer", e );
+        throw;
       }
     }
   }
