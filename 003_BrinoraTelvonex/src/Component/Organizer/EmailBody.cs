@@ -92,13 +92,13 @@ namespace Brinora.Telvonex.Component.Organizer
 		/// <returns></returns>
 		public EmailBody (int fullLeng, int offset, string content) 
 		{
-			if(fFullLeng < 0 || fOffSet < 0 || fOffSet > fFullLeng)
+			if(fullLeng < 0 || offset < 0 || offset > fullLeng)
 				throw new OrganizerException("The given length or offset doestn't fall into valid range");
 
-			this.fFullLeng = fullLeng;
-			this.fOffSet = offset;
 			Key = null; // Assigning a empty string for key. The key will be an integer string once it gets stored in the database
 			Content = content; // Passing the content to property to help maintain the valid range of variables. 
+			this.fFullLeng = fullLeng;
+			this.fOffSet = offset;
 		}
 		
 		/// <summary>
@@ -231,7 +231,7 @@ namespace Brinora.Telvonex.Component.Organizer
 		public string ColNameAt(int idx)
 		{
 			if(idx < NumOfColumn)
-				return Constants.EMAIL_HEADER_DATA_COLUMNS[idx];
+				return Constants.EMAIL_BODY_COLUMNS[idx];
 			 throw new OrganizerException ("Index out of bound: " + idx);
 		}
 		/// <summary>
