@@ -520,10 +520,11 @@ namespace Brinora.Telvonex.Component.Organizer
 		public void ClearEmailsTemp()
 		{
 			fEmails.Clear();
-			foreach (AbstractEmailItem item in Items)
+			foreach (object key in new ArrayList(fItems.Keys))
 			{
+				AbstractEmailItem item = (AbstractEmailItem)fItems[key];
 				if (item.Type == EmailItemType.EMAIL)
-					fItems.Remove(item);
+					fItems.Remove(key);
 			}
 		}
 
