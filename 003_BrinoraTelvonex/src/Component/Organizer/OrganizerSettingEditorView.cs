@@ -79,6 +79,10 @@ namespace Brinora.Telvonex.Component.Organizer
 			{
 				SmartMsgBox.Error(string.Format(StringResources.INST.Get("NUMERIC_ONLY"), StringResources.INST.Get("MAX_EMAIL_COUNT"))).Show();	
 			}
+			catch (OverflowException)
+			{
+				SmartMsgBox.Error(string.Format(StringResources.INST.Get("NUMERIC_ONLY"), StringResources.INST.Get("MAX_EMAIL_COUNT"))).Show();
+			}
 		}
 		
 		
