@@ -35,7 +35,7 @@ public class Constants
 
 	public static readonly String[] ATTACHMENTS_COLUMNS = { "FEED_ID", "ITEM_ID", "TYPE", "LENGTH", "DATA" };
 
-	public static readonly String ATTACHMENTS_COLUMN_TYPE = ATTACHMENTS_COLUMNS[3];
+	public static readonly String ATTACHMENTS_COLUMN_TYPE = ATTACHMENTS_COLUMNS[2];
 
 	public static readonly int[] ATTACHMENTS_KEYS = { 0, 1 };
 
