@@ -43,7 +43,7 @@ namespace Brinora.Telvonex.Component.Rss2 {
             MoApp.INST.ComponentManager.AcitveComponent = fComponent;
 
             // when this view becomes visible, populate it with the populated item list
-            if (NumOfItems == 0 && MoApp.INST.Communicator.IsOnline || fCurFeed.NeedUpdate) {
+            if ((NumOfItems == 0 || fCurFeed.NeedUpdate) && MoApp.INST.Communicator.IsOnline) {
                 LoadItem();
                 if (fCurFeed.NeedUpdate) fCurFeed.NeedUpdate = false;
             }
