@@ -172,7 +172,10 @@ namespace Brinora.Telvonex.Component.Rss2
 				if (this.FeedID == feed.FeedID)
 					return 0;
 				else
-					return this.fTitle.CompareTo(feed.fTitle);
+				{
+					int result = this.fTitle.CompareTo(feed.fTitle);
+					return (result != 0 ? result : this.FeedID.CompareTo(feed.FeedID));
+				}
 			}
 			else
 				return -1;
@@ -185,7 +188,7 @@ namespace Brinora.Telvonex.Component.Rss2
 
 		public override int GetHashCode()
 		{
-			return fTitle.GetHashCode();
+			return fFeedID.GetHashCode();
 		}
 
 		// IStorable
