@@ -190,12 +190,13 @@ namespace Brinora.Telvonex.Component.Rss2
 
 		public override bool Equals(object obj)
 		{
-			return CompareTo(obj) == 0;
+			RssItem comp = obj as RssItem;
+			return comp != null && fItemID == comp.fItemID && fParentFeedID == comp.fParentFeedID;
 		}
 
 		public override int GetHashCode()
 		{
-			return Title.GetHashCode();
+			return fParentFeedID.GetHashCode() ^ fItemID;
 		}
         #endregion
 
@@ -324,10 +325,16 @@ namespace Brinora.Telvonex.Component.Rss2
 						{
 							if (res.IsImage())
 							{
+								try
+								{
 								MemoryStream stream = new MemoryStream(res.Content.Content);
 								System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(stream);
 								al.Add(new SmartDocSection("", Color.Gray, Color.White));
 								al.Add(new SmartDocSection(bmp));
+								}
+								catch (ArgumentException)
+								{
+								}
 							}
 						}
 					}
