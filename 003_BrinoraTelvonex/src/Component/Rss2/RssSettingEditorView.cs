@@ -72,6 +72,10 @@ namespace Brinora.Telvonex.Component.Rss2
 			{
 				SmartMsgBox.Error(string.Format(StringResources.INST.Get("NUMERIC_ONLY"), StringResources.INST.Get("MAX_ITEMS_PER_CHANNEL"))).Show();
 			}
+			catch(System.OverflowException)
+			{
+				SmartMsgBox.Error(string.Format(StringResources.INST.Get("NUMERIC_ONLY"), StringResources.INST.Get("MAX_ITEMS_PER_CHANNEL"))).Show();
+			}
 		}
 
 		protected override bool ShowHeader
