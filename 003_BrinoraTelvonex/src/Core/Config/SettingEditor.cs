@@ -206,10 +206,12 @@ namespace Brinora.Telvonex.Core.Config
             { 
                 IsDirty = false;
                 
-                // Parsed before any other assignment, so a FormatException skips them all. The
-                // renderer gets the value times 60000, for example an entry of 5 gives 300000.
-                fMoApp.Setting.IdleInterval = Int32.Parse(fTxtBoxShowScrnSaver.Text);
-                Renderer.IdleInterval = fMoApp.Setting.IdleInterval * 60000;
+                // Parsed before any other assignment, so a FormatException or OverflowException
+                // skips them all. The renderer gets the value times 60000, for example an entry of
+                // 5 gives 300000; a negative entry counts as -1, as the setting stores it.
+                int idleInterval = Int32.Parse(fTxtBoxShowScrnSaver.Text);
+                Renderer.IdleInterval = checked(Math.Max(idleInterval, -1) * 60000);
+                fMoApp.Setting.IdleInterval = idleInterval;
 
                 fMoApp.Setting.AutoLogin = fChkBoxAutoLogin.Checked;
                 fMoApp.Setting.UseSoundNotify = fChkBoxSound.Checked;
@@ -240,6 +242,10 @@ namespace Brinora.Telvonex.Core.Config
                     fMoApp.Setting.SaveToRegistry();
                     SwitchBack();
                 }   
+            }
+            catch (OverflowException)
+            { 
+                SmartMsgBox.Error(StringResources.INST.Get("NUMERIC_ONLY") + " " + StringResources.INST.Get("SHOW_SCRN_SAVER_AFTER")).Show();
             }
             catch (FormatException)
             { 
