@@ -262,10 +262,13 @@ namespace Brinora.Telvonex.Core
                 // for packet
                 try
                 {
-                    OfflinePacketBuffer.Load();
-                    if(Communicator.IsOnline)
+                    lock(fOfflinePacketBuffer)
                     {
-                        SendAllOfflinePacket();
+                        OfflinePacketBuffer.Load();
+                        if(Communicator.IsOnline)
+                        {
+                            SendAllOfflinePacket();
+                        }
                     }
                 }
                 catch(Exception err)
@@ -312,6 +315,7 @@ namespace Brinora.Telvonex.Core
 
         private void LoginProc(int retryCnt)
         {
+            SmartDialog loginInProgress = null;
             try
             {
                 if(fCommunicator.IsLoginingToServer || fCommunicator.IsOnline)
@@ -319,7 +323,7 @@ namespace Brinora.Telvonex.Core
 
                 fLoginCancelled = false;
 
-                SmartDialog loginInProgress = SmartProgressMsgBox.Progress(StringResources.INST.Get("LOGIN_IN_PROGRESS"), false);
+                loginInProgress = SmartProgressMsgBox.Progress(StringResources.INST.Get("LOGIN_IN_PROGRESS"), false);
                 loginInProgress.Show();
 
                 int cnt = 0;
@@ -393,7 +397,6 @@ namespace Brinora.Telvonex.Core
                     cnt ++;
                 }
                
-                loginInProgress.Close();
             }
             catch(Exception err)
             {
@@ -401,6 +404,11 @@ namespace Brinora.Telvonex.Core
                 {
                     Logger.Error("Error while login", err);
                 }
+            }
+            finally
+            {
+                if (loginInProgress != null)
+                    loginInProgress.Close();
             }
         }
         
@@ -452,7 +460,7 @@ namespace Brinora.Telvonex.Core
                             {
 
                             }
-                            else
+                            else if (result == AuthenticateResult.SUCCEEDED)
                             {
                                 PostLoginSucceeded();
                                 reConnected = true;
@@ -480,6 +488,8 @@ namespace Brinora.Telvonex.Core
                     }
                     catch(Exception)
                     {
+                        fLoginRetryCnt ++;
+                        Thread.Sleep(LOGIN_RETRY_WAIT);
                     }
                 }
             }
@@ -1061,11 +1071,14 @@ namespace Brinora.Telvonex.Core
             {
                 if(Communicator.IsOnline)
                 {
-                    foreach(IPacket pkt in OfflinePacketBuffer.Packets)
+                    lock(fOfflinePacketBuffer)
                     {
-                        Communicator.Send(pkt);
+                        foreach(IPacket pkt in OfflinePacketBuffer.Packets)
+                        {
+                            Communicator.Send(pkt);
+                        }
+                        OfflinePacketBuffer.Clear();
                     }
-                    OfflinePacketBuffer.Clear();
                 }
             }
         }
