@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 
 namespace Brinora.Telvonex.Native
 {
-	[StructLayout (LayoutKind.Sequential)]
+	[StructLayout (LayoutKind.Sequential, Pack = 2)]
 	struct BITMAPFILEHEADER
 	{
 		public UInt16 bfType;
