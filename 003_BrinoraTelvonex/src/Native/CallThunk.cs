@@ -168,15 +168,15 @@ namespace Brinora.Telvonex.Native
 				r6=numarg-4;
 			r6++;
 			int 	codesize=0;
-			// Code words are written from word 0 upward through codesize, and word 28 later
-			// receives the target address.
-			int 	pc=28;
+			// Code words are written from word 0 upward through codesize, and word pc (28, or
+			// just past the code when it is longer) later receives the target address.
+			int 	pc=Math.Max(28, 20+3*(r6-1));
 			CallTemplate[codesize++]=0xe1a0c00d;
 			CallTemplate[codesize++]=0xe92d0003;
 			CallTemplate[codesize++]=0xe92d5800;
 			CallTemplate[codesize++]=(uint)(0xe24dd000+r6*4);
-			// Its immediate depends on the distance to word 28: at codesize 4 it adds (28 - 4 - 2)
-			// << 2 = 88.
+			// Its immediate depends on the distance to word pc: with pc 28 at codesize 4 it adds
+			// (28 - 4 - 2) << 2 = 88.
 			CallTemplate[codesize]=(uint)(0xe59f3000+((pc-codesize-2)<<2));
 			codesize++;
 			CallTemplate[codesize++]=(uint)(0xe58d3000+((r6-1)<<2));
@@ -212,8 +212,8 @@ namespace Brinora.Telvonex.Native
 			CallTemplate[codesize++]=0xe1a0f00b;
 			CallTemplate[codesize++]=(uint)(0xe28dd000+r6*4);
 			CallTemplate[codesize++]=0xe89da800;
-			// Written after all code words, so the target address lands in word 28 wherever the
-			// code ended.
+			// Written after all code words, so the target address lands in word pc, which lies
+			// past the code.
 			CallTemplate[pc]=(uint)(Int32)pfnTarget;
 			// Each word is written as a 32-bit value at byte offset i * 4.
 			for(int i = 0;i < CallTemplate.Length;i++)
