@@ -55,7 +55,7 @@ namespace Brinora.Telvonex.Native.Net
 
         public int HRESULT
         {
-            get { return Convert.ToInt32(error); }
+            get { return unchecked((int)error); }
         }
         private uint error;
     }
