@@ -47,6 +47,12 @@ namespace Brinora.Telvonex.Native.Net
 		[DllImport("coredll")]
 		private static extern int WNetEnumResource(IntPtr hEnum, ref int lpcCount, IntPtr lpBuffer, ref int lpBufferSize);
 
+		/// <summary>
+		/// WNetCloseEnum
+		/// </summary>
+		[DllImport("coredll")]
+		private static extern int WNetCloseEnum(IntPtr hEnum);
+
 		private const int RESOURCE_CONNECTED		= 1;
 		private const int RESOURCE_GLOBALNET		= 2;
 		private const int RESOURCE_REMEMBERED		= 3;
@@ -122,6 +128,8 @@ namespace Brinora.Telvonex.Native.Net
 			dwFlags += 0x00000001;	//CONNECT_UPDATE_PROFILE
 
 			int nRet = WNetAddConnection3(hwnd, lpNetRes, password, userName, dwFlags);
+			MarshalEx.FreeHLocal(lpNetRes.lpRemoteName);
+			MarshalEx.FreeHLocal(lpNetRes.lpLocalName);
 			if(0 != nRet)
 				throw new Win32Exception(nRet, ((NetworkErrors) nRet).ToString());
 		}
@@ -167,7 +175,10 @@ namespace Brinora.Telvonex.Native.Net
 			int nBufferSize = 0x4000;
 			IntPtr buffer = MarshalEx.AllocHLocal(unchecked((int)nBufferSize));
 			if (buffer == IntPtr.Zero)
+			{
+				WNetCloseEnum(hEnum);
 				throw new System.OutOfMemoryException("There's not enough native memory.");
+			}
 
 			uint dwResultCount = uint.MaxValue;
 			int nResultCount = (int) dwResultCount;
@@ -175,6 +186,7 @@ namespace Brinora.Telvonex.Native.Net
 			ArrayList resources = new ArrayList();
 
 			nRet = WNetEnumResource(hEnum, ref nResultCount, buffer, ref nBufferSize);
+			WNetCloseEnum(hEnum);
 			if(0 == nRet)
 			{
 				IntPtr lpEnum = buffer;
@@ -208,13 +220,18 @@ namespace Brinora.Telvonex.Native.Net
 			
 			IntPtr hEnum = IntPtr.Zero;
 			int nRet = WNetOpenEnum(RESOURCE_GLOBALNET, RESOURCETYPE_ANY, 0, lpNetRes, ref hEnum);
+			MarshalEx.FreeHLocal(lpNetRes.lpRemoteName);
+			MarshalEx.FreeHLocal(lpNetRes.lpLocalName);
 			if(0 != nRet)
 				throw new Win32Exception(nRet, ((NetworkErrors) nRet).ToString());
 
 			int nBufferSize = 0x4000;
 			IntPtr buffer = MarshalEx.AllocHLocal(unchecked((int)nBufferSize));
 			if (buffer == IntPtr.Zero)
+			{
+				WNetCloseEnum(hEnum);
 				throw new System.OutOfMemoryException("There's not enough native memory.");
+			}
 
 			uint dwResultCount = uint.MaxValue;
 			int nResultCount = (int) dwResultCount;
@@ -222,6 +239,7 @@ namespace Brinora.Telvonex.Native.Net
 			ArrayList resources = new ArrayList();
 
 			nRet = WNetEnumResource(hEnum, ref nResultCount, buffer, ref nBufferSize);
+			WNetCloseEnum(hEnum);
 			if(0 == nRet)
 			{
 				IntPtr lpEnum = buffer;
