@@ -40,10 +40,9 @@ namespace Brinora.Telvonex.Native.Net {
 			}
 
 			if (result == ERROR_SUCCESS) {
-				// The entry count is the byte size divided by 52, not numConn. For example, 104
-				// bytes gives 2 entries.
-				RasConnection[] rasConn = new RasConnection[bufSize / RasConnection.SIZE];
-				for (int i = 0; i < bufSize / RasConnection.SIZE; ++i) {
+				// The entry count is numConn, the number of connections the call reports.
+				RasConnection[] rasConn = new RasConnection[numConn];
+				for (int i = 0; i < numConn; ++i) {
 					rasConn[i] = new RasConnection();
 					rasConn[i].FromRaw(buf, RasConnection.SIZE * i);
 				}
