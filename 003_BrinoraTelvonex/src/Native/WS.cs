@@ -23,9 +23,9 @@ namespace Brinora.Telvonex.Native
 		HSCROLL             = 0x00100000,
 		ICONIC              = 0x00100001,
 		MAXIMIZE            = 0x00100002,
-		MAXIMIZEBOX         = 0x00020000,
+		MAXIMIZEBOX         = 0x00010000,
 		MINIMIZE            = 0x00020001,
-		MINIMIZEBOX         = 0x00010000,
+		MINIMIZEBOX         = 0x00020000,
 		OVERLAPPED          = 0x00C00000,
 		OVERLAPPEDWINDOW    = 0x00C00000,
 		/// <summary>
