@@ -155,6 +155,14 @@ namespace Brinora.Telvonex.Net.MoP2P
 			{
 				throw new UnknownPacketException("The package is too short");
 			}
+			catch (System.OverflowException)
+			{
+				throw new UnknownPacketException("The package is too short");
+			}
+			catch (System.ArgumentException)
+			{
+				throw new UnknownPacketException("The package is too short");
+			}
 
 		}
 		
