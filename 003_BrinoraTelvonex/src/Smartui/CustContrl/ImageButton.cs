@@ -23,7 +23,7 @@ namespace Brinora.Telvonex.Smartui.CustContrl
 		bool bFocused;
 
 		/// <summary>
-		/// Created once at the client size of the first paint and reused by every later paint.
+		/// Created at the client size of the first paint and recreated when the client size changes.
 		/// </summary>
 		Bitmap m_bmpOffscreen;
 
@@ -56,8 +56,9 @@ namespace Brinora.Telvonex.Smartui.CustContrl
 		{
 			// a paint that comes after the view took the button off its form has no parent to blend into
 			if (Parent == null) return;
-			if (m_bmpOffscreen==null)
+			if (m_bmpOffscreen==null || m_bmpOffscreen.Width!=this.ClientSize.Width || m_bmpOffscreen.Height!=this.ClientSize.Height)
 			{
+				if (m_bmpOffscreen!=null) m_bmpOffscreen.Dispose();
 				m_bmpOffscreen=new Bitmap(this.ClientSize.Width,this.ClientSize.Height);
 			}
 
@@ -109,8 +110,9 @@ namespace Brinora.Telvonex.Smartui.CustContrl
 				// control.
 				r.Width -= 1;
 				r.Height -= 1;
-				g.DrawRectangle(new Pen(Color.Black), r);
+				using (Pen pen = new Pen(Color.Black)) g.DrawRectangle(pen, r);
 			}
+			g.Dispose();
 			e.Graphics.DrawImage(this.m_bmpOffscreen,0,0);
 
 			base.OnPaint(e);
