@@ -28,7 +28,8 @@ namespace Brinora.Telvonex.Smartui.CustContrl
 		#region Event handlers
 
 		protected override void OnPaint(PaintEventArgs e) {
-			using(Graphics g = e.Graphics) {
+			Graphics g = e.Graphics;
+			{
 				// The top edge is half the spare height, by shifting right once: Height 9 and
 				// thickness 3 give 3.
 				g.FillRectangle(fBrush, 0, (this.Height - fThickness) >>1, this.Width, fThickness);
