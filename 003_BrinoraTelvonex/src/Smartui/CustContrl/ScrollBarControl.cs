@@ -134,8 +134,8 @@ namespace Brinora.Telvonex.Smartui.CustContrl {
 				// Clamps to Minimum through Maximum - LargeChange + 1 so the last page stays full;
 				// with the defaults 0, 100 and 10 the largest value is 91, so setting 95 stores
 				// 91.
-				int valueLegalityConfirmed = value < fMinimum ? fMinimum : value;
-				valueLegalityConfirmed = valueLegalityConfirmed > fMaximum - LargeChange + 1 ? fMaximum - LargeChange + 1 : valueLegalityConfirmed;
+				int valueLegalityConfirmed = value > fMaximum - LargeChange + 1 ? fMaximum - LargeChange + 1 : value;
+				valueLegalityConfirmed = valueLegalityConfirmed < fMinimum ? fMinimum : valueLegalityConfirmed;
 				// The event and the repaint happen only on a real change, so setting the same
 				// value, or one that clamps to it, does nothing.
 				if(valueLegalityConfirmed != fValue) {
