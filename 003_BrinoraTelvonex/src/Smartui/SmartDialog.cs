@@ -293,7 +293,7 @@ namespace Brinora.Telvonex.Smartui {
 				fFooterRegion.Height = DEFAULT_FOOTER_HEIGHT;
 
 			if (!AbstractImageResources.IsEmpty(HeaderImage)) {
-				maxTextWidth -= HeaderImage.Width - HEADER_IMAGE_TEXT_SPACING;
+				maxTextWidth -= HeaderImage.Width + HEADER_IMAGE_TEXT_SPACING;
 			}
 			ArrayList lines = StringUtils.SplitText(Font, Title, maxTextWidth);
 			fTitleLines = (string[])lines.ToArray(typeof(string));
@@ -353,7 +353,8 @@ namespace Brinora.Telvonex.Smartui {
 			// for the title text is then reduced.
 			if (HeaderImage != null) {
 				ImageUtils.DrawImage(g, HeaderImage, x + BOARDER_WIDTH, y, width, height, AbstractImageResources.MASK_IMG_ATTR, HAlign.LEFT, VAlign.CENTER, false);
-				width -= HeaderImage.Width - HEADER_IMAGE_TEXT_SPACING;
+				width -= HeaderImage.Width + HEADER_IMAGE_TEXT_SPACING;
+				x += HeaderImage.Width + HEADER_IMAGE_TEXT_SPACING;
 			}
 
 			int xx = x;
@@ -575,6 +576,7 @@ namespace Brinora.Telvonex.Smartui {
 					// background
 					br = new SolidBrush(fParent.FocusedBtnBorder); // border color
 					g.FillRectangle(br, xx, yy, Width, Height);
+					br.Dispose();
 
 					br = new SolidBrush(ColorScheme.FocusedBtnBack);
 					g.FillRectangle(br, xx + BTN_BOARDER_WIDTH, yy + BTN_BOARDER_WIDTH, ww, hh);
