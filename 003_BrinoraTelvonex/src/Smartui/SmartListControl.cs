@@ -614,8 +614,14 @@ namespace Brinora.Telvonex.Smartui
 
 			set
 			{
-				fSortOrder = value;
-				SortItems();
+				lock (fItemLock)
+				{
+					SmartListItem selected = SelectedItem;
+					fSortOrder = value;
+					SortItems();
+					if (selected != null)
+						fSelectedIdx = fListItems.IndexOf(selected);
+				}
 			}
 		}
 
@@ -1117,7 +1123,7 @@ namespace Brinora.Telvonex.Smartui
 				fScrollBar.Visible = true;
 				fScrollBar.Height = Height;
 				fScrollBar.Location = Location;
-				fScrollBar.X = Width - fScrollBar.Width;
+				fScrollBar.X = X + Width - fScrollBar.Width;
 
 				fInnerContentRegion = RectangleToRenderer;
 				fInnerContentRegion.Width -= fScrollBar.Width;
@@ -1134,6 +1140,17 @@ namespace Brinora.Telvonex.Smartui
 				{
 					ItemAt(i).Width = fInnerContentRegion.Width;
 				}
+			}
+
+			// update the total height
+			lock (fItemLock)
+			{
+				int totalHeight = 0;
+				for (int i = 0; i < fListItems.Count; i++)
+				{
+					totalHeight += ItemAt(i).Height;
+				}
+				fTotalHeight = totalHeight;
 			}
 		}
 
@@ -1558,6 +1575,7 @@ namespace Brinora.Telvonex.Smartui
 				this.fMouseDownOnContent = true; // used when draging the mouse
 
 				this.fViewPortYAtMouseDown = fViewPort.Y;
+				this.fMouseShift = 0;
 				fServeCounter = 0;
 
 				this.fMousePressedTime = Environment.TickCount;
@@ -1671,6 +1689,7 @@ namespace Brinora.Telvonex.Smartui
 
 					speedPerSecond -= shiftDelta * mult; // slow the slide down faster and faster
 					mult++;
+					Thread.Sleep(INERTIA_MID);
 				}
 			}
 		}
