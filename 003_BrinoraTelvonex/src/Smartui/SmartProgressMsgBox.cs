@@ -45,6 +45,11 @@ namespace Brinora.Telvonex.Smartui
             // Invalidate so the box redraws with or without the bar.
             set
             {
+                if (fProgressProvider != null)
+                {
+                    fProgressProvider.ProgressChanged -=
+                        new SmartProgressEventHandler(OnProgressChanged);
+                }
                 fProgressProvider = value;
                 if (fProgressProvider != null)
                 {
@@ -135,12 +140,24 @@ namespace Brinora.Telvonex.Smartui
             base.OnShown();
             // The glow runs only while the box is shown; OnHidden removes the same delegate.
             SmartDrawable.Timer.Subscribe(fTimerCallback);
+            if (fProgressProvider != null)
+            {
+                fProgressProvider.ProgressChanged -=
+                    new SmartProgressEventHandler(OnProgressChanged);
+                fProgressProvider.ProgressChanged +=
+                    new SmartProgressEventHandler(OnProgressChanged);
+            }
         }
 
         protected internal override void OnHidden()
         {
             base.OnHidden();
             SmartDrawable.Timer.Unsubscribe(fTimerCallback);
+            if (fProgressProvider != null)
+            {
+                fProgressProvider.ProgressChanged -=
+                    new SmartProgressEventHandler(OnProgressChanged);
+            }
         }
 
         /// <summary>
