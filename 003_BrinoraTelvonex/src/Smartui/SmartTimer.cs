@@ -107,6 +107,7 @@ namespace Brinora.Telvonex.Smartui
             fTimer = null;
             t.Change(int.MaxValue, int.MaxValue);
             t.Dispose();
+            if (disposing) fUpdateUIMutex.Close();
         } //Dispose
         #endregion
 
@@ -124,12 +125,12 @@ namespace Brinora.Telvonex.Smartui
 
         public void Resume()
         {
-            // With no subscribers, Resume changes nothing and fSuspended stays set, so a later
-            // Subscribe will not start the timer.
-            if (fTimer != null && fTimerEvent != null)
+            // With no subscribers, Resume only clears fSuspended, so a later Subscribe starts
+            // the timer.
+            if (fTimer != null)
             {
                 fSuspended = false;
-                fTimer.Change(TIMER_PERIOD, TIMER_PERIOD);
+                if (fTimerEvent != null) fTimer.Change(TIMER_PERIOD, TIMER_PERIOD);
             }
         } //Resume
 
