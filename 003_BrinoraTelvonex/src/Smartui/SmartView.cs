@@ -60,7 +60,7 @@ namespace Brinora.Telvonex.Smartui
 				if (fTitleTextWrap == value)
 					return;
 				fTitleTextWrap = value;
-				fRegionUpdated = false;
+				UpdateTitle();
 			}
 		}
 		public HAlign TitleHAlign
@@ -82,7 +82,7 @@ namespace Brinora.Telvonex.Smartui
 			}
 			set{
 				fHeaderImage = value;
-				fRegionUpdated = false;
+				UpdateTitle();
 			}
 		}
 		
@@ -430,7 +430,7 @@ if(!fTitleUpdated)
 			//if the icon exists, it will occupy some of the title space
 			if (!AbstractImageResources.IsEmpty(HeaderImage))
 			{
-				w -= HeaderImage.Width - TITLE_IMAGE_MARGIN;
+				w -= HeaderImage.Width + TITLE_IMAGE_MARGIN;
 			}
 
 			if(fTitleTextWrap)
