@@ -414,8 +414,8 @@ namespace Brinora.Telvonex.Smartui
             : this(0, 0, 10, 10)
         {
             // The defaults are set after the chained constructor has passed (0, 0, 10, 10) to the
-            // base. They therefore apply only to widgets built through this parameterless
-            // constructor.
+            // base. Apart from fVisible, which the chained constructor also sets, they therefore
+            // apply only to widgets built through this parameterless constructor.
             fVisible = true;
             fDisposed = false;
             fAlign = HAlign.LEFT;
@@ -439,6 +439,7 @@ namespace Brinora.Telvonex.Smartui
         public SmartWidget(int x, int y, int width, int height)
             : base(x, y, width, height)
         {
+            fVisible = true;
         }
 
         /// Receive the focus from the event framework.
