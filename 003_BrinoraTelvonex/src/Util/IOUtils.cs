@@ -31,6 +31,7 @@ namespace Brinora.Telvonex.Util {
                 fileStream = fileInfo.OpenRead();
                 fileStream.Read(imageBitsArray, 0, (int)fileInfo.Length);
             } catch (System.Exception) {
+                imageBitsArray = null;
             } finally {
                 if (fileStream != null) fileStream.Close();
                 
