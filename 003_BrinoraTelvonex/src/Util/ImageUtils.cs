@@ -155,9 +155,9 @@ namespace Brinora.Telvonex.Util
             if (height > 0)
             {
                 half = (height * percent) >> 7;
-                rstep = (color3.R - color1.R) / half;
-                gstep = (color3.G - color1.G) / half;
-                bstep = (color3.B - color1.B) / half;
+                rstep = (color3.R - color1.R) / System.Math.Max(half, 1);
+                gstep = (color3.G - color1.G) / System.Math.Max(half, 1);
+                bstep = (color3.B - color1.B) / System.Math.Max(half, 1);
             }
             for (int i = 0; i < half; i++)
             {
@@ -172,9 +172,9 @@ namespace Brinora.Telvonex.Util
             if (height > 0)
             {
                 half2 = height - half;
-                rstep = (color2.R - color3.R) / half2;
-                gstep = (color2.G - color3.G) / half2;
-                bstep = (color2.B - color3.B) / half2;
+                rstep = (color2.R - color3.R) / System.Math.Max(half2, 1);
+                gstep = (color2.G - color3.G) / System.Math.Max(half2, 1);
+                bstep = (color2.B - color3.B) / System.Math.Max(half2, 1);
             }
             r = color3.R;
             g_ = color3.G;
