@@ -726,7 +726,8 @@ using Brinora.Telvonex.Util;
       }
 
       private void ShowHidePaintFunc(PainterPanel panel, PaintEventArgs e) {
-        using(Graphics g = e.Graphics) {
+        Graphics g = e.Graphics;
+        {
             if (fIndicatorVisible)
                 g.DrawImage(fIndHideInd, 0, 0);
             else
@@ -736,7 +737,8 @@ using Brinora.Telvonex.Util;
 
       private void BackIndPaintFunc(PainterPanel panel, PaintEventArgs e) {
         if (IndicatorVisible) {
-            using(Graphics g = e.Graphics) {
+            Graphics g = e.Graphics;
+            {
                 if (fMenuItemVisible)
                     g.DrawImage(fIndDown, 0, 0);
                 else
@@ -749,7 +751,8 @@ using Brinora.Telvonex.Util;
 
       private void MenuIndPaintFunc(PainterPanel panel, PaintEventArgs e) {
         if (IndicatorVisible) {
-            using(Graphics g = e.Graphics) {
+            Graphics g = e.Graphics;
+            {
                 g.DrawImage(fIndMenu, 0, 0);
             }
         } else {
@@ -760,7 +763,8 @@ using Brinora.Telvonex.Util;
       private void KeyboardIndPaintFunc(PainterPanel panel, PaintEventArgs e) {
         SmartCanvas canvas = fRenderer.TopCanvas;
         if (IndicatorVisible && canvas != null && canvas.AllowSIP && !fRenderer.InputPanel.Enabled) {
-            using(Graphics g = e.Graphics) {
+            Graphics g = e.Graphics;
+            {
                 g.DrawImage(fIndKeyboard, 0, 0);
             }
         } else {
@@ -770,7 +774,8 @@ using Brinora.Telvonex.Util;
 
       private void HomeIndPaintFunc(PainterPanel panel, PaintEventArgs e) {
         if (IndicatorVisible && fRenderer.CanSwitchBack) {
-            using(Graphics g = e.Graphics) {
+            Graphics g = e.Graphics;
+            {
                 g.DrawImage(fIndHome, 0, 0);
             }
         } else {
@@ -780,9 +785,7 @@ using Brinora.Telvonex.Util;
 
       private void ExitIndPaintFunc(PainterPanel panel, PaintEventArgs e) {
         if (IndicatorVisible) {
-            using(e.Graphics) {
-                e.Graphics.DrawImage(fIndExit, 0, 0);
-            }
+            e.Graphics.DrawImage(fIndExit, 0, 0);
         } else {
             fCtrlExitInd.Hide();
         }
