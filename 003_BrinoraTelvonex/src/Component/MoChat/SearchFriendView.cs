@@ -142,6 +142,11 @@ namespace  Brinora.Telvonex.Component.MoChat
                     start = "";
                     end = "";
                 }
+                catch (OverflowException)
+                {
+                    start = "";
+                    end = "";
+                }
                 finally
                 {
                     fComponent.SearchFriendsInfo.AgeStart = start;
