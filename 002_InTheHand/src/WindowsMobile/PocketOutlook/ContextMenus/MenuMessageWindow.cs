@@ -99,12 +99,15 @@ namespace InTheHand.WindowsMobile.PocketOutlook.ContextMenus
 			// Windows built on the caller's thread are not in the list. The pump is stopped only
 			// for the last pumped window, and before removal, because StopMessagePump posts to
 			// windows[0].
-			if (windows.Contains(Hwnd))
+			lock (windows)
 			{
-				if (windows.Count == 1)
-					StopMessagePump();
+				if (windows.Contains(Hwnd))
+				{
+					if (windows.Count == 1)
+						StopMessagePump();
 	
-				windows.Remove(Hwnd);
+					windows.Remove(Hwnd);
+				}
 			}
 			
 			base.Dispose();
@@ -115,7 +118,8 @@ namespace InTheHand.WindowsMobile.PocketOutlook.ContextMenus
 		static void MessagePump()
 		{
 			MenuMessageWindow firstWindow = new MenuMessageWindow();
-			windows.Add(firstWindow.Hwnd);
+			lock (windows)
+				windows.Add(firstWindow.Hwnd);
 			pumping = true;
 			newWindow = firstWindow;
 			
@@ -128,7 +132,8 @@ namespace InTheHand.WindowsMobile.PocketOutlook.ContextMenus
 				if (msg.message == WM_NEWWINDOW)
 				{
 					MenuMessageWindow addedWindow = new MenuMessageWindow();
-					windows.Add(addedWindow.Hwnd);
+					lock (windows)
+						windows.Add(addedWindow.Hwnd);
 					newWindow = addedWindow;
 				}			
 				else
