@@ -657,7 +657,7 @@ namespace InTheHand.WindowsMobile.PocketOutlook
         {
             get
             {
-                return null;
+                return this;
             }
         }
 
