@@ -1,127 +1,210 @@
-/*
- * Identifies MoP2P routes by a service id and a data id, and builds MoP2P packets from such routes
- * for response handlers. P2PRouteInfo answers equality and hashing through the RouteInfo
- * overrides. AbstractP2PPacketHandler casts the route it is given back to P2PRouteInfo to fill a
- * P2PPacket.
- */
 using System;
+using System.IO;
+using Brinora.Telvonex.Util;
 
 namespace Brinora.Telvonex.Net.MoP2P
 {
-	/// <summary>
-	/// RouteInfo of MoP2P protocol 
-	/// (search, subscribe and stream serviceType,dataID in MoP2P)
-	/// </summary>
-	public class P2PRouteInfo:RouteInfo
+	public class P2PPacket : AbstractPacket
 	{
-		/// <summary>
-		/// The serviceID is the ID of the service.
-		/// </summary>
-		public String ServiceID
+		// 5 byte
+		private const int DID_LENG = 5;
+		
+		public override Protocal Protocal
 		{
-			get{return fServiceID;}
-		}
-		/// <summary>
-		/// The dataID (also called file ID) is the ID to identify files or events in MoP2P, 
-		/// in the <see cref="P2PDataAccessor"/>.
-		/// </summary>
-		public String DataID
-		{
-			get{return fDataID;}
-		}
-		private String fServiceID;
-		private String fDataID;
-
-		private int fHashCode = 0;
-		/// <summary>
-		/// Constructor of P2PRouteInfo
-		/// </summary>
-		/// <param name="serviceID"><see cref="ServiceID"/></param>
-		/// <param name="dataID"><see cref="DataID"/></param>
-		public P2PRouteInfo(String serviceID,String dataID)
-		{
-			fServiceID = serviceID;
-			fDataID = dataID;
-
-			// The hash is computed once here from both ids joined by an underscore, and it stays
-			// valid because the ids are only assigned in this constructor. The id pairs
-			// ("a_b","c") and ("a","b_c") share a hash, but IsSameRouteInfo still tells them
-			// apart.
-			fHashCode = (fServiceID + "_" +fDataID).GetHashCode();
-		}
-
-		/// <summary>
-		/// return MoP2P
-		/// </summary>
-		public override Brinora.Telvonex.Net.Protocal Protocal
-		{
-			get{return Net.Protocal.MoP2P;}
-		}
-
-		/// <summary>
-		/// See <see ctype="RouteInfo.IsSameRouteInfo"/>
-		/// </summary>
-		/// <param name="info"></param>
-		/// <returns></returns>
-		protected override bool IsSameRouteInfo(RouteInfo info)
-		{
-			// The protocol is compared first so that the cast below runs only on MoP2P route info.
-			if(info.Protocal != this.Protocal)
+			get
 			{
-				return false;
+				return Brinora.Telvonex.Net.Protocal.MoP2P;
+			}
+		}
+		
+		private DeviceType fDeviceType;
+		public override DeviceType DeviceType
+		{
+			get
+			{
+				return fDeviceType;
+			}
+		}
+		
+		public override RouteInfo RouteInfo
+		{
+			get
+			{
+				return new P2PRouteInfo(fToFromServiceType, fDataID);
+			}
+		}
+		
+		private string fToFromServiceType;
+		public string ToFrom
+		{
+			get
+			{
+				return fToFromServiceType;
+			}
+			
+			set
+			{
+				fToFromServiceType = value;
+			}
+		}
+		
+		private string fDataID;
+		public string DataID
+		{
+			get
+			{
+				return fDataID;
+			}
+			
+			set
+			{
+				if (value == null) value = new string(' ', DID_LENG);
+				if (value.Length < DID_LENG) value = value.PadLeft(DID_LENG, ' ');
+				else value = value.Substring(0, DID_LENG);
+				fDataID = value;
+			}
+		}
+		
+		private string fMessageID;
+		public override string MessageID
+		{
+			get
+			{
+				return fMessageID;
+			}
+		}
+		
+		private byte[] fPayload;
+		public override byte[] Payload
+		{
+			get
+			{
+				return fPayload;
+			}
+		}
+		
+		public P2PPacket(string toFromService, string dataID, byte[] payload) : this(toFromService, default(DeviceType), dataID, null, payload)
+		{
+		}
+		
+		public P2PPacket(string toFromService, string dataID, string messageID, byte[] payload): this(toFromService, default(DeviceType), dataID, messageID, payload)
+		{
+		}
+		
+		public P2PPacket(string toFromService, DeviceType type, string dataID, string messageID, byte[] payload)
+		{
+			fToFromServiceType = toFromService;
+			fDeviceType = type;
+			fMessageID = messageID;
+			fPayload = payload;
+			DataID = dataID;
+		}
+		
+		public P2PPacket()
+		{
+		}
+		
+		public override byte[] ToByte()
+		{
+			System.IO.MemoryStream stream = new System.IO.MemoryStream();
+			WriteHeader(stream);
+			WritePayload(stream);
+			
+			byte[] data = stream.ToArray();
+			stream.Close();
+			return data;
+		}
+		
+		public override void FromByte(byte[] byteData, int len)
+		{
+			try
+			{
+				int ptr = 0;
+				
+				// verify the protocal
+				if (!NetUtils.ContentEqual(byteData, ptr, Constants.P2P_BYTES, 0, Constants.P2P_BYTES.Length)) throw new UnknownPacketException("The protocal must be p2p");
+				ptr += Constants.P2P_BYTES.Length;
+				
+				// Read device type
+				DeviceType type = (DeviceType) (byteData[ptr]);
+				ptr++;
+				
+				// Read service_type
+				string toFromService = TextConverter.FromASCII(byteData, ptr + 1, byteData[ptr]).ToUpper();
+				ptr += byteData[ptr] + 1;
+				
+				// Read data_id
+				string dataID = TextConverter.FromASCII(byteData, ptr, DID_LENG);
+				ptr += DID_LENG;
+				
+				// Read message id
+				string messageID = TextConverter.FromASCII(byteData, ptr + 1, byteData[ptr]);
+				ptr += byteData[ptr] + 1;
+
+				// Read payload
+				byte[] payload = new byte[len - ptr];
+				Array.Copy(byteData, ptr, payload, 0, payload.Length);
+				
+				fMessageID = messageID;
+				fToFromServiceType = toFromService;
+				fPayload = payload;
+				fDeviceType = type;
+				DataID = dataID;
+			}
+			catch (System.IndexOutOfRangeException)
+			{
+				throw new UnknownPacketException("The package is too short");
+			}
+			catch (System.OverflowException)
+			{
+				throw new UnknownPacketException("The package is too short");
+			}
+			catch (System.ArgumentException)
+			{
+				throw new UnknownPacketException("The package is too short");
+			}
+
+		}
+		
+		public override void FromByte(byte[] byteData)
+		{
+			FromByte(byteData, byteData.Length);
+		}
+		
+		private void WriteHeader(System.IO.MemoryStream stream)
+		{
+			stream.Write(Constants.P2P_BYTES, 0, Constants.P2P_BYTES.Length);
+			stream.WriteByte((byte) fDeviceType);
+			
+			byte[] data = TextConverter.ToASCII(fToFromServiceType);
+			stream.WriteByte((byte) fToFromServiceType.Length);
+			stream.Write(data, 0, data.Length);
+			
+			data = TextConverter.ToASCII(fDataID);
+			stream.Write(data, 0, data.Length);
+
+			if (fMessageID != null)
+			{
+				data = TextConverter.ToASCII(fMessageID);
+				stream.WriteByte((byte) data.Length);
+				stream.Write(data, 0, data.Length);
 			}
 			else
 			{
-				P2PRouteInfo p2pInfo = (P2PRouteInfo)info;
-				return p2pInfo.ServiceID.Equals(this.fServiceID)
-					&& p2pInfo.DataID.Equals(this.fDataID);
+				stream.WriteByte((byte) 0);
 			}
 		}
-
-		/// <summary>
-		/// See <see ctype="RouteInfo.GetRouteHashcode"/>
-		/// </summary>
-		/// <returns>the hash code derived from ServiceID and DataID</returns>
-		protected override int GetRouteHashcode()
+		
+		private void WritePayload(System.IO.MemoryStream stream)
 		{
-			return fHashCode;
+			if (fPayload != null) stream.Write(fPayload, 0, fPayload.Length); 
 		}
-	}
-
-	/// <summary>
-	/// Abstract class for MoP2P packet handler
-	/// Implement MoP2P specified packet creation
-	/// Developer should extends this class for response handler.
-	/// </summary>
-	public abstract class AbstractP2PPacketHandler:AbstractPacketHandler
-	{
-		/// <summary>
-		/// Always return MoP2P.
-		/// </summary>
-		public override Protocal Protocal
+		
+		public static P2PPacket Create(byte[] byteData, int len)
 		{
-			get{ return Net.Protocal.MoP2P;}
-		}
-
-		/// <summary>
-		/// Only for internal use.
-		/// </summary>
-		/// <param name="type"></param>
-		/// <param name="info"></param>
-		/// <param name="messageID"></param>
-		/// <param name="payload"></param>
-		/// <returns></returns>
-		protected override IPacket DoCreatePacket(
-			DeviceType type,RouteInfo info, String messageID, byte[] payload)
-		{
-			// Any route info that is not a P2PRouteInfo makes this cast throw
-			// InvalidCastException.
-			P2PRouteInfo ri = (P2PRouteInfo)info;
-
-			// P2PPacket takes the service id first and the data id third, with the device type
-			// between them.
-			return new P2PPacket( ri.ServiceID,
-				type, ri.DataID, messageID, payload);
+			P2PPacket binary = new P2PPacket();
+			binary.FromByte(byteData, len);
+			return binary;
 		}
 	}
 }
