@@ -4,7 +4,7 @@
  * (SetWindowText, GetWindowText, FindWindow, which compares titles without case, as the
  * registry keeps key names in lower case), posted messages kept in one queue and taken either
  * by the window's own thread through GetMessage/DispatchMessage (a thread that pumps itself, as
- * 002's interception windows do) or by the stand-in's MessageWindow on its Windows Forms thread,
+ * InTheHand.WindowsMobile.PocketOutlook's interception windows do) or by the stand-in's MessageWindow on its Windows Forms thread,
  * and SendMessage, delivered at once. A message to any other window reaches no one. Also the CE
  * databases the code opens: the PIM databases, opened with a window to notify of changes, and the
  * categories database, whose records are the categories that the stored items use.

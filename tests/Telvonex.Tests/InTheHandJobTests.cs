@@ -1,5 +1,5 @@
-// 001's jobs on the stand-in phone (stubs/device): late-bound COM, marshalling, GUIDs, the entry
-// assembly, system sounds and starting a program, called as the example and 002 call them.
+// InTheHand's jobs on the stand-in phone (stubs/device): late-bound COM, marshalling, GUIDs, the entry
+// assembly, system sounds and starting a program, called as the example and InTheHand.WindowsMobile.PocketOutlook call them.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -37,7 +37,7 @@ namespace Brinora.Telvonex.Tests
 			return File.Exists(log) ? File.ReadAllText(log) : "";
 		}
 
-		// The Pocket Outlook application object, called late-bound as 002's wrappers do.
+		// The Pocket Outlook application object, called late-bound as InTheHand.WindowsMobile.PocketOutlook's wrappers do.
 		private class OutlookApp : ComObject
 		{
 			public OutlookApp() : base(new Guid("05058F23-20BE-11d2-8F18-0000F87A4335")) { }

@@ -10,8 +10,8 @@ using VarEnum = InTheHand.Runtime.InteropServices.VarEnum;
 
 namespace Brinora.Telvonex.Tests
 {
-    // Rules under 001's and 002's jobs: HRESULT and SMS error mapping, VARIANTs laid out as the
-    // device reads them (in the stand-in phone's memory), the interception rule as 002 writes it to
+    // Rules under InTheHand's and InTheHand.WindowsMobile.PocketOutlook's jobs: HRESULT and SMS error mapping, VARIANTs laid out as the
+    // device reads them (in the stand-in phone's memory), the interception rule as InTheHand.WindowsMobile.PocketOutlook writes it to
     // the registry and reads it back, and the recurrence fields of each pattern type.
     public class InTheHandRulesTests
     {

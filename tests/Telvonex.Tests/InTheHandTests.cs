@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Brinora.Telvonex.Tests
 {
-    // OLE date and currency conversions that the COM property paths of 001 rely on.
+    // OLE date and currency conversions that the COM property paths of InTheHand rely on.
     public class InTheHandTests
     {
         [Theory]

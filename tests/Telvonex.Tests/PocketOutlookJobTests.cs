@@ -1,4 +1,4 @@
-// 002's jobs on the stand-in phone (stubs/device), called as examples/PocketOutlook calls them.
+// InTheHand.WindowsMobile.PocketOutlook's jobs on the stand-in phone (stubs/device), called as examples/PocketOutlook calls them.
 using System;
 using System.Diagnostics;
 using System.IO;
