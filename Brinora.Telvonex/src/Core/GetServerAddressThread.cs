@@ -52,10 +52,10 @@ namespace Brinora.Telvonex.Core
 						Logger.Error("GetServerAddress  url is empty, server addr: "+fMoApp.Setting.ServerAddr);
 				}
 			}
-			catch(Exception cgse)
+			catch(Exception e)
 			{
 				if(Logger.IsErrorEnabled)
-					Logger.Error("GetServerAddress error 2",cgse);
+					Logger.Error("GetServerAddress error 2",e);
 			}
 		}
 	}

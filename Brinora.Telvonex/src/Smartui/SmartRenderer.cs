@@ -1763,14 +1763,14 @@ namespace Brinora.Telvonex.Smartui
 		{
 			fParentForm = form;
 			form.Controls.Add(this);
-			int sysSreenWidth = Brinora.Telvonex.Native.MSCore.GetSystemMetrics(Brinora.Telvonex.Native.SM.CYSCREEN);
-			int sysSreenHeight = Brinora.Telvonex.Native.MSCore.GetSystemMetrics(Brinora.Telvonex.Native.SM.CXSCREEN);
-			if (sysSreenWidth > sysSreenHeight) //less width than height, ok
+			int screenHeight = Brinora.Telvonex.Native.MSCore.GetSystemMetrics(Brinora.Telvonex.Native.SM.CYSCREEN);
+			int screenWidth = Brinora.Telvonex.Native.MSCore.GetSystemMetrics(Brinora.Telvonex.Native.SM.CXSCREEN);
+			if (screenHeight > screenWidth) //less width than height, ok
 				fScrnOrientation = ScreenOrientation.LANDSCAPE;
 			else
 				fScrnOrientation = ScreenOrientation.PORTRAIT;
-			this.BackBufferSize = fCanvasRenderer.Size = this.Size = new System.Drawing.Size(sysSreenHeight, sysSreenWidth);
-			UpdateVisibleRgnSize(new System.Drawing.Size(sysSreenHeight, sysSreenWidth));
+			this.BackBufferSize = fCanvasRenderer.Size = this.Size = new System.Drawing.Size(screenWidth, screenHeight);
+			UpdateVisibleRgnSize(new System.Drawing.Size(screenWidth, screenHeight));
 
 			form.KeyDown += new KeyEventHandler(OnKeyDownFired);
 			form.KeyUp += new KeyEventHandler(OnKeyUpFired);

@@ -441,14 +441,14 @@ namespace Brinora.Telvonex.Component.MoChat {
 
         private void OnGetMyFriendRecved(String msgID, MoChatPacket packet) {
             MoContact contactTemp = null;
-            int qrupconut = (int)packet.Content[0];
+            int contactVer = (int)packet.Content[0];
 
             if (packet.Content.Count < 2) { // the version, then me, then my friends
                 return;
             }
             
-            if (fSetting.CurContactVer< qrupconut) {
-                fSetting.CurContactVer = qrupconut;
+            if (fSetting.CurContactVer< contactVer) {
+                fSetting.CurContactVer = contactVer;
             }
 
             if (fMyContact == null) {
