@@ -637,7 +637,7 @@ namespace Brinora.Telvonex.Smartui
 			{
 				//Fix the unpainted bottom part issue
 				//(except when the input panel is visble and the bottom part
-				//of the application got cut off). (KHD#22915)
+				//of the application got cut off).
 				if (this.Height > fRenderer.BackBufferSize.Height)
 				{
 					System.Drawing.Graphics g = pe.Graphics;
@@ -692,7 +692,7 @@ namespace Brinora.Telvonex.Smartui
 					}
 					else
 					{
-						// KHD469 Menu indicator flickering in Landscape
+						// Menu indicator flickering in Landscape
 						if (EnvironmentEx.IsPPC)
 						{
 							if (canvas.SuppressMenuInd && fRenderer.fMenu.IndicatorVisible)
