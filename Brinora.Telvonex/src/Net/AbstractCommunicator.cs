@@ -120,7 +120,7 @@ namespace Brinora.Telvonex.Net
 			fLastPingTime = -1;
 			fGPRSConnMgr = new ConnectionManager();
 			fGPRSConnMgr.ConnectionStatusChanged += new EventHandler(OnGPRSConnMgrConnectionStateChanged);
-			fMaxPacketDataLen = 1048576;//=2^20 =1M
+			fMaxPacketDataLen = Constants.MAX_NETWORK_DATA_LEN;//=2^20 =1M
 			fStatusListeners = new ArrayList();
 			fP2PProcessors = new Hashtable(20);
 			fRS232ConnectedTime = 0;
@@ -305,13 +305,13 @@ namespace Brinora.Telvonex.Net
 
 			if(HasNetworkConnection()) return true;
 
-			while(fRS232ConnectedTime + 10000 > Environment.TickCount)
+			while(fRS232ConnectedTime + Constants.ACTIVE_SYNC_WAIT > Environment.TickCount)
 			{
 				Thread.Sleep(500);
                 if(fDisposed)return false;
 				if(HasNetworkConnection()) return true;
 				if(Logger.IsDebugEnabled)
-					Logger.Debug("Waiting Active Sync to connect " +fRS232ConnectedTime + " + " + 10000 + " >" + Environment.TickCount);
+					Logger.Debug("Waiting Active Sync to connect " +fRS232ConnectedTime + " + " + Constants.ACTIVE_SYNC_WAIT + " >" + Environment.TickCount);
 			}
 			bool bIsConnected = false;
 			try
@@ -339,7 +339,7 @@ namespace Brinora.Telvonex.Net
 						else
 						{
 							//timeout determines how many milli seconds we will attempt to connect. If after timeout mille seconds, connection has not established, then we'll disconnect
-							if(Environment.TickCount - now > 30000)
+							if(Environment.TickCount - now > Constants.CONNECTION_TIME_OUT)
 							{
 								if(Logger.IsDebugEnabled)
 									Logger.Debug("unable to connect, status " + fGPRSConnMgr.Status);
@@ -500,7 +500,7 @@ namespace Brinora.Telvonex.Net
 			else
 				DoSend(CreateAuthenticatePacket(passKey));
 			//Wait for the response, else timeout
-			while(Environment.TickCount - analyzingTime < 30000)
+			while(Environment.TickCount - analyzingTime < Constants.AUTHENTICATION_TIME)
 			{
 				if(fAuthenticationResult != AuthenticateResult.TIMEOUT)
 				{
@@ -707,7 +707,7 @@ namespace Brinora.Telvonex.Net
 						// readable with nothing to read: the server closed the connection
 						if(fTCPClient != null && fTCPClient.Client.Poll(0, SelectMode.SelectRead) && fTCPClient.Available == 0)
 							throw new IOException("Connection closed by the server");
-						Thread.Sleep(100);
+						Thread.Sleep(Constants.READ_INTERVAL);
 					}
 
 				}
@@ -749,8 +749,8 @@ namespace Brinora.Telvonex.Net
                         Logger.Info("Connection: WAP");
                     fWAPDataManager.ResetCookie();
                     fWriteThread = new Thread(new ThreadStart(RunHttp));
-                    if (fWAPTimer == null) fWAPTimer = new Timer(new TimerCallback(WapTimerFunc), null, 4000, 4000);
-                    else ChangeWapTimerInterval(4000, 4000);
+                    if (fWAPTimer == null) fWAPTimer = new Timer(new TimerCallback(WapTimerFunc), null, Constants.WAP_TIMER_INTERVAL_FAST, Constants.WAP_TIMER_INTERVAL_FAST);
+                    else ChangeWapTimerInterval(Constants.WAP_TIMER_INTERVAL_FAST, Constants.WAP_TIMER_INTERVAL_FAST);
                 }
                 else
                 {
@@ -878,7 +878,7 @@ namespace Brinora.Telvonex.Net
 				request.ContentType="application/octet-stream";
 				// Set the cache policy for the request /
 				request.Headers.Add("Cache-Control", "no-cache");
-				request.Timeout = 30000;
+				request.Timeout = Constants.CONNECTION_TIME_OUT;
 				request.KeepAlive = false;
 				request.ContentLength = requestBody.Length;
 				if(bStopWriteThread)
@@ -1053,9 +1053,9 @@ namespace Brinora.Telvonex.Net
 							CloseWriteThread();
 							break;
 						case CommunicatorStatus.ONLINE:
-							fPingTimer.Change(15*60*1000, 15*60*1000);
+							fPingTimer.Change(Constants.PING_PONG_INTERVAL, Constants.PING_PONG_INTERVAL);
 							if(Brinora.Telvonex.Core.MoApp.INST.Setting.MoConnectionType == "WAP" && fWAPTimer != null)
-								ChangeWapTimerInterval(20*1000, 20*1000);
+								ChangeWapTimerInterval(Constants.WAP_TIMER_INTERVAL, Constants.WAP_TIMER_INTERVAL);
 							fPendingPacketSignal.Set();
 							break;
 						case CommunicatorStatus.TO_AUTHENTICATE:
@@ -1235,7 +1235,7 @@ namespace Brinora.Telvonex.Net
                     if (queryCount <= 0)
                     {
                         queryCount = 0;
-                        if (fWAPTimerDuration == 4000) ChangeWapTimerInterval(20 * 1000, 20 * 1000);
+                        if (fWAPTimerDuration == Constants.WAP_TIMER_INTERVAL_FAST) ChangeWapTimerInterval(Constants.WAP_TIMER_INTERVAL, Constants.WAP_TIMER_INTERVAL);
                     }
 				}
 				catch(Exception e)

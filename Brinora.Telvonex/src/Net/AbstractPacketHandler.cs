@@ -166,7 +166,7 @@ namespace Brinora.Telvonex.Net {
 					if (cancallableDlg != null) cancallableDlg.Show(); // before the lock: showing waits for the UI thread, which may be sending too
 					MoApp.INST.Communicator.Send(CreatePacket(deviceType, routeInfo, messageID, packet.ToByte()));
                     if (MoApp.INST.Setting.MoConnectionType=="WAP") if (!AbstractStringResources.IsEmptyString(messageID))
-                            MoApp.INST.Communicator.ChangeWapTimerInterval(0, 4000);
+                            MoApp.INST.Communicator.ChangeWapTimerInterval(0, Constants.WAP_TIMER_INTERVAL_FAST);
 					try {
 						lock (SyncRoot) {
 							if (replyParam != null) {
@@ -243,7 +243,7 @@ namespace Brinora.Telvonex.Net {
 					}
 				} else {
                     if (MoApp.INST.Setting.MoConnectionType == "WAP") if (!AbstractStringResources.IsEmptyString(messageID))
-                            MoApp.INST.Communicator.ChangeWapTimerInterval(20000, 20000);		
+                            MoApp.INST.Communicator.ChangeWapTimerInterval(Constants.WAP_TIMER_INTERVAL, Constants.WAP_TIMER_INTERVAL);		
 					DoProcessPacket(packet, messageID);
 				}
 			} catch ( Exception e ) {
