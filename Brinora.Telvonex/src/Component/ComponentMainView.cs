@@ -495,10 +495,10 @@ namespace Brinora.Telvonex.Component {
     private void CalcNextSlidingPos() {
       //Speed of sliding
       int delta;
-      int DEFAULT_MOVEMENT_SPEED = Width / 50;
+      int DEFAULT_MOVEMENT_SPEED = Width / SmartConstants.DEFAULT_MIN_SLIDING_SPEED_FACTOR;
       if (fLastPaintTime > 0) {
         int curTick = Environment.TickCount;
-        int timeToAnimationEnd = (fSlidingStartTime + 250) - curTick;
+        int timeToAnimationEnd = (fSlidingStartTime + SmartConstants.DEFAULT_SLIDING_TIME) - curTick;
         //start animation + 0.25 sec < current tick, finish sliding!
         if (timeToAnimationEnd <= 0) delta = Math.Abs(fSlidingX);
         else delta = (curTick - fLastPaintTime) * Math.Abs(fSlidingX) / timeToAnimationEnd;

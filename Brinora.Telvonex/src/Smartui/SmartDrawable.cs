@@ -196,8 +196,8 @@ namespace Brinora.Telvonex.Smartui
 
 		protected internal virtual void OnMouseUp(object sender, MouseEventArgs e)
 		{
-			if (Math.Abs(fPosMouseDown.X - e.X) > 8 ||
-				Math.Abs(fPosMouseDown.Y - e.Y) > 8)
+			if (Math.Abs(fPosMouseDown.X - e.X) > SmartConstants.MOUSE_MOVED_THRESHHOLD ||
+				Math.Abs(fPosMouseDown.Y - e.Y) > SmartConstants.MOUSE_MOVED_THRESHHOLD)
 			{
 				fMouseMoved = true;
 			}
@@ -205,8 +205,8 @@ namespace Brinora.Telvonex.Smartui
 
 		protected internal virtual void OnMouseMove(object sender, MouseEventArgs e)
 		{
-			if (Math.Abs(fPosMouseDown.X - e.X) > 8 ||
-				Math.Abs(fPosMouseDown.Y - e.Y) > 8)
+			if (Math.Abs(fPosMouseDown.X - e.X) > SmartConstants.MOUSE_MOVED_THRESHHOLD ||
+				Math.Abs(fPosMouseDown.Y - e.Y) > SmartConstants.MOUSE_MOVED_THRESHHOLD)
 			{
 				fMouseMoved = true;
 			}

@@ -539,8 +539,8 @@ using Brinora.Telvonex.Util;
 
       private void OnCtrlMenuItemMouseUp(object sender, MouseEventArgs e) {
         fRenderer.OnUserInput();
-          if (Math.Abs(fPosMouseDown.X - e.X) > 8
-            || Math.Abs(fPosMouseDown.Y - e.Y) > 8) {
+          if (Math.Abs(fPosMouseDown.X - e.X) > SmartConstants.MOUSE_MOVED_THRESHHOLD
+            || Math.Abs(fPosMouseDown.Y - e.Y) > SmartConstants.MOUSE_MOVED_THRESHHOLD) {
             fMouseMoved = true;
           }
           if (fCtrlMenuItem.ClientRectangle.Contains(e.X, e.Y)
@@ -551,8 +551,8 @@ using Brinora.Telvonex.Util;
 
       private void OnCtrlMenuItemMouseMove(object sender, MouseEventArgs e) {
         fRenderer.OnUserInput();
-          if (Math.Abs(fPosMouseDown.X - e.X) > 8
-            || Math.Abs(fPosMouseDown.Y - e.Y) > 8) {
+          if (Math.Abs(fPosMouseDown.X - e.X) > SmartConstants.MOUSE_MOVED_THRESHHOLD
+            || Math.Abs(fPosMouseDown.Y - e.Y) > SmartConstants.MOUSE_MOVED_THRESHHOLD) {
             fMouseMoved = true;
           }
           SelectMenuItemAt(e.X, e.Y);

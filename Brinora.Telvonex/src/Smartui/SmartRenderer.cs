@@ -862,12 +862,12 @@ namespace Brinora.Telvonex.Smartui
 			{
 				int vel;
 
-				int defVel = this.Width/50;
+				int defVel = this.Width/SmartConstants.DEFAULT_MIN_SLIDING_SPEED_FACTOR;
 				if (fLastPaintTime > 0)
 				{
 					// 0.25 sec is the sliding time
 					int curTime = Environment.TickCount;
-					int remainTime = (fSlidingStartTime + 250) - curTime;
+					int remainTime = (fSlidingStartTime + SmartConstants.DEFAULT_SLIDING_TIME) - curTime;
 
 					if (remainTime <= 0)
 						vel = Math.Abs(fSlidingX);
@@ -1210,8 +1210,8 @@ namespace Brinora.Telvonex.Smartui
 					fScrollBar.HandleMouseUp(this, e);
 				}
 
-				if (Math.Abs(fPosMouseDown.X - e.X) > 8
-					|| Math.Abs(fPosMouseDown.Y - e.Y) > 8)
+				if (Math.Abs(fPosMouseDown.X - e.X) > SmartConstants.MOUSE_MOVED_THRESHHOLD
+					|| Math.Abs(fPosMouseDown.Y - e.Y) > SmartConstants.MOUSE_MOVED_THRESHHOLD)
 				{
 					fMouseMoved = true;
 				}
@@ -1280,8 +1280,8 @@ namespace Brinora.Telvonex.Smartui
 					fScrollBar.HandleMouseMove(this, e);
 				}
 
-				if (Math.Abs(fPosMouseDown.X - e.X) > 8
-					|| Math.Abs(fPosMouseDown.Y - e.Y) > 8)
+				if (Math.Abs(fPosMouseDown.X - e.X) > SmartConstants.MOUSE_MOVED_THRESHHOLD
+					|| Math.Abs(fPosMouseDown.Y - e.Y) > SmartConstants.MOUSE_MOVED_THRESHHOLD)
 				{
 					fMouseMoved = true;
 				}
