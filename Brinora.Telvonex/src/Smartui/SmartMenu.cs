@@ -582,7 +582,7 @@ using Brinora.Telvonex.Util;
             cmdIdx < fMenuCmds.Count && y > MENU_ITEM_HEIGHT;
             cmdIdx++) {
             if (cmdIdx == currSeperator) {
-              y -= 3;
+              y -= SEPERATOR_REGION_HEIGHT;
               if (seperatorIter.MoveNext()) {
                 currSeperator = (int)seperatorIter.Current;
               } else {
@@ -859,7 +859,7 @@ using Brinora.Telvonex.Util;
               using (Pen p = new Pen(Color.Gray)) {
                 g.DrawLine(p, selectFrameX, yCoord + 1, selectFrameX + itemTextWidth, yCoord + 1);
               }
-              yCoord += 3;
+              yCoord += SEPERATOR_REGION_HEIGHT;
               if (seperatorIter.MoveNext()) {
                 currSeperator = (int)seperatorIter.Current;
               } else {
@@ -962,7 +962,7 @@ using Brinora.Telvonex.Util;
         
           fMenuItemRegion.Height = MENU_HEADER_HEIGHT + 3
             + fMenuCmds.Count * MENU_ITEM_HEIGHT
-            + fSeperators.Count * 3 + BOTTOM_MARGIN;
+            + fSeperators.Count * SEPERATOR_REGION_HEIGHT + BOTTOM_MARGIN;
           fMenuItemRegion.Width = fMaxItemTextWidth + SHORTCUT_REGION_WIDTH + 16;
           fMenuItemRegion.Width = (fMenuItemRegion.Width > (fRenderer.VisibleRgnWidth >> 1))
             ? fMenuItemRegion.Width : (fRenderer.VisibleRgnWidth >> 1);
