@@ -49,7 +49,7 @@ namespace Brinora.Telvonex.IO
         /// </summary>
         public byte[] ReadBytesWithShortLen()
         {
-            return fReader.ReadBytes((int)this.ReadInt16());
+            return fReader.ReadBytes(this.ReadInt16());
         }
 
         public byte[] ReadBytes(int len)
@@ -116,10 +116,10 @@ namespace Brinora.Telvonex.IO
         {
             short len = this.ReadInt16();
             Debug.Assert(len > 0 && (((len - 1) & len) == 0));
-            byte[] bytes = fReader.ReadBytes((int)len);
+            byte[] bytes = fReader.ReadBytes(len);
             switch (len)
             {
-                case 1: return (int)(bytes[0]);
+                case 1: return bytes[0];
                 case 2: return IPAddress.NetworkToHostOrder(BitConverter.ToInt16(bytes, 0));
                 case 4: return IPAddress.NetworkToHostOrder(BitConverter.ToInt32(bytes, 0));
                 default: return 0;

@@ -45,7 +45,7 @@ namespace Brinora.Telvonex.Smartui
 				if (value == null)
 					fTitle = "";
 				else
-					fTitle = (string)value;
+					fTitle = value;
 				UpdateTitle();
 			}
 		}

@@ -125,7 +125,7 @@ namespace InTheHand.PimStore
 					// null, and the cast throws.
 					PimItemEventArgs e = new PimItemEventArgs((int)m.WParam, 0);
 					
-					int handle = ((IntPtr)m.LParam).ToInt32();
+					int handle = m.LParam.ToInt32();
 					
 					e.folder = (FolderType)tables[handle];
 					

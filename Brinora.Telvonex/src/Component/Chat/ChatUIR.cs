@@ -173,13 +173,11 @@ namespace Brinora.Telvonex.Component.Chat
         public void FromStream(Stream stream)
         {
             BinaryReader reader = new BinaryReader(stream);
-            AccountType type = (AccountType) reader.ReadByte();
-            fType = type;
+            fType = (AccountType) reader.ReadByte();
             
-            string id = IOUtils.ReadUTF8WithByteLeng(reader);
-            fID = id;
+            fID = IOUtils.ReadUTF8WithByteLeng(reader);
             
-            byte fieldCount = (byte) reader.ReadByte();
+            byte fieldCount = reader.ReadByte();
             for(int i = 0; i < fieldCount; i++)
             {
                 byte b;
@@ -193,9 +191,9 @@ namespace Brinora.Telvonex.Component.Chat
                         Nick = IOUtils.ReadUTF8WithByteLeng(reader);
                         break;
                     case UIRFieldType.PRESENCE:
-                        b = (byte) reader.ReadByte();
-                        b = (byte) reader.ReadByte();
-                        Presence = (ContactPresence) (byte) b;
+                        b = reader.ReadByte();
+                        b = reader.ReadByte();
+                        Presence = (ContactPresence) b;
                         break;
                     case UIRFieldType.PWD:
                         PWD = IOUtils.ReadUTF8WithByteLeng(reader);

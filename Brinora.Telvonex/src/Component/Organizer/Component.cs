@@ -663,9 +663,9 @@ namespace Brinora.Telvonex.Component.Organizer {
 						fSearchDataManager.AddEmailTemp( (Email)content[i] );
 				}
 			}
-			if(fCategories[(int)( (byte)((Email)content[0]).FolderIndex - 1)] != null)
+			if(fCategories[(byte)((Email)content[0]).FolderIndex - 1] != null)
 			{
-				OpenEmailSearchResultView( fCategories[(int)((byte)((Email)content[0]).FolderIndex - 1)] );
+				OpenEmailSearchResultView( fCategories[(byte)((Email)content[0]).FolderIndex - 1] );
 			}
 		}catch( System.Exception e ) {
 			if( Logger.IsErrorEnabled )

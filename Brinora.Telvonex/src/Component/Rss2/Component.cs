@@ -488,13 +488,13 @@ namespace Brinora.Telvonex.Component.Rss2
 
 		public void RequestListFeedItem(RssFeed feed, int iNumberOfItem)
 		{
-			SendRequest(new RssPacket(Action.ITEMS, feed, 0, iNumberOfItem, (int)0),
+			SendRequest(new RssPacket(Action.ITEMS, feed, 0, iNumberOfItem, 0),
 				Constants.ROUTE_INFO_DATA, GetListItemDlg(), feed.CategoryName);
 		}
 
 		public void RequestListNewItems(RssFeed feed)
 		{
-			SendRequest(new RssPacket(Action.ITEMS, feed, 0, MaxNumOfItemPerFeed, (int)0),
+			SendRequest(new RssPacket(Action.ITEMS, feed, 0, MaxNumOfItemPerFeed, 0),
 				Constants.ROUTE_INFO_DATA, GetListItemDlg(), feed.CategoryName);
 		}
 
@@ -588,7 +588,7 @@ namespace Brinora.Telvonex.Component.Rss2
 				}
 
 
-				SendRequest(new RssPacket(Action.ITEMS, nextFeed, 0, MaxNumOfItemPerFeed, (int)0),
+				SendRequest(new RssPacket(Action.ITEMS, nextFeed, 0, MaxNumOfItemPerFeed, 0),
 					Constants.ROUTE_INFO_DATA, updatePrgMsgBox, feedsQueue);
 			}
 			else

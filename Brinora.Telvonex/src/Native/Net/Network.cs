@@ -173,7 +173,7 @@ namespace Brinora.Telvonex.Native.Net
 				throw new Win32Exception(nRet, ((NetworkErrors) nRet).ToString());
 
 			int nBufferSize = 0x4000;
-			IntPtr buffer = MarshalEx.AllocHLocal(unchecked((int)nBufferSize));
+			IntPtr buffer = MarshalEx.AllocHLocal(nBufferSize);
 			if (buffer == IntPtr.Zero)
 			{
 				WNetCloseEnum(hEnum);
@@ -226,7 +226,7 @@ namespace Brinora.Telvonex.Native.Net
 				throw new Win32Exception(nRet, ((NetworkErrors) nRet).ToString());
 
 			int nBufferSize = 0x4000;
-			IntPtr buffer = MarshalEx.AllocHLocal(unchecked((int)nBufferSize));
+			IntPtr buffer = MarshalEx.AllocHLocal(nBufferSize);
 			if (buffer == IntPtr.Zero)
 			{
 				WNetCloseEnum(hEnum);

@@ -100,8 +100,7 @@ namespace InTheHand.WindowsMobile.PocketOutlook
         {
             if (!AllowNew)
                 throw new NotSupportedException("Can't add items to this collection. AllowNew is False");
-            int i = IndexOf(value);
-            return i;
+            return IndexOf(value);
         }
 
         /// <summary>
@@ -197,8 +196,7 @@ namespace InTheHand.WindowsMobile.PocketOutlook
                     throw new ArgumentOutOfRangeException();
                 object obj;
                 collection.Item(index + 1, out obj);
-                PimItem returnValue = CreateItem(obj);
-                return (PimItem)returnValue;
+                return CreateItem(obj);
             }
             set
             {

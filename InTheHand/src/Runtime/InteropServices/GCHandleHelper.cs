@@ -32,7 +32,7 @@ namespace InTheHand.Runtime.InteropServices
         {
             if (_isCELBUG1 && handle.Target.GetType().IsClass) 
             {
-                return new IntPtr(((IntPtr)handle.AddrOfPinnedObject()).ToInt32() + 4);
+                return new IntPtr(handle.AddrOfPinnedObject().ToInt32() + 4);
             }
             return handle.AddrOfPinnedObject();
         }
@@ -41,9 +41,9 @@ namespace InTheHand.Runtime.InteropServices
         {
             if (_isCELBUG1 && handle.Target.GetType().IsClass)
             {
-                return ((IntPtr)handle.AddrOfPinnedObject()).ToInt32() + 4;
+                return handle.AddrOfPinnedObject().ToInt32() + 4;
             }
-            return ((IntPtr)handle.AddrOfPinnedObject()).ToInt32();
+            return handle.AddrOfPinnedObject().ToInt32();
         }
 
         #region Constants

@@ -360,7 +360,7 @@ namespace InTheHand.Runtime.InteropServices
                         }
                     case VarEnum.VT_UI1:
                     case (VarEnum.VT_BYREF|VarEnum.VT_UI1):
-                        obj2 = (byte)Marshal.ReadByte(pValue);
+                        obj2 = Marshal.ReadByte(pValue);
                         break;
 
                     case VarEnum.VT_UI2:
