@@ -38,17 +38,15 @@ namespace InTheHand.PimStore
 
 		public void AddItemToInfraredFolder(ItemType olItem, object polItem)
 		{
-			int tmp = (int)IFolderIndex.AddItemToInfraredFolder;
 			object[] parameters = new object[] {
                                                (int)olItem, (polItem as ComObject).GetHashCode(),
 			                                   };
-			Invoke(tmp, parameters);
+			Invoke((int)IFolderIndex.AddItemToInfraredFolder, parameters);
 		}
 
 		public void SendToInfrared()
 		{
-			int tmp = (int)IFolderIndex.SendToInfrared;
-			Invoke(tmp);
+			Invoke((int)IFolderIndex.SendToInfrared);
 		}
 	}
 
@@ -63,9 +61,8 @@ namespace InTheHand.PimStore
 	{
 		public void put_Address(string pwsz)
 		{
-			int tmp = (int)IRecipientIndex.put_Address;
 			object[] parameters = new object[] { pwsz };
-			Invoke(tmp, parameters);
+			Invoke((int)IRecipientIndex.put_Address, parameters);
 		}
 
 		public void get_Address(out string ppwsz)

@@ -131,100 +131,85 @@ namespace InTheHand.PimStore
 
 		public void put_RecurrenceType(RecurrenceType lRecType)
 		{
-			int tmp = (int)IRecurrencePatternIndex.put_RecurrenceType;
 			object[] parameters = new object[] { (int)lRecType };
-			Invoke(tmp, parameters);
+			Invoke((int)IRecurrencePatternIndex.put_RecurrenceType, parameters);
 		}
 
 		public void put_PatternStartDateTime(DateTime st)
 		{
-			int tmp = (int)IRecurrencePatternIndex.put_PatternStartDateTime;
 			object[] parameters = new object[] { st };
-			Invoke(tmp, parameters);
+			Invoke((int)IRecurrencePatternIndex.put_PatternStartDateTime, parameters);
 		}
 
 		public void put_StartTime(DateTime st)
 		{
-			int tmp = (int)IRecurrencePatternIndex.put_StartTime;
 			object[] parameters = new object[] { st };
-			Invoke(tmp, parameters);
+			Invoke((int)IRecurrencePatternIndex.put_StartTime, parameters);
 		}
 
 		public void put_EndTime(DateTime st)
 		{
-			int tmp = (int)IRecurrencePatternIndex.put_EndTime;
 			object[] parameters = new object[] { st };
-			Invoke(tmp, parameters);
+			Invoke((int)IRecurrencePatternIndex.put_EndTime, parameters);
 		}
 
 		public void put_PatternEndDateTime(DateTime st)
 		{
-			int tmp = (int)IRecurrencePatternIndex.put_PatternEndDateTime;
 			object[] parameters = new object[] { st };
-			Invoke(tmp, parameters);
+			Invoke((int)IRecurrencePatternIndex.put_PatternEndDateTime, parameters);
 		}
 
 		public void put_NoEndDateTime(bool fNoEndDateTime)
 		{
-			int tmp = (int)IRecurrencePatternIndex.put_NoEndDateTime;
 			object[] parameters = new object[] { fNoEndDateTime };
-			Invoke(tmp, parameters);
+			Invoke((int)IRecurrencePatternIndex.put_NoEndDateTime, parameters);
 		}
 
 		public void put_Occurrences(int lOccurrences)
 		{
-			int tmp = (int)IRecurrencePatternIndex.put_Occurrences;
 			object[] parameters = new object[] { lOccurrences };
-			Invoke(tmp, parameters);
+			Invoke((int)IRecurrencePatternIndex.put_Occurrences, parameters);
 		}
 
 		public void put_Interval(int lInterval)
 		{
-			int tmp = (int)IRecurrencePatternIndex.put_Interval;
 			object[] parameters = new object[] { lInterval };
-			Invoke(tmp, parameters);
+			Invoke((int)IRecurrencePatternIndex.put_Interval, parameters);
 		}
 
 		public void put_DayOfWeekMask (DaysOfWeek lMask)
 		{
-			int tmp = (int)IRecurrencePatternIndex.put_DayOfWeekMask;
 			object[] parameters = new object[] { (int)lMask };
-			Invoke(tmp, parameters);
+			Invoke((int)IRecurrencePatternIndex.put_DayOfWeekMask, parameters);
 		}
 
 		public void put_DayOfMonth(int lDay)
 		{
-			int tmp = (int)IRecurrencePatternIndex.put_DayOfMonth;
 			object[] parameters = new object[] { lDay };
-			Invoke(tmp, parameters);
+			Invoke((int)IRecurrencePatternIndex.put_DayOfMonth, parameters);
 		}
 
 		public void put_Instance(WeekOfMonth lInstance)
 		{
-			int tmp = (int)IRecurrencePatternIndex.put_Instance;
 			object[] parameters = new object[] { (int)lInstance };
-			Invoke(tmp, parameters);
+			Invoke((int)IRecurrencePatternIndex.put_Instance, parameters);
 		}
 
 		public void put_Duration(int lDuration)
 		{
-			int tmp = (int)IRecurrencePatternIndex.put_Duration;
 			object[] parameters = new object[] { lDuration };
-			Invoke(tmp, parameters);
+			Invoke((int)IRecurrencePatternIndex.put_Duration, parameters);
 		}
 
 		public void put_MonthOfYear(Month lMask)
 		{
-			int tmp = (int)IRecurrencePatternIndex.put_MonthOfYear;
 			object[] parameters = new object[] { (int)lMask };
-			Invoke(tmp, parameters);
+			Invoke((int)IRecurrencePatternIndex.put_MonthOfYear, parameters);
 		}
 
 		public void get_Exceptions(out IExceptions ppExceptions)
 		{
-			int tmp = (int)IRecurrencePatternIndex.get_Exceptions;
-
-			nint result = (nint)PropertyGet(tmp, VarEnum.VT_UNKNOWN);
+			nint result = (nint)PropertyGet((int)IRecurrencePatternIndex.get_Exceptions, VarEnum.VT_UNKNOWN);
 
 			ppExceptions = (IExceptions)Marshal2.GetTypedObjectForIUnknown(
 				result, typeof(InTheHand.PimStore.IExceptions));
@@ -232,12 +217,11 @@ namespace InTheHand.PimStore
 
 		public void GetOccurrence(DateTime DateTime, out IAppointment ppAppt)
 		{
-			int tmp = (int)IRecurrencePatternIndex.GetOccurrence;
 			System.Runtime.InteropServices.GCHandle pe = GCHandleHelper.Alloc(IntPtr.Zero);
 			try
 			{
 				object[] parameters = new object[] { DateTime, pe };
-				Invoke(tmp, parameters);
+				Invoke((int)IRecurrencePatternIndex.GetOccurrence, parameters);
 				IntPtr result = (IntPtr)pe.Target;
 				// no occurrence that day: no appointment
 				ppAppt = result == IntPtr.Zero ? null : (IAppointment)Marshal2.GetTypedObjectForIUnknown(

@@ -52,15 +52,12 @@ namespace InTheHand.PimStore
 	{
 		public void ClearRecurrencePattern()
 		{
-			int tmp = (int)ITaskIndex.ClearRecurrencePattern;
-			Invoke(tmp);
+			Invoke((int)ITaskIndex.ClearRecurrencePattern);
 		}
 
 		public void GetRecurrencePattern(out IRecurrencePattern ppRecPattern)
 		{
-			int tmp = (int)ITaskIndex.GetRecurrencePattern;
-
-			object res = PropertyGet(tmp, VarEnum.VT_UNKNOWN);
+			object res = PropertyGet((int)ITaskIndex.GetRecurrencePattern, VarEnum.VT_UNKNOWN);
 
 			nint result = (nint)res;
 
@@ -148,118 +145,100 @@ namespace InTheHand.PimStore
 
 		public void put_Subject(string pwsz)
 		{
-			int tmp = (int)ITaskIndex.put_Subject;
 			object[] parameters = new object[] { pwsz };
-			Invoke(tmp, parameters);
+			Invoke((int)ITaskIndex.put_Subject, parameters);
 		}
 
 		public void put_Categories(string pwsz)
 		{
-			int tmp = (int)ITaskIndex.put_Categories;
 			object[] parameters = new object[] { pwsz };
-			Invoke(tmp, parameters);
+			Invoke((int)ITaskIndex.put_Categories, parameters);
 		}
 
 		public void put_StartDateTime(DateTime st)
 		{
-			int tmp = (int)ITaskIndex.put_StartDateTime;
 			object[] parameters = new object[] { st };
-			Invoke(tmp, parameters);
+			Invoke((int)ITaskIndex.put_StartDateTime, parameters);
 		}
 
 		public void put_DueDateTime(DateTime st)
 		{
-			int tmp = (int)ITaskIndex.put_DueDateTime;
 			object[] parameters = new object[] { st };
-			Invoke(tmp, parameters);
+			Invoke((int)ITaskIndex.put_DueDateTime, parameters);
 		}
 
 		public void put_Importance(Importance dwPriority)
 		{
-			int tmp = (int)ITaskIndex.put_Importance;
 			object[] parameters = new object[] { (int)dwPriority };
-			Invoke(tmp, parameters);
+			Invoke((int)ITaskIndex.put_Importance, parameters);
 		}
 
 		public void put_Complete(bool fCompleted)
 		{
-			int tmp = (int)ITaskIndex.put_Complete;
 			object[] parameters = new object[] { fCompleted };
-			Invoke(tmp, parameters);
+			Invoke((int)ITaskIndex.put_Complete, parameters);
 		}
 
 		public void put_Sensitivity(Sensitivity lSensitivity)
 		{
-			int tmp = (int)ITaskIndex.put_Sensitivity;
 			object[] parameters = new object[] { (int)lSensitivity };
-			Invoke(tmp, parameters);
+			Invoke((int)ITaskIndex.put_Sensitivity, parameters);
 		}
 
 		public void put_TeamTask(bool fTeamTask)
 		{
-			int tmp = (int)ITaskIndex.put_TeamTask;
 			object[] parameters = new object[] { fTeamTask };
-			Invoke(tmp, parameters);
+			Invoke((int)ITaskIndex.put_TeamTask, parameters);
 		}
 
 		public void put_Body(string pwsz)
 		{
-			int tmp = (int)ITaskIndex.put_Body;
 			object[] parameters = new object[] { pwsz };
-			Invoke(tmp, parameters);
+			Invoke((int)ITaskIndex.put_Body, parameters);
 		}
 
 		public void put_ReminderSet(bool fReminderSet)
 		{
-			int tmp = (int)ITaskIndex.put_ReminderSet;
 			object[] parameters = new object[] { fReminderSet };
-			Invoke(tmp, parameters);
+			Invoke((int)ITaskIndex.put_ReminderSet, parameters);
 		}
 
 		public void put_ReminderSoundFile(string pwsz)
 		{
-			int tmp = (int)ITaskIndex.put_ReminderSoundFile;
 			object[] parameters = new object[] { pwsz };
-			Invoke(tmp, parameters);
+			Invoke((int)ITaskIndex.put_ReminderSoundFile, parameters);
 		}
 
 		public void put_ReminderTime(DateTime st)
 		{
-			int tmp = (int)ITaskIndex.put_ReminderTime;
 			object[] parameters = new object[] { st };
-			Invoke(tmp, parameters);
+			Invoke((int)ITaskIndex.put_ReminderTime, parameters);
 		}
 
 		public void put_ReminderOptions(ReminderOptions dwOptions)
 		{
-			int tmp = (int)ITaskIndex.put_ReminderOptions;
 			object[] parameters = new object[] { (int)dwOptions };
-			Invoke(tmp, parameters);
+			Invoke((int)ITaskIndex.put_ReminderOptions, parameters);
 		}
 
 		public void Save()
 		{
-			int tmp = (int)ITaskIndex.Save;
-			Invoke(tmp);
+			Invoke((int)ITaskIndex.Save);
 		}
 
 		public void Delete()
 		{
-			int tmp = (int)ITaskIndex.Delete;
-			Invoke(tmp);
+			Invoke((int)ITaskIndex.Delete);
 		}
 
 		public void SkipRecurrence()
 		{
-			int tmp = (int)ITaskIndex.SkipRecurrence;
-			Invoke(tmp);
+			Invoke((int)ITaskIndex.SkipRecurrence);
 		}
 
 		public void Copy(out ITask ppolCopy)
 		{
-			int tmp = (int)ITaskIndex.Copy;
-
-			object res = PropertyGet(tmp, VarEnum.VT_UNKNOWN);
+			object res = PropertyGet((int)ITaskIndex.Copy, VarEnum.VT_UNKNOWN);
 			nint result = (nint)res;
 			
 			if (result != IntPtr.Zero)
@@ -271,8 +250,7 @@ namespace InTheHand.PimStore
 
 		public void Display()
 		{
-			int tmp = (int)ITaskIndex.Display;
-			Invoke(tmp);
+			Invoke((int)ITaskIndex.Display);
 		}
 
 		public void get_Oid(out int poid)
@@ -285,8 +263,7 @@ namespace InTheHand.PimStore
 			System.Runtime.InteropServices.GCHandle cebl = GCHandleHelper.Alloc(pcebl);
 			try
 			{
-				int tmp = (int)ITaskIndex.put_BodyInk;
-				Invoke(tmp, new object[] { cebl });
+				Invoke((int)ITaskIndex.put_BodyInk, new object[] { cebl });
 			}
 			finally
 			{
@@ -299,8 +276,7 @@ namespace InTheHand.PimStore
 			System.Runtime.InteropServices.GCHandle cebl = GCHandleHelper.Alloc(new CEBlob());
 			try
 			{
-				int tmp = (int)ITaskIndex.get_BodyInk;
-				Invoke(tmp, new object[] { cebl });
+				Invoke((int)ITaskIndex.get_BodyInk, new object[] { cebl });
 				pcebl = (CEBlob)cebl.Target;
 			}
 			finally
