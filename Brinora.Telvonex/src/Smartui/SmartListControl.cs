@@ -1142,7 +1142,11 @@ namespace Brinora.Telvonex.Smartui
 				}
 			}
 
-			// update the total height
+			UpdateTotalHeight();
+		}
+
+		private void UpdateTotalHeight()
+		{
 			lock (fItemLock)
 			{
 				int totalHeight = 0;
@@ -1219,12 +1223,7 @@ namespace Brinora.Telvonex.Smartui
 					((SmartListItem)fListItems[i]).Selected = false;
 				}
 
-				// update the total height
-				fTotalHeight = 0;
-				for (int i = 0; i < fListItems.Count; i++)
-				{
-					fTotalHeight += ItemAt(i).Height;
-				}
+				UpdateTotalHeight();
 			}
 		}
 
