@@ -137,12 +137,7 @@ namespace  Brinora.Telvonex.Component.MoChat
                         int endI = int.Parse(end);
                     }
                 }
-                catch (FormatException)
-                {
-                    start = "";
-                    end = "";
-                }
-                catch (OverflowException)
+                catch (Exception ex) when (ex is FormatException || ex is OverflowException)
                 {
                     start = "";
                     end = "";

@@ -75,13 +75,9 @@ namespace Brinora.Telvonex.Component.Organizer
 			   		SwitchBack();
 				}
 			}
-			catch (FormatException)
+			catch (Exception ex) when (ex is FormatException || ex is OverflowException)
 			{
 				SmartMsgBox.Error(string.Format(StringResources.INST.Get("NUMERIC_ONLY"), StringResources.INST.Get("MAX_EMAIL_COUNT"))).Show();	
-			}
-			catch (OverflowException)
-			{
-				SmartMsgBox.Error(string.Format(StringResources.INST.Get("NUMERIC_ONLY"), StringResources.INST.Get("MAX_EMAIL_COUNT"))).Show();
 			}
 		}
 		

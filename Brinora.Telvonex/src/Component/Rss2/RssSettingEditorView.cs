@@ -68,11 +68,7 @@ namespace Brinora.Telvonex.Component.Rss2
 				else
 					SmartMsgBox.Error(string.Format(StringResources.INST.Get("POSITIVE_ONLY"), StringResources.INST.Get("MAX_ITEMS_PER_CHANNEL"))).Show();
 			}
-			catch(System.FormatException)
-			{
-				SmartMsgBox.Error(string.Format(StringResources.INST.Get("NUMERIC_ONLY"), StringResources.INST.Get("MAX_ITEMS_PER_CHANNEL"))).Show();
-			}
-			catch(System.OverflowException)
+			catch(System.Exception ex) when (ex is System.FormatException || ex is System.OverflowException)
 			{
 				SmartMsgBox.Error(string.Format(StringResources.INST.Get("NUMERIC_ONLY"), StringResources.INST.Get("MAX_ITEMS_PER_CHANNEL"))).Show();
 			}

@@ -243,11 +243,7 @@ namespace Brinora.Telvonex.Core.Config
                     SwitchBack();
                 }   
             }
-            catch (OverflowException)
-            { 
-                SmartMsgBox.Error(StringResources.INST.Get("NUMERIC_ONLY") + " " + StringResources.INST.Get("SHOW_SCRN_SAVER_AFTER")).Show();
-            }
-            catch (FormatException)
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException)
             { 
                 // The error text joins the NUMERIC_ONLY message and the idle delay label,
                 // separated by a space, and the editor stays open.
