@@ -608,10 +608,13 @@ namespace Brinora.Telvonex.Net
 			{
 				fWriting = true;
 				UpdateTraffic(data.Length);
-				BinaryWriter writer = new BinaryWriter(fStream);
-				writer.Write(IPAddress.HostToNetworkOrder(data.Length));
-				writer.Write(data);
-				writer.Flush();
+				lock (fStreamLock) // a frame's length and body go out together, whichever thread sends
+				{
+					BinaryWriter writer = new BinaryWriter(fStream);
+					writer.Write(IPAddress.HostToNetworkOrder(data.Length));
+					writer.Write(data);
+					writer.Flush();
+				}
                 
 			}
 			catch(Exception e)
@@ -966,6 +969,7 @@ namespace Brinora.Telvonex.Net
 					{
 						Logger.Error("Status code :" + response.StatusCode + " Status des :" + response.StatusDescription + " Server: " + response.Server + " Content length: " + response.ContentLength);
 					}
+					if(response != null) response.Close();
 				}
 				if(! bIngore) throw e;
 			}
@@ -1000,7 +1004,9 @@ namespace Brinora.Telvonex.Net
 				{
 					if (dataPosition < dataLen)
 					{
-						dataPosition += stream.Read(data, dataPosition, dataLen-dataPosition);
+						int read = stream.Read(data, dataPosition, dataLen-dataPosition);
+						if (read == 0) throw new EndOfStreamException("The response ended before its content length");
+						dataPosition += read;
 					}
 					if (dataPosition == dataLen)
 					{
