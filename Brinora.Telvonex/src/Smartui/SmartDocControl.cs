@@ -89,7 +89,7 @@ namespace Brinora.Telvonex.Smartui {
 
                         } finally {
                             lock (SyncRoot) {
-                                fTask = null;
+                                if (fTask == task) fTask = null; // a task assigned meanwhile still runs
                             }
                         }
                     }
