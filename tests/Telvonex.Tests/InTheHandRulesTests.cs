@@ -48,6 +48,10 @@ namespace Brinora.Telvonex.Tests
                 Assert.Equal((short)VarEnum.VT_DATE, Marshal.ReadInt16(v));
                 Assert.Equal(2.5, BitConverter.Int64BitsToDouble(Marshal.ReadInt64(v, 8)));
 
+                // a DECIMAL is held inline: scale 4 and the sign bit, Hi32, then Lo64
+                Marshal2.GetNativeVariantForObject(-12.3456m, v);
+                Assert.Equal(new long[] { (short)VarEnum.VT_DECIMAL, 0x8004, 0, 123456 }, new long[] { Marshal.ReadInt16(v), (ushort)Marshal.ReadInt16(v, 2), Marshal.ReadInt32(v, 4), Marshal.ReadInt64(v, 8) });
+
                 Marshal2.GetNativeVariantForObject(new byte[] { 7, 8, 9 }, v);
                 Assert.Equal((short)(VarEnum.VT_UI1 | VarEnum.VT_ARRAY), Marshal.ReadInt16(v));
                 IntPtr sa = Marshal2.ReadIntPtr(v, 8);

@@ -133,10 +133,13 @@ namespace InTheHand.Runtime.InteropServices
 
                 case TypeCode.Decimal:
                     {
-                        IntPtr pdest = AllocHGlobal(16);
-                        Marshal.Copy(Decimal.GetBits((decimal)obj), 0, pdest, 4);
+                        // a DECIMAL fills the variant itself: scale and sign, Hi32, then Lo64
+                        int[] bits = Decimal.GetBits((decimal)obj);
+                        Marshal.WriteInt16(pDstNativeVariant, 2, (short)(bits[3] >> 16));
+                        Marshal.WriteInt32(pDstNativeVariant, 4, bits[2]);
+                        Marshal.WriteInt32(pDstNativeVariant, 8, bits[0]);
+                        Marshal.WriteInt32(pDstNativeVariant, 12, bits[1]);
                         Marshal.WriteInt16(pDstNativeVariant, 0, (short)VarEnum.VT_DECIMAL);
-                        Marshal.WriteInt32(pDstNativeVariant, 8, pdest.ToInt32());
                         return;
                     }
                 case TypeCode.DateTime:
@@ -352,9 +355,8 @@ namespace InTheHand.Runtime.InteropServices
 
                     case VarEnum.VT_DECIMAL:
                         {
-                            IntPtr srce = (IntPtr)Marshal.ReadInt32(pSrcNativeVariant, 8);
-                            int[] destination = new int[4];
-                            Marshal.Copy(srce, destination, 0, 4);
+                            int[] destination = { Marshal.ReadInt32(pSrcNativeVariant, 8), Marshal.ReadInt32(pSrcNativeVariant, 12),
+                                Marshal.ReadInt32(pSrcNativeVariant, 4), Marshal.ReadInt16(pSrcNativeVariant, 2) << 16 };
                             obj2 = new decimal(destination);
                             break;
                         }
