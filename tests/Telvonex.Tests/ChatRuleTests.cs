@@ -1,6 +1,7 @@
 // The rules the Chat and MoChat jobs rest on: their packets' layouts (search conditions included), smiley tags and a
 // session's bookkeeping.
 using System;
+using System.Drawing;
 using System.IO;
 using System.Text;
 using Brinora.Telvonex.Component.Chat;
@@ -93,6 +94,8 @@ namespace Brinora.Telvonex.Tests
 			ISmartDocLineTag[] tags = smileys.DetectTags(text, 0, 6);
 			Assert.Equal(new[] { 1, 4 }, Array.ConvertAll(tags, t => t.StartIdx));
 			Assert.Single(smileys.DetectTags(text, 2, 5));
+			// a smiley wider than the line takes a line of its own
+			Assert.Equal(new object[] { 0, 2, 2, 1 }, StringUtils2.SplitTextToLineIdx(SystemFonts.DefaultFont, smileys, ":)a".ToCharArray(), 1).ToArray());
 		}
 
 		[Fact]

@@ -243,6 +243,8 @@ namespace Brinora.Telvonex.Tests
 			int width = Brinora.Telvonex.Util.StringUtils.MeasureString("20,00", SystemFonts.DefaultFont).Width;
 			Assert.Equal(new[] { "20,", "000." }, Lines("20,000.", width));
 			Assert.Equal(new[] { "20,00", "000" }, Lines("20,00 000", width));
+			// a character wider than the line still takes a line of its own
+			Assert.Equal(new[] { "W", "W" }, Lines("WW", 1));
 		}
 
 		[Fact]

@@ -85,7 +85,8 @@ namespace Brinora.Telvonex.Smartui {
 				if (tagDetector != null && (tag = tagDetector.DetectTag(text, i, text.Length - 1)) != null) {
 					// encounter a tag
 					curLineWidth += tag.Image.Width;
-					if (curLineWidth > width) {
+					// a tag wider than the whole line still starts a line, which it then holds alone
+					if (curLineWidth > width && i > curLineFirstCharIdx) {
 						// too long
 						list.Add(curLineFirstCharIdx);
 						list.Add(i - curLineFirstCharIdx);
@@ -131,7 +132,8 @@ namespace Brinora.Telvonex.Smartui {
 						break;
 				}
 				curLineWidth += fontCache.CharWidth(c);
-				if (curLineWidth > width) {
+				// a character wider than the whole line stays on it, so every line holds at least one
+				if (curLineWidth > width && i > curLineFirstCharIdx) {
 					// too long, try to return at last returnable char
 					int lastBreakIdx;
 					// With 4 px characters and width 10, "abc" overflows at 'c' (12 px). The line
