@@ -638,6 +638,9 @@ static int message_call(com_object *o, int slot, variant **a, int n)
 		if (n < 2 || !arg_ptr(a[1]))
 			return E_INVALIDARG;
 		uint32_t *adr = arg_ptr(a[1]);
+		if (!(arg_int(a[0]) & 2))	/* without MODRECIP_ADD the list replaces the recipients */
+			while (m->nrecip > 0)
+				plist_free(&m->recip[--m->nrecip]);
 		for (uint32_t i = 0; i < adr[0] && m->nrecip < MAX_RECIPS; i++) {
 			plist *r = &m->recip[m->nrecip++];
 			unsigned char *props = (unsigned char *)(uintptr_t)adr[3 + 3 * i];

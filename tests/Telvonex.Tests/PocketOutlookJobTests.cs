@@ -259,6 +259,8 @@ namespace Brinora.Telvonex.Tests
 			SmsMessage read = new SmsMessage(message.ItemId);
 			Assert.Equal("Stored", read.Body);
 			Assert.Equal("+15550100", read.To[0].Address);
+			read.Update();   // saving a message read from the store keeps its one recipient
+			Assert.Single(new SmsMessage(message.ItemId).To);
 			read.MoveTo(sms.DeletedItems);
 			Assert.Equal(sent, sms.SentItems.Count);
 			Assert.Equal(deleted + 1, sms.DeletedItems.Count);

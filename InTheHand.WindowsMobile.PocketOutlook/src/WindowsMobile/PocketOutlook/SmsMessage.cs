@@ -234,7 +234,7 @@ namespace InTheHand.WindowsMobile.PocketOutlook
             }
             try
             {
-                message.ModifyRecipients(NativeMethods.MODRECIP_ADD, pNativeRows);
+                message.ModifyRecipients(0, pNativeRows); // no flag: the list replaces the stored recipients
             }
             finally
             {
