@@ -207,6 +207,7 @@ namespace Brinora.Telvonex.Tests
 			FileListView view = OpenMoSpace("docs");
 			Sure(() => Entries(view).OfType<MoFile>().Any(f => f.Name == "note.txt" && f.Size == 3), "remote note.txt");
 			Assert.Equal("MoSpace\\docs\\", Ui(() => Get(view, "CurPath")));
+			Assert.True(Entries(view).Contains(AbstractFile.PARENT_DIR_IND));   // the ".." entry equals itself
 			File.WriteAllText(Path.Combine(DeviceRoot, "My Documents", "local.txt"), "hello");
 			Ui(() => view.Input = Get(fFiles, "AllDisks"));
 			On(view, S("MY_DEVICE"), "OnOpenFired");

@@ -275,7 +275,7 @@ namespace Brinora.Telvonex.Component.Files
             if (file != null)
             {
                 if (obj == PARENT_DIR_IND)
-                    return 1;
+                    return this == PARENT_DIR_IND ? 0 : 1;
                 if (this == PARENT_DIR_IND)
                     return -1;
 
