@@ -1673,7 +1673,8 @@ namespace Brinora.Telvonex.Smartui
 
 				int mult = 1;
 
-				while (speedPerSecond > 0 && fContainerView.Equals(Renderer.TopCanvas))
+				// a new touch stops the slide, so only its drag moves the view
+				while (speedPerSecond > 0 && !fMouseDownOnContent && fContainerView.Equals(Renderer.TopCanvas))
 				{
 					int shift = (int)((Environment.TickCount - oldTime) * speedPerSecond * direction / ACC_SCROLLING_TIMEOUT);
 					oldTime = Environment.TickCount;
