@@ -216,6 +216,13 @@ namespace Brinora.Telvonex.Tests
 			Friends();
 			Ui(() => MoChat.OpenPersonalInfoEditor());
 			PersonalInfoEditorView editor = Top<PersonalInfoEditorView>();
+			// a field still in view takes the focus where it stands, after the view scrolled down to the picture
+			Control phone = Ui(() => (Control)Get(Get(editor, "fTxtBoxPhone"), "NativeControl")), picture = Ui(() => (Control)Get(Get(editor, "fImgButtonMyPict"), "NativeControl"));
+			Ui(() => picture.Focus());
+			int scrolled = Ui(() => phone.Parent.Top);
+			Assert.True(scrolled < 0);
+			Ui(() => phone.Focus());
+			Assert.Equal(scrolled, Ui(() => phone.Parent.Top));
 			SetText(editor, "fTxtBoxNick", "Bobby");
 			SetText(editor, "fTxtBoxName", "Bob Example");
 			Call(editor, "OnConfirmed");

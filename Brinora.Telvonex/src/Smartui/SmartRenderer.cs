@@ -1149,7 +1149,7 @@ namespace Brinora.Telvonex.Smartui
 
 			private void UpdateScrollBarPos(System.Windows.Forms.Control focused)
 			{
-				int controlTop = 0;
+				int controlTop = focused.Top;
 				int controlBottom = focused.Bottom;
 				int whiteBottmArea = VisibleRgnSize.Height - 
 					(VisibleRgnSize.Height - fRenderer.Menu.BottomLine);
