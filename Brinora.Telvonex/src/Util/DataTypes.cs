@@ -17,6 +17,6 @@ namespace Brinora.Telvonex.Util
     public static readonly Type UINT64 = Type.GetType("System.UInt64");
     public static readonly Type STRING = Type.GetType("System.String");
     public static readonly Type BOOLEAN = Type.GetType("System.Boolean");
-    public static readonly Type BYTE_ARR = Type.GetType("System.Collections.BitArray");
+    public static readonly Type BYTE_ARR = Type.GetType("System.Byte[]");
   }
 }
